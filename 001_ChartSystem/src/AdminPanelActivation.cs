@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows the admin panel to admins, and to everyone while no admin exists, so the first admin can
+/// be created.
+/// </summary>
+public class AdminPanelActivation : MonoBehaviour
+{
+    public GameObject target;
+    private void Start()
+    {
+        Update();
+    }
+    private void Update()
+    {
+        bool b = Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner != null && Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.rule == Practionner.Rule.Admin;
+        bool t = Interface.InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.rule == Practionner.Rule.Admin) == null;
+        target.SetActive(b || t);
+    }
+}

@@ -1,0 +1,308 @@
+using Base;
+using System.Collections.Generic;
+using System;
+using UnityEngine;
+using System.Linq;
+
+namespace ChartSystem {
+    /// <summary>
+    /// Chart data for VR rotation rehabilitation sessions. It reads one session's "content" text,
+    /// plots one group per rotation, and uses the selected parameters as categories.
+    /// </summary>
+    public class GraphSystem_RotationVR_Reeducation : GraphSystemBase {
+        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings) {
+            // Session and AParameter not null
+            if (sessions.Count > 0) {
+                // Only the first session is parsed. If no parameter has the French name "content",
+                // content is null and the next line throws.
+                AParameter content = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.Values.ToList().Find(x => x.Name["French"] == "content");
+                RotationBilan bilan = new RotationBilan(content.Content.ToString());
+
+                // (NUMBER OF ROWS -> NUMBER OF SESSIONS / NUMBER OF COLUMNS -> NUMBER OF ANGLES)
+                float maxNbRotationsForAngle = bilan.SessionRotationsCount.Count > 0 ? Mathf.Max(bilan.SessionRotationsCount.ToArray()) : 0;
+
+                // Create categories array
+                string[] categoriesName = new string[customParameters.Count];
+
+                // Create groups angle array
+                string[] groupsName = new string[(int)maxNbRotationsForAngle];
+
+                // Fill values array
+                float[] allValues = new float[categoriesName.Length * groupsName.Length];
+
+                // Create Service array
+                string[] allServiceNames = new string[categoriesName.Length];
+
+                // The categories hold localized labels, and the switch below compares them against
+                // literal French and English names. Labels in any other language match no case and
+                // plot 0.
+                for (int i = 0; i < categoriesName.Length; ++i) {
+                    categoriesName[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                }
+
+                // Session as names parameter
+                for (int i = 0; i < groupsName.Length; ++i) {
+                    groupsName[i] = "Rotation " + (i + 1) + " (" + (bilan.SensDeRotation[i] == 1 ? I2.Loc.LocalizationManager.GetTranslation("Horaire") : I2.Loc.LocalizationManager.GetTranslation("Anti-horaire")) + ")";
+                }
+
+                // Parse adds exactly one entry to SessionRotationsCount, so the group count is the
+                // number of non-empty rows in the content.
+                for (int i = 0; i < groupsName.Length; ++i) {
+                    for (int j = 0; j < categoriesName.Length; ++j) {
+                        float value = 0;
+                        // SensDeRotation holds 0 or 1 here, so the stored direction is used
+                        // directly as the multiplier.
+                        float sens = bilan.SensDeRotation[i];
+
+                        switch (categoriesName[j]) {
+                            case "Vitesse moyenne":
+                            case "Average speed":
+                                if (bilan.VitessesMoyennes.Count > i) {
+                                    value = bilan.VitessesMoyennes[i];
+                                }
+
+                                break;
+
+                            case "Nombre de tours":
+                            case "Rotation number":
+                                if (bilan.NombreDeTours.Count > i) {
+                                    value = bilan.NombreDeTours[i];
+                                }
+
+                                break;
+
+                            case "Sens de rotation":
+                            case "Rotation direction":
+                                if (bilan.SensDeRotation.Count > i) {
+                                    value = bilan.SensDeRotation[i];
+                                }
+
+                                break;
+
+                            case "Accélération maximum":
+                            case "Maximum acceleration":
+                                if (bilan.AccelerationMinimum.Count > i) {
+                                    value = bilan.AccelerationMinimum[i];
+                                }
+
+                                break;
+
+                            case "Temps de fixation":
+                            case "Fixation duration":
+                                if (bilan.TempsDeFixation.Count > i) {
+                                    value = bilan.TempsDeFixation[i];
+                                }
+
+                                break;
+
+                            case "Temps de vection":
+                            case "Vection duration":
+                                if (bilan.TempsDeVection.Count > i) {
+                                    value = bilan.TempsDeVection[i];
+                                }
+
+                                break;
+
+                            case "Vitesse de phase lente":
+                            case "Low-phase speed":
+                                if (bilan.VPL.Count > i) {
+                                    value = bilan.VPL[i];
+                                }
+
+                                break;
+
+                            case "Fréquence nystagmus":
+                            case "Nystagmus frequency":
+                                if (bilan.FreqNyst.Count > i) {
+                                    value = bilan.FreqNyst[i];
+                                }
+
+                                break;
+                        }
+
+                        // With sens equal to 1, a value of -2.5 is plotted as 2.5. With sens equal
+                        // to 0, the cell is 0. Cells are laid out with the category as the first
+                        // index.
+                        allValues[GetIndexFrom2D(j, i, categoriesName.Length)] = Mathf.Abs(value) * sens;
+                    }
+                }
+
+                // Apply debug variables on graphs
+                foreach (var graph in this.graph) {
+                    graph.graphdatas = new GraphDatas {
+                        categories = categoriesName,
+                        groups = groupsName,
+                        values = allValues,
+                        sessions = sessions.ToArray()
+                    };
+                }
+
+                if (graphType == AModule.GraphType.HISTOGRAM) {
+                    CreateHistogramGraph(sessions);
+                }
+
+                if (graphType == AModule.GraphType.LINECHART) {
+                    CreateLinesGraph(sessions);
+                }
+
+                if (graphType == AModule.GraphType.RADAR) {
+                    CreateRadarGraph(sessions);
+                }
+
+                if (graphType == AModule.GraphType.VVSCHART) {
+                    CreateVVSGraph(sessions);
+                }
+            }
+        }
+
+        // Sélection des paramètres à afficher
+        public override List<stringLocalized> GetParameters(List<Session> selectedSessions = null, ParameterType selectedParameterType = ParameterType.FINALS) {
+            parameterType = selectedParameterType;
+            Debug.Log("Get Parameters");
+            bool isVection = false;
+            if (selectedSessions != null && selectedSessions.Count > 0) {
+                // Vection mode is on when any parameter content contains "F". Each Content must be
+                // a non-null string, or the cast or Contains call throws.
+                isVection = selectedSessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.Values.ToList().Find(x => ((string)x.Content).Contains("F")) != null;
+            }
+            if (useCustomParameters) {
+                List<stringLocalized> strings = new List<stringLocalized>();
+                foreach (var g in customParameters) {
+                    // Fixation and vection time are read from the same column, so only the one
+                    // matching the session mode is offered.
+                    if (isVection && g.parameterName == "Temps de vection") continue;
+                    if (!isVection && g.parameterName == "Temps de fixation") continue;
+                    stringLocalized loc = new stringLocalized();
+                    loc.key = g.parameterName;
+                    loc.localized.Add("French", g.localization.French);
+                    loc.localized.Add("English", g.localization.English);
+                    strings.Add(loc);
+                }
+
+                Debug.Log("Return custom parameters");
+                return SortList(strings);
+            }
+            else if (selectedSessions == null) {
+                Debug.Log("Null session selected");
+                return new List<stringLocalized>();
+            }
+            else if (selectedSessions.Count == 0) {
+                Debug.Log("No session selected");
+                return new List<stringLocalized>();
+            }
+
+            return GetCommonsParameters(selectedSessions);
+        }
+
+        /// <summary>
+        /// Parsed rotation table. The lists are filled in parallel, one entry per non-empty row, so
+        /// an index into one list refers to the same rotation in all of them.
+        /// </summary>
+        private class RotationBilan {
+            public bool RotationFixationType = false;
+            public List<float> VitessesMoyennes = new List<float>();
+            public List<float> NombreDeTours = new List<float>();
+            public List<float> SensDeRotation = new List<float>();
+            public List<float> AccelerationMinimum = new List<float>();
+            public List<float> TempsDeFixation = new List<float>();
+            // List of Vection time
+            public List<float> TempsDeVection = new List<float>();
+            public List<float> VPL = new List<float>();
+            public List<float> FreqNyst = new List<float>();
+            // Rotation count for each session
+            public List<float> SessionRotationsCount = new List<float>();
+
+            public RotationBilan(string content) {
+                Parse(content);
+            }
+
+            public void Parse(string content) {
+                // All spaces are removed, and literal backslash-n sequences become real newlines.
+                // The content needs at least one newline, or IndexOf returns -1 and Substring
+                // throws.
+                content = content.Replace(" ", string.Empty).Replace("\\n", "\n");
+                string header = content.Substring(0, content.IndexOf('\n'));
+                // The header must have at least two '|' fields, or headerContent[1] throws below.
+                string[] headerContent = header.Split('|');
+                content = content.Substring(content.IndexOf('\n'));
+                if (content.StartsWith("\n")) {
+                    content.Substring(1);
+                }
+                List<List<string>> lignes = new List<List<string>>();
+                // The remaining text still begins with the newline, so the first split entry is
+                // empty and the check below skips it.
+                string[] tmp = content.Split('\n');
+                foreach (string s in tmp) {
+                    List<string> ligneContenu = new List<string>();
+                    string[] elements = s.Split('|');
+                    foreach (string e in elements) {
+                        ligneContenu.Add(e);
+                    }
+
+                    lignes.Add(ligneContenu);
+                }
+
+                bool fixation = headerContent[1] == "0";
+
+                int cursor = 0;
+                foreach (List<string> ligne in lignes) {
+                    // Only rows that are empty after joining are skipped. A row of just "|" is
+                    // counted.
+                    if (string.Join("|", ligne.ToArray()) != string.Empty) {
+                        try {
+                            // Each field is parsed on its own. A missing column or an unparsable
+                            // number stores 0, so all lists stay the same length. float.Parse uses
+                            // the current culture, so the decimal separator must match it.
+                            NombreDeTours.Add(float.Parse(ligne[0]));
+                        } catch (Exception) {
+                            NombreDeTours.Add(0);
+                        }
+                        try {
+                            // "Horaire" maps to 0, and any other text maps to 1. A row with no
+                            // second column gets 0.
+                            SensDeRotation.Add(ligne[1] == "Horaire" ? 0 : 1);
+                        } catch (Exception) {
+                            SensDeRotation.Add(0);
+                        }
+                        try {
+                            TempsDeFixation.Add(float.Parse(ligne[2]));
+                        } catch (Exception) {
+                            TempsDeFixation.Add(0);
+                        }
+                        try {
+                            // Column 2 also feeds the fixation time, and GetParameters decides
+                            // which of the two is shown.
+                            TempsDeVection.Add(float.Parse(ligne[2]));
+                        } catch (Exception) {
+                            TempsDeVection.Add(0);
+                        }
+                        try {
+                            VitessesMoyennes.Add(float.Parse(ligne[3]));
+                        } catch (Exception) {
+                            VitessesMoyennes.Add(0);
+                        }
+                        try {
+                            VPL.Add(float.Parse(ligne[4]));
+                        } catch (Exception) {
+                            VPL.Add(0);
+                        }
+                        try {
+                            FreqNyst.Add(float.Parse(ligne[5]));
+                        } catch (Exception) {
+                            FreqNyst.Add(0);
+                        }
+                        try {
+                            AccelerationMinimum.Add(float.Parse(ligne[6]));
+                        } catch (Exception) {
+                            AccelerationMinimum.Add(0);
+                        }
+                        cursor += 1;
+                    }
+                }
+
+                // Exactly one count is added per parse, and it equals the number of rows kept.
+                SessionRotationsCount.Add(cursor);
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace I2.Loc
+{
+	public class I2CustomPersistentStorage : I2BasePersistentStorage
+	{
+	}
+}
