@@ -40,6 +40,7 @@ internal class Program
 		
 		arg_jsonOutput                    = args.Contains("-jsonOutput");
 		arg_autoConfiguration             = args.Contains("-autoConfiguration");
+		arg_renameSerialDevice            = args.Contains("-renameSerialDevice");
 		// JSON mode forces silence so standard output holds only the JSON text.
 		verbose                           = !arg_jsonOutput && !args.Contains("-silent");
 		arg_regenerateSolviraDevices    = args.Contains("-regenerateSolviraDevices");
@@ -124,7 +125,7 @@ internal class Program
 
 		foreach(var result in s_scanResult.results)
 		{
-			s_output.AddDevice(result.solviraDeviceName, SolviraDevices.GetByName(result.solviraDeviceName)?.version ?? "", result.portName);
+			s_output.AddDevice(result.solviraDeviceName, result.version ?? "", result.portName);
 		}
 
 		if (s_output.devicePorts.ContainsKey("KFORCEPlate"))
