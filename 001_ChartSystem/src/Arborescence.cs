@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ModulePathologies;
+using static ModulePathologies;
 using System;
 using System.Collections.Generic;
 using I2.Loc;
@@ -114,10 +114,10 @@ public class Arborescence : MonoBehaviour
         // Initialisation des dropdown
         if (!_initializedSessionTypes)
         {
-            _initializedSessionTypes = InitializeDropdown(dropdown_sessionType, ModulePathologies.ModulePathologies.GetSessionTypesNames(), 0);
+            _initializedSessionTypes = InitializeDropdown(dropdown_sessionType, ModulePathologies.GetSessionTypesNames(), 0);
             // The panel is rebuilt for each level that initializes this frame, in order, so the
             // last one wins. After a reset only the deepest newly reachable level stays on screen.
-            InitializePanel(ModulePathologies.ModulePathologies.GetSessionTypes());
+            InitializePanel(ModulePathologies.GetSessionTypes());
         }
         if (!_initializedCategories && _sessionType != null)
         {
@@ -167,7 +167,7 @@ public class Arborescence : MonoBehaviour
         buttonLabel_bodyRegion.text = dropdown_bodyRegion.options[dropdown_bodyRegion.value].text;
 
         // The key is recomputed every frame from the current selection.
-        _hashCode = ModulePathologies.ModulePathologies.GetPathologieHashCode(_sessionType, _category, _pathology, _work, _bodyRegion);
+        _hashCode = ModulePathologies.GetPathologieHashCode(_sessionType, _category, _pathology, _work, _bodyRegion);
     }
 
     public void SearchingByNameChanged()
@@ -474,7 +474,7 @@ public class Arborescence : MonoBehaviour
 
     public string GetPathologieHashCode()
     {
-        return ModulePathologies.ModulePathologies.GetPathologieHashCode(_sessionType, _category, _pathology, _work, _bodyRegion);
+        return ModulePathologies.GetPathologieHashCode(_sessionType, _category, _pathology, _work, _bodyRegion);
     }
 
     public void SetSessionType(int index)
@@ -486,7 +486,7 @@ public class Arborescence : MonoBehaviour
             // changed.
             dropdown_sessionType.value = index + 1;
         }
-        UpdateSessionType(ModulePathologies.ModulePathologies.GetSessionTypes()[index]);
+        UpdateSessionType(ModulePathologies.GetSessionTypes()[index]);
     }
 
     public void SetCategory(int index)
@@ -530,7 +530,7 @@ public class Arborescence : MonoBehaviour
     public void OnChangeSessionType()
     {
         // Index 0 ("All") means no selection at this level.
-        UpdateSessionType(dropdown_sessionType.value == 0 ? null : ModulePathologies.ModulePathologies.GetSessionTypes()[dropdown_sessionType.value - 1]);
+        UpdateSessionType(dropdown_sessionType.value == 0 ? null : ModulePathologies.GetSessionTypes()[dropdown_sessionType.value - 1]);
     }
 
     public void OnChangeCategory()

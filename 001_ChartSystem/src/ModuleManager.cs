@@ -18,7 +18,7 @@ public class ModuleManager
     /// </summary>
     public ModuleManager(List<AModule> modules)
     {
-        Modules = modules != null ? modules.Clone() as List<AModule> : new List<AModule>();
+        Modules = modules != null ? modules.Clone<AModule>() as List<AModule> : new List<AModule>();
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ public class ModuleManager
     /// </summary>
     public ModuleManager(ModuleManager other)
     {
-        Modules = other.Modules != null ? other.Modules.Clone() as List<AModule> : new List<AModule>();
+        Modules = other.Modules != null ? other.Modules.Clone<AModule>() as List<AModule> : new List<AModule>();
     }
 
     public void AddModule(AModule module)

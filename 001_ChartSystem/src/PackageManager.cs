@@ -18,7 +18,7 @@ public class PackageManager
     /// </summary>
     public PackageManager(List<APackage> packages)
     {
-        Packages = packages != null ? packages.Clone() as List<APackage> : new List<APackage>();
+        Packages = packages != null ? packages.Clone<APackage>() as List<APackage> : new List<APackage>();
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ public class PackageManager
     /// </summary>
     public PackageManager(PackageManager other)
     {
-        Packages = other.Packages != null ? other.Packages.Clone() as List<APackage> : new List<APackage>();
+        Packages = other.Packages != null ? other.Packages.Clone<APackage>() as List<APackage> : new List<APackage>();
     }
 
     public void AddPackage(APackage package)

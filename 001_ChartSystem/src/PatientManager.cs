@@ -14,12 +14,12 @@ public class PatientManager
 
     public PatientManager( List< Patient > patients )
     {
-        this.Patients = patients != null ? patients.Clone() as List< Patient > : new List< Patient >();
+        this.Patients = patients != null ? patients.Clone<Patient>() as List< Patient > : new List< Patient >();
     }
 
     public PatientManager( PatientManager other )
     {
-        this.Patients = other.Patients != null ? other.Patients.Clone() as List< Patient > : new List< Patient >();
+        this.Patients = other.Patients != null ? other.Patients.Clone<Patient>() as List< Patient > : new List< Patient >();
     }
 
     public void AddPatient( Patient patient )

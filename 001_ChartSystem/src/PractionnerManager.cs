@@ -14,12 +14,12 @@ public class PractionnerManager
 
     public PractionnerManager( List< Practionner > practionners )
     {
-        this.Practionners = practionners != null ? practionners.Clone() as List< Practionner > : new List< Practionner >();
+        this.Practionners = practionners != null ? practionners.Clone<Practionner>() as List< Practionner > : new List< Practionner >();
     }
 
     public PractionnerManager( PractionnerManager other )
     {
-        this.Practionners = other.Practionners != null ? other.Practionners.Clone() as List< Practionner > : new List< Practionner >();
+        this.Practionners = other.Practionners != null ? other.Practionners.Clone<Practionner>() as List< Practionner > : new List< Practionner >();
     }
 
     public void AddPractionner( Practionner practionner )

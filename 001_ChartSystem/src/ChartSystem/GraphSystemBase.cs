@@ -268,27 +268,27 @@ namespace ChartSystem {
             if (graphType == AModule.GraphType.IMAGE) { CreateImageGraph(sessions, parameters); }
         }
 
-        public virtual void CreateHistogramGraph(List<Session> sessions, List<string> parameters)
+        public virtual void CreateHistogramGraph(List<Session> sessions, List<string> parameters = null)
         {
             RefreshGraph(0);
         }
 
-        public virtual void CreateLinesGraph(List<Session> sessions, List<string> parameters)
+        public virtual void CreateLinesGraph(List<Session> sessions, List<string> parameters = null)
         {
             RefreshGraph(1);
         }
 
-        public virtual void CreateRadarGraph(List<Session> sessions, List<string> parameters)
+        public virtual void CreateRadarGraph(List<Session> sessions, List<string> parameters = null)
         {
             RefreshGraph(2);
         }
 
-        public virtual void CreateVVSGraph(List<Session> sessions, List<string> parameters)
+        public virtual void CreateVVSGraph(List<Session> sessions, List<string> parameters = null)
         {
             RefreshGraph(3);
         }
 
-        public virtual void CreateImageGraph(List<Session> sessions, List<string> parameters)
+        public virtual void CreateImageGraph(List<Session> sessions, List<string> parameters = null)
         {
             // Uses index 3, the same slot as CreateVVSGraph, so a derived class has to override
             // this method to show a separate image view.

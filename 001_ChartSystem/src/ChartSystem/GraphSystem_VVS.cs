@@ -1,4 +1,4 @@
-using AModule;
+using static AModule;
 using Interface;
 using ModuleVVS;
 using System;

@@ -269,7 +269,7 @@ namespace Interface
                 return;
             }
             if ((InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong && StrongPassword(Password.text))
-                || InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Weak)
+                || InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard)
             {
                 if (SceneScript.EncodePasswordToBase64(Password.text) == SceneScript.EncodePasswordToBase64(Password_Confirmation.text))
                 {

@@ -79,12 +79,12 @@ namespace Interface
                     bool toAdd = true;
                     // Active filters combine with AND: a module must match every toggled usage and
                     // family flag.
-                    if (assessment.isOn) toAdd = toAdd && (module.Usage & EUsage.Trial) > 0;
-                    if (rehabilitation.isOn) toAdd = toAdd && (module.Usage & EUsage.Rehabilitation) > 0;
-                    if (neuro.isOn) toAdd = toAdd && (module.Family & EFamily.Neurology) > 0;
-                    if (balance.isOn) toAdd = toAdd && (module.Family & EFamily.Balance) > 0;
-                    if (functional.isOn) toAdd = toAdd && (module.Family & EFamily.Functional) > 0;
-                    if (motionSickness.isOn) toAdd = toAdd && (module.Family & EFamily.MotionSickness) > 0;
+                    if (assessment.isOn) toAdd = toAdd && (module.Usage & AModule.ModuleUsage.RESULTS) > 0;
+                    if (rehabilitation.isOn) toAdd = toAdd && (module.Usage & AModule.ModuleUsage.REEDUCATION) > 0;
+                    if (neuro.isOn) toAdd = toAdd && (module.Family & AModule.ModuleFamily.NEURO) > 0;
+                    if (balance.isOn) toAdd = toAdd && (module.Family & AModule.ModuleFamily.BALANCE) > 0;
+                    if (functional.isOn) toAdd = toAdd && (module.Family & AModule.ModuleFamily.FUNCTIONAL) > 0;
+                    if (motionSickness.isOn) toAdd = toAdd && (module.Family & AModule.ModuleFamily.MOTIONSICKNESS) > 0;
                     
                     Debug.Log(module.Name + " : " + toAdd);
 
