@@ -42,6 +42,9 @@ public static class Program
         im.choiceGraphPanel.SetActive(false);
         im.languageDropdown = Add<Dropdown>(ui, "LanguageDropdown");
         im.dateFormatDropdown = Add<Dropdown>(ui, "DateFormatDropdown");
+        // Options in the order SetLanguage and the date helpers read the index.
+        im.languageDropdown.AddOptions(new[] { "Français", "English" }.ToList());
+        im.dateFormatDropdown.AddOptions(new[] { "DD/MM/YYYY", "MM/DD/YYYY" }.ToList());
         im.ParametersViewport = Add<RectTransform>(ui, "ParametersViewport");
         im.patientSearchBar = Add<InputFieldDropdown>(ui, "InputField_PatientSearching");
         im.patientSearchBar.inputField = im.patientSearchBar.gameObject.AddComponent<InputField>();
@@ -65,6 +68,63 @@ public static class Program
         im.panel_Practitien = Child(ui, "Panel_Practitien");
         im.panel_account = Child(ui, "Panel_Account");
         im.panel_GPsettings = Child(ui, "Panel_GPsettings");
+        im.loginPanel = BuildLoginPanel(ui);
+    }
+
+    /// <summary>
+    /// The log-in screen: the log-in, new-account and forgotten-password forms with their buttons wired
+    /// to the handlers; logging in or creating an account hides it.
+    /// </summary>
+    public static LoginPanel BuildLoginPanel(Transform parent)
+    {
+        LoginPanel login = Add<LoginPanel>(parent, "LoginPanel");
+        Transform t = login.transform;
+        login.allowUpdater = true;
+        login.failColor = Color.red;
+        login.username = Add<InputFieldDropdown>(t, "Username");
+        login.username.gameObject.AddComponent<Image>();
+        login.username.inputField = login.username.gameObject.AddComponent<InputField>();
+        login.password = Field(t, "Password");
+        login.toggle_rememberMe = Add<Toggle>(t, "Toggle_RememberMe");
+        login.image_button_login = ButtonTo(t, "Button_LogIn", login, "LogIn");
+        login.new_usernameFirstName = Field(t, "NewFirstName");
+        login.new_usernameLastName = Field(t, "NewLastName");
+        login.new_password = Field(t, "NewPassword");
+        login.new_password_confirmation = Field(t, "NewPasswordConfirmation");
+        login.image_button_newUser = ButtonTo(t, "Button_NewAccount", login, "NewAccount");
+        login.buttonNewAccount = login.image_button_newUser.gameObject;
+        login.passwordRequirement = Child(t, "PasswordRequirement");
+        login.lostPasswordButton = ButtonTo(t, "Button_LostPassword", login, "LoadInformation").gameObject;
+        login.lost_question = Add<Text>(t, "LostQuestion");
+        login.lost_answer = Field(t, "LostAnswer");
+        login.lost_password = Field(t, "LostPassword");
+        login.lost_password_confirmation = Field(t, "LostPasswordConfirmation");
+        login.image_button_forgot = ButtonTo(t, "Button_Forgot", login, "ForgotPassword");
+        login.lockedAccount = Child(t, "LockedAccount");
+        login.lockedAccount_text = Add<Text>(login.lockedAccount.transform, "Text");
+        login.panel_waitForUpdate = Child(t, "Panel_WaitForUpdate");
+        login.panel_waitForUpdate.SetActive(false);
+        login.softwareVersion_texts = new[] { Add<Text>(t, "SoftwareVersion") };
+        login.onLogIn = new UnityEvent();
+        login.onLogIn.AddPersistentListener(login.gameObject, "SetActive", false);
+        login.onSignIn = new UnityEvent();
+        login.onSignIn.AddPersistentListener(login.gameObject, "SetActive", false);
+        login.onNewPassword = new UnityEvent();
+        return login;
+    }
+
+    private static InputField Field(Transform parent, string name)
+    {
+        InputField field = Add<InputField>(parent, name);
+        field.gameObject.AddComponent<Image>();
+        return field;
+    }
+
+    private static Image ButtonTo(Transform parent, string name, UnityEngine.Object target, string method)
+    {
+        Button button = Add<Button>(parent, name);
+        button.onClick.AddPersistentListener(target, method);
+        return button.gameObject.AddComponent<Image>();
     }
 
     private static GameObject Child(Transform parent, string name)
@@ -91,5 +151,6 @@ public static class Program
         Console.WriteLine("Specialities (" + gp.specialities.Count + "): " + string.Join(", ", gp.specialities.Select(x => x.value)));
         Console.WriteLine("Modules (" + gp.ModuleManager.Modules.Count + "): " + string.Join(", ", gp.ModuleManager.Modules.Select(x => InterfaceManager.GetModuleName(x))));
         Console.WriteLine("Packages (" + gp.PackageManager.Packages.Count + "): " + string.Join(", ", gp.PackageManager.Packages.Select(x => x.Name)));
+        Console.WriteLine("Log-in screen, remembered practitioner: " + InterfaceManager.singleton.loginPanel.username.inputField.text);
     }
 }

@@ -40,7 +40,7 @@ public class APathologie
 
     public void Save()
     {
-        if (this.value == string.Empty || Interface.InterfaceManager.singleton.sceneScript.GPManager.pathologies.Find(x => x.value == value) != null)
+        if (this.value == string.Empty || Interface.InterfaceManager.singleton.sceneScript.GPManager.pathologies.Find(x => x != this && x.value == value) != null)
         {
             return;
         }

@@ -40,7 +40,7 @@ public class ASpeciality
 
     public void Save()
     {
-        if (this.value == string.Empty || Interface.InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.value == this.value) != null)
+        if (this.value == string.Empty || Interface.InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x != this && x.value == this.value) != null)
         {
             return;
         }

@@ -113,6 +113,7 @@ public class AdminPanel : MonoBehaviour
                 CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Patients/" + patient.UserInformations.FirstName + "." + patient.UserInformations.LastName + ";" + patient.Id + ".json", patient, true);
             }
         }
+        CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json", InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner, true);
         string filePath = InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + practionner.UserInformations.FirstName + "." + practionner.UserInformations.LastName + ";" + practionner.Id + ".json";
         // A failed delete is ignored. The practitioner is still removed from memory below.
         try

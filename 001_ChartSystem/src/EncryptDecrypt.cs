@@ -62,7 +62,9 @@ public class Encrypter : MonoBehaviour
 
             for(int i = 0; i < listObjects.Count; i++)
             { 
-                Write(names[i], listObjects[i]);
+                // A file that did not read as plain JSON (already encrypted) is left as it is.
+                if (listObjects[i] != null)
+                    Write(names[i], listObjects[i]);
             }
         }
 

@@ -38,7 +38,7 @@ public class InputFieldDropdown : MonoBehaviour
         foreach (string option in options.FindAll(x => x.StartsWith(_shownText, true, null)))
         {
             Button button = Instantiate(template, content);
-            button.GetComponentInChildren<Text>().text = option;
+            button.GetComponentInChildren<Text>(true).text = option;
             button.onClick.AddListener(() => inputField.text = option);
             button.gameObject.SetActive(true);
         }

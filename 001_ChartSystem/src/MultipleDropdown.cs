@@ -67,9 +67,9 @@ public class MultipleDropdown : MonoBehaviour {
     public List<int> GetValues()
     {
         List<int> values = new List<int>();
-        for (int i = 0; i < content.transform.childCount; i++)
+        for (int i = 0; i < _options.Count; i++)
         {
-            if (content.transform.GetChild(i).gameObject.GetComponent<Toggle>().isOn)
+            if (_options[i].GetComponent<Toggle>().isOn)
             {
                 values.Add(i);
             }
@@ -81,9 +81,9 @@ public class MultipleDropdown : MonoBehaviour {
     // Set selected values
     public void SetValues(List<int> values)
     {
-        for (int i = 0; i < content.transform.childCount; i++)
+        for (int i = 0; i < _options.Count; i++)
         {
-            content.transform.GetChild(i).gameObject.GetComponent<Toggle>().isOn = values.Contains(i);
+            _options[i].GetComponent<Toggle>().isOn = values.Contains(i);
         }
     }
 }

@@ -114,11 +114,11 @@ public class NewLauncherPathologiesV3 : MonoBehaviour
     }
 
     /// <summary>
-    /// Normalizes text for matching: upper case with dashes, underscores and spaces removed, so
-    /// "Walk-Test" and "walk test" both become "WALKTEST".
+    /// Normalizes text for matching: lower case, so that the accents below are folded, with
+    /// dashes, underscores and spaces removed, so "Walk-Test" and "walk test" both become "walktest".
     /// </summary>
     string CommonText(string original)
     {
-        return original.ToUpper().Replace("-", string.Empty).Replace("_", string.Empty).Replace(" ", string.Empty).Replace("é", "e").Replace("è", "e").Replace("à", "e").Replace("'", "e");
+        return original.ToLower().Replace("-", string.Empty).Replace("_", string.Empty).Replace(" ", string.Empty).Replace("é", "e").Replace("è", "e").Replace("à", "e").Replace("'", "e");
     }
 }

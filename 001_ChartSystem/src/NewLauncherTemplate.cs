@@ -197,7 +197,9 @@ public class NewLauncherTemplate : MonoBehaviour
 			}
 
 			currentSelectedIndex = 0;
-			// Reopening resets buttons and rebuilds the list from the remaining files.
+			// The module's list drops the deleted files, so list positions keep matching the
+			// remaining ones; reopening resets buttons and rebuilds the list from them.
+			moduleElement.GetTemplatesList().RemoveAll(x => !File.Exists(x));
 			Open(moduleElement);
 		}
 		else

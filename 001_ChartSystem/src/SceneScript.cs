@@ -331,9 +331,10 @@ public class SceneScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes the module's input file, &lt;Package&gt;_DATA/Resources/Communication/Input.json (the
-    /// module, the current patient and the parameters: settings, or the module's own when null),
-    /// then starts the package's exe in its folder.
+    /// Writes the module's input file, &lt;Package&gt;_DATA/Resources/Communication/Input.json, plain:
+    /// the module's Name, the full path of the current patient's file (empty with no patient; the
+    /// module finds the data folder and the practitioner through it) and the parameters (settings,
+    /// or the module's own when null), then starts the package's exe in its folder.
     /// </summary>
     public void StartProcessFromModuleSelected(APackage package, AModule module, SettingsManager settings)
     {
@@ -344,7 +345,9 @@ public class SceneScript : MonoBehaviour
             return;
         }
 
-        CommunicationSettings input = new CommunicationSettings(module.Name, GPManager.CurrentPatient != null ? GPManager.CurrentPatient.Id : string.Empty, settings ?? module.SettingsManager);
+        Patient patient = GPManager.CurrentPatient;
+        string patientFile = patient != null ? Path.GetFullPath(GPDataFolderPath + "/Patients/" + patient.UserInformations.FirstName + "." + patient.UserInformations.LastName + ";" + patient.Id + ".json").Replace('\\', '/') : string.Empty;
+        CommunicationSettings input = new CommunicationSettings(module.Name, patientFile, settings ?? module.SettingsManager);
         string communicationFolder = folder + "/" + package.Name + "_DATA/Resources/Communication";
         Directory.CreateDirectory(communicationFolder);
         CommunicationManager.ExportClass(communicationFolder + "/Input.json", input, true);

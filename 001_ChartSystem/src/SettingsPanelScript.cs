@@ -60,6 +60,9 @@ public class SettingsPanelScript : MonoBehaviour
 
         // Option 0 means show not-installed modules, 1 means hide them.
         ShowNotInstalledModule.value = Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.showNotInstalledModules ? 0 : 1;
+
+        // OnEnable took the baseline before the fields were filled from the settings above.
+        CopyToPrevious();
     }
 
     void Update()

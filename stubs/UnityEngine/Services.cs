@@ -132,6 +132,7 @@ namespace UnityEngine
     {
         static Texture2D LoadTexture(string path)
         {
+            if (string.IsNullOrEmpty(path)) return null;
             string dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path) ?? "");
             string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*")
                 .FirstOrDefault(f => new[] { ".png", ".jpg", ".jpeg" }.Contains(Path.GetExtension(f).ToLowerInvariant())) : null;

@@ -424,14 +424,15 @@ namespace ChartSystem
 
         /// <summary>
         /// A legend is built only when at least one session and one parameter are selected, and is
-        /// cleared otherwise.
+        /// cleared otherwise. It reads the view slot of the shown type (0 histogram, 1 lines,
+        /// 2 radar, 3 VVS or image), not the dropdown position.
         /// </summary>
         public void RefreshLegendPanel()
         {
             if (GetModuleGraphSelector(_SelectedModule) == null)
                 return;
             if (_SelectedSessionsList.Count > 0 && _SelectedParametersList.Count > 0)
-                GetModuleGraphSelector(_SelectedModule).RefreshLegendPanel(_legendObject, legendContainer, legendTemplate, _SelectedGraphType, dropdownGraphChoice.value);
+                GetModuleGraphSelector(_SelectedModule).RefreshLegendPanel(_legendObject, legendContainer, legendTemplate, _SelectedGraphType, _SelectedGraphType >= AModule.GraphType.VVSCHART ? 3 : (int)_SelectedGraphType);
             else
                 GetModuleGraphSelector(_SelectedModule).ClearLegendPanel(_legendObject);
         }

@@ -262,6 +262,8 @@ namespace ChartSystem
 
         public override List<stringLocalized> GetParameters(List<Session> selectedSessions = null, ParameterType selectedParameterType = ParameterType.FINALS)
         {
+            // Stored for GetContent, which reads outputs only for FINALS.
+            parameterType = selectedParameterType;
             // The list offered depends on the chart type currently chosen in the manager.
             bool isImageMode = GraphSystemManager.GetGraphType() == AModule.GraphType.IMAGE;
             if (isImageMode)
@@ -296,12 +298,11 @@ namespace ChartSystem
         public override List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
         {
             // Every LOS selector excludes all the others, so only one can be active.
-            // "Statokinesigram" appears twice, so one copy stays even after Remove.
-            List<string> uncompatibleParameters = new List<string>() { "Ellipses", "Graphics", "Composite graphics", "Statokinesigram", "Statokinesigram", "Result",
+            List<string> uncompatibleParameters = new List<string>() { "Ellipses", "Graphics", "Composite graphics", "Statokinesigram", "Result",
         "Reaction time", "Average velocity", "End-point excursion", "Maximum excursion", "Directional control", "Composite - Reaction time", "Composite - Average velocity", "Composite - End-point excursion", "Composite - Maximum excursion", "Composite - Directional control" };
             if (uncompatibleParameters.Contains(newParamter))
             {
-                // Remove drops only the first matching entry.
+                // The selector itself is not incompatible with itself.
                 uncompatibleParameters.Remove(newParamter);
             }
             return uncompatibleParameters;

@@ -42,7 +42,7 @@ namespace ChartSystem {
 
                 // Session as names parameter
                 for (int i = 0; i < groupsName.Length; ++i) {
-                    groupsName[i] = "Rotation " + (i + 1) + " (" + (bilan.SensDeRotation[i] == 1 ? I2.Loc.LocalizationManager.GetTranslation("Horaire") : I2.Loc.LocalizationManager.GetTranslation("Anti-horaire")) + ")";
+                    groupsName[i] = "Rotation " + (i + 1) + " (" + (bilan.SensDeRotation[i] == 0 ? I2.Loc.LocalizationManager.GetTranslation("Horaire") : I2.Loc.LocalizationManager.GetTranslation("Anti-horaire")) + ")";
                 }
 
                 // Parse adds exactly one entry to SessionRotationsCount, so the group count is the
@@ -50,9 +50,9 @@ namespace ChartSystem {
                 for (int i = 0; i < groupsName.Length; ++i) {
                     for (int j = 0; j < categoriesName.Length; ++j) {
                         float value = 0;
-                        // SensDeRotation holds 0 or 1 here, so the stored direction is used
-                        // directly as the multiplier.
-                        float sens = bilan.SensDeRotation[i];
+                        // Maps the stored direction ("Horaire" is 0) to a sign: 0 gives +1 and 1
+                        // gives -1.
+                        float sens = -(bilan.SensDeRotation[i] * 2 - 1);
 
                         switch (categoriesName[j]) {
                             case "Vitesse moyenne":
@@ -74,7 +74,7 @@ namespace ChartSystem {
                             case "Sens de rotation":
                             case "Rotation direction":
                                 if (bilan.SensDeRotation.Count > i) {
-                                    value = bilan.SensDeRotation[i];
+                                    value = sens;
                                 }
 
                                 break;
@@ -120,9 +120,9 @@ namespace ChartSystem {
                                 break;
                         }
 
-                        // With sens equal to 1, a value of -2.5 is plotted as 2.5. With sens equal
-                        // to 0, the cell is 0. Cells are laid out with the category as the first
-                        // index.
+                        // Magnitudes take the rotation sign: a speed of 3 on an anticlockwise
+                        // rotation is plotted as -3. Cells are laid out with the category as the
+                        // first index.
                         allValues[GetIndexFrom2D(j, i, categoriesName.Length)] = Mathf.Abs(value) * sens;
                     }
                 }

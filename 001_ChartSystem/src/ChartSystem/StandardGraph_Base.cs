@@ -128,6 +128,9 @@ namespace ChartSystem
             // Slashes, backslashes and colons become '-' because they cannot appear in file names.
             var file_name = "Report_" + Interface.InterfaceManager.GetGPManager().CurrentPatient.UserInformations.LastName + "_" + Interface.InterfaceManager.GetGPManager().CurrentPatient.UserInformations.FirstName + "_" + Interface.InterfaceManager.DateToString(DateTime.Now).Replace('/', '-').Replace('\\', '-').Replace(':', '-') + ".csv";
             var filePath = SFB.StandaloneFileBrowser.SaveFilePanel("Sauvegarder le rapport", null, file_name, new[] { new SFB.ExtensionFilter("CSV", "csv") });
+            // A cancelled dialog gives an empty path: nothing is written.
+            if (string.IsNullOrEmpty(filePath))
+                return;
 
             Debug.Log("Base - ExportCSV : " + graphdatas.ToString());
 

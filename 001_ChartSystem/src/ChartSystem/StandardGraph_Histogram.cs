@@ -100,10 +100,12 @@ namespace ChartSystem
                 var text = go.GetComponent<UnityEngine.UI.Text>();
                 text.text = graphdatas.groups[i];
                 var rectTransform = go.GetComponent<RectTransform>();
-                // Anchors spread the labels evenly from 0 to 1. Three groups sit at 0, 0.5 and 1.
-                rectTransform.anchorMin = new Vector2(i / (float)(graphdatas.groups.Length - 1), 0);
-                rectTransform.anchorMax = new Vector2(i / (float)(graphdatas.groups.Length - 1), 1);
-                rectTransform.sizeDelta = new Vector2(175 * graphdatas.groups.Length / (float)(graphdatas.groups.Length - 1), 0);
+                // Anchors spread the labels evenly from 0 to 1. Three groups sit at 0, 0.5 and 1; a
+                // single group sits at 0.5.
+                float anchor = graphdatas.groups.Length > 1 ? i / (float)(graphdatas.groups.Length - 1) : 0.5f;
+                rectTransform.anchorMin = new Vector2(anchor, 0);
+                rectTransform.anchorMax = new Vector2(anchor, 1);
+                rectTransform.sizeDelta = new Vector2(175 * graphdatas.groups.Length / (float)Math.Max(1, graphdatas.groups.Length - 1), 0);
                 rectTransform.anchoredPosition = new Vector2(0, 0);
             }
 

@@ -83,11 +83,11 @@ namespace ChartSystem
             {
                 for (int j = 0; j < actual_group.Length; j++)
                 {
-                    // Radar values are plotted as magnitudes, and they are written with the same
-                    // half-turn rotation so each value lands on its own axis.
+                    // Radar values are plotted as magnitudes. Axis p shows category (p + L/2) % L, so
+                    // category j is written to axis (j + L - L/2) % L, its own axis for odd L too.
                     double randomVal = Mathf.Abs((float)graphdatas.values[GetIndexFrom2D(j % actual_group.Length, i, actual_group.Length)]);
                     _maxValue = System.Math.Ceiling(System.Math.Max(randomVal + 1, _maxValue));
-                    Chart.DataSource.SetValue(Chart.DataSource.GetCategoryName(i), Chart.DataSource.GetGroupName((j + actual_group.Length / 2) % actual_group.Length), randomVal);
+                    Chart.DataSource.SetValue(Chart.DataSource.GetCategoryName(i), Chart.DataSource.GetGroupName((j + actual_group.Length - actual_group.Length / 2) % actual_group.Length), randomVal);
                 }
             }
             // Twenty percent headroom over the largest value plus one, e.g. a maximum of 9 gives

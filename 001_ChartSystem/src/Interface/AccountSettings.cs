@@ -139,6 +139,7 @@ namespace Interface
             {
                 specialite.inputField.text = string.Empty;
             }
+            partage.ClearOptions();
             foreach (Practionner practionner in InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners)
             {
                 if (practionner != InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner)
@@ -262,12 +263,14 @@ namespace Interface
 
         public void Validate()
         {
-            InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName = Nom.text;
-            InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName = Prenom.text;
             if(Nom.text == string.Empty || Prenom.text == string.Empty)
             {
                 return;
             }
+            // The file is named after the names: the one under the old names goes, as in EditPractitionnerPopup.
+            System.IO.File.Delete(InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json");
+            InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName = Nom.text;
+            InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName = Prenom.text;
             if ((InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong && StrongPassword(Password.text))
                 || InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard)
             {

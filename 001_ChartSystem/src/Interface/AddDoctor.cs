@@ -66,6 +66,7 @@ namespace Interface
             newDoc.UserInformations.LastName = inputField_LastName.text;
             newDoc.UserInformations.FirstName = inputField_FirstName.text;
             newDoc.UserInformations.City = inputField_city.text;
+            newDoc.UserInformations.Address = inputField_location.text;
             try
             {
                 newDoc.UserInformations.ZipCode = Int32.Parse(inputField_cp.text);

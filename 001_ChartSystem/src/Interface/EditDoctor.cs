@@ -138,6 +138,7 @@ namespace Interface
 			{
 				return;
 			}
+			string fileName = InterfaceManager.singleton.GPDataFolderPath + "/Doctors/"+ _doctor.UserInformations.FirstName + "." + _doctor.UserInformations.LastName + ";" + _doctor.Id + ".json";
 			_doctor.UserInformations.LastName = inputField_LastName.text;
 			_doctor.UserInformations.FirstName = inputField_FirstName.text;
 			_doctor.UserInformations.Address = inputField_location.text;
@@ -166,8 +167,8 @@ namespace Interface
 				}
 				_doctor.Specialty = specailityFound.Id;
 			}
-			// The file name is built from the edited names, so renaming a doctor writes a new file
-			// and leaves the one under the old name on disk.
+			// The file name is built from the edited names, so the file under the old name goes first.
+			System.IO.File.Delete(fileName);
 			CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Doctors/"+ _doctor.UserInformations.FirstName + "." + _doctor.UserInformations.LastName + ";" + _doctor.Id + ".json", _doctor, true);
 			gameObject.SetActive(false);
 		}

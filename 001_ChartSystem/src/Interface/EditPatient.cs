@@ -125,17 +125,14 @@ namespace Interface
 					dropdown_mc_sharedWith.AddOption(item.UserInformations.LastName + " " + item.UserInformations.FirstName);
 			}
 			List<int> selection = new List<int>();
-			int i = 0;
 			if(InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner != null)
 			{
-				// The selection index counts SharedPatients entries in dictionary order, not
-				// dropdown options, so it only lines up with the dropdown when both have the same
-				// order and count.
+				// Each colleague the patient is shared with is ticked at its dropdown option.
 				foreach(var pair in InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients)
 				{
-					if(pair.Value.Contains(InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient.Id))
-						selection.Add(i);
-					i++;
+					Practionner colleague = InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.Id == pair.Key);
+					if(colleague != null && pair.Value.Contains(InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient.Id))
+						selection.Add(dropdown_mc_sharedWith.options.IndexOf(colleague.UserInformations.LastName + " " + colleague.UserInformations.FirstName));
 				}
 			}
 			dropdown_mc_sharedWith.SetValues(selection);
@@ -219,10 +216,9 @@ namespace Interface
 					InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients[doc.Id].Add(patient.Id);
 				}
 			}
-			if(doctor != null)
+			if(doctor != null && !doctor.PatientsIDAssigned.Contains(patient.Id))
 			{
-				// The id is added every time the patient is saved, so the doctor's list gains a
-				// duplicate entry on each edit. A previous doctor's list is not touched.
+				// The id is added once. A previous doctor's list is not touched.
 				doctor.PatientsIDAssigned.Add(patient.Id != null ? patient.Id.Clone() as string : string.Empty);
 			}
 			CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Practionners/"+ InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json", InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner, true);

@@ -131,6 +131,8 @@ namespace Interface
         {
             _cps = singleton.choiceGraphPanel.GetComponent<ChartPanelScript>();
             languageDropdown.value = LocalizationManager.CurrentLanguage == "French" ? 0 : 1;
+            // Update copies the dropdown into the settings every frame, so it starts from the stored index.
+            dateFormatDropdown.value = sceneScript.GPManager.GlobalSettings.dateFormatIndex;
 
             // Starts the polling loop that turns the _refreshPanelsEvent flag into
             // NewSessionLoaded invocations on the main thread.

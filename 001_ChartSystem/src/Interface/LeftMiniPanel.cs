@@ -116,7 +116,7 @@ namespace Interface
 
         
         /// <summary>
-        /// Destroys the existing patient rows and empties the list.
+        /// Destroys the existing patient rows, then makes one row under content per patient.
         /// </summary>
         public void OpenPatientList()
         {
@@ -125,6 +125,12 @@ namespace Interface
                 Destroy(go);
             }
             _patients.Clear();
+            foreach (Patient p in InterfaceManager.singleton.sceneScript.GPManager.PatientManager.Patients)
+            {
+                GameObject go = Instantiate(prefab_patient, content.transform);
+                go.GetComponent<PatientElement>().patient = p;
+                _patients.Add(go);
+            }
         }
 
         public void clickOnPatient(Patient patient)

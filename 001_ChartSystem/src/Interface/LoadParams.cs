@@ -549,9 +549,9 @@ namespace Interface
 		}
 
 		/// <summary>
-		/// The graph type is forced first, and every toggle is cleared before the preset's names
-		/// are switched on. Names with no matching toggle are ignored. A preset with no parameters
-		/// falls back to outputs only.
+		/// The graph type and IN/OUT are set first (their toggles rebuild the list), then every
+		/// toggle is cleared before the preset's names are switched on. Names with no matching
+		/// toggle are ignored. A preset with no parameters falls back to outputs only.
 		/// </summary>
 		void LoadPreset(Preset preset)
 		{
@@ -561,6 +561,13 @@ namespace Interface
                 {
 				}
 				graphManager.ForceType(preset.GraphType, InterfaceManager.singleton.sceneScript.GPManager.ModuleManager.Modules.Find(x => x.Id == _module));
+				_IN.isOn = preset.DisplayInputValues;
+				_OUT.isOn = preset.DisplayOutputValues;
+				if (preset.ActivatedPropertyStates.Count == 0)
+				{
+					_IN.isOn = false;
+					_OUT.isOn = true;
+				}
 				foreach (GameObject parameter in _parameters)
 				{
 					parameter.GetComponent<Toggle>().isOn = false;
@@ -575,13 +582,6 @@ namespace Interface
 							go.GetComponent<Toggle>().isOn = true;
 						}
 					}
-				}
-				_IN.isOn = preset.DisplayInputValues;
-				_OUT.isOn = preset.DisplayOutputValues;
-				if (preset.ActivatedPropertyStates.Count == 0)
-				{
-					_IN.isOn = false;
-					_OUT.isOn = true;
 				}
 			}
 		}
@@ -773,7 +773,7 @@ namespace Interface
 
 				for (int i = 0; i < groups.Length; i++)
 				{
-					groups[i] = isMesures_Recepteurs ? ((others == 1 && nbMesureTete > 0 ? mt : m) + " " + i) : _selectedParametersName[i];
+					groups[i] = isMesures_Recepteurs ? ((others == 1 && nbMesureTete > 0 ? mt : m) + " " + (i + 1)) : _selectedParametersName[i];
 				}
 				if (results.Length == 1)
 				{
@@ -781,7 +781,7 @@ namespace Interface
 				}
 				for (int i = 0; i < results.Length; i++)
 				{
-					results[i] = ((i == 0) ? m : mt) + " " + i;
+					results[results.Length - 1 - i] = (i == 0 && nbMesures > 0) ? m : mt;
 				}
 				for (int i = 0; i < results.Length; i++)
 				{
@@ -817,8 +817,8 @@ namespace Interface
 						}
 						Debug.Log("Check value : " + p);
 
-						// Series are written in reverse row order, so the last-built series ends
-						// up in row 0.
+						// Series are written in reverse row order, as their labels, so the
+						// last-built series ends up in row 0.
 						values[results.Length - 1 - i, j] = GetValue(_parametersLists, 0, p);
 					}
 				}
@@ -905,7 +905,7 @@ namespace Interface
 								// Any group other than "Pertes" is treated as visual acuity. If
 								// the name is missing, FindIndex gives -1 and the indexer below
 								// throws.
-								int index = _parametersLists[0].FindIndex(x => groups[g] == "Pertes" ? x.Name["French"] == newSelectedParametersName_Losses[r] : x.Name["French"] == newSelectedParametersName_VA[r]);
+								int index = _parametersLists[0].FindIndex(x => _selectedParametersName[g] == "Pertes" ? x.Name["French"] == newSelectedParametersName_Losses[r] : x.Name["French"] == newSelectedParametersName_VA[r]);
 								AParameter p = _parametersLists[0][index];
 								values[groups.Length - 1 - g, r] = float.Parse(InterfaceManager.GetStringFromParameter(p));
 								suffix[r] = p.Suffix;
@@ -1229,7 +1229,7 @@ namespace Interface
 									case "Rotation direction":
 										if (rotationDirection.Count > i)
 										{
-											o = rotationDirection[i];
+											o = 1f;
 										}
 										break;
 									case "Accélération maximum":
@@ -1360,7 +1360,7 @@ namespace Interface
 								// indexer throws.
 								int index = _parametersLists[0].FindIndex(x => groups[g] == "Amplitudes" ? x.Name["French"] == newSelectedParametersName_Amplitudes[r] : x.Name["French"] == newSelectedParametersName_Pains[r]);
 								AParameter p = _parametersLists[0][index];
-								values[groups.Length - 1 - g, r] = float.Parse(InterfaceManager.GetStringFromParameter(p));
+								values[g, r] = float.Parse(InterfaceManager.GetStringFromParameter(p));
 								suffix[r] = p.Suffix;
 							}
 						}

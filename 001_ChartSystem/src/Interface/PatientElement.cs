@@ -32,6 +32,7 @@ namespace Interface
             }
 
             InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient = patient;
+            InterfaceManager.singleton.LoadSessions();
         }
     }
 }
