@@ -41,15 +41,15 @@ namespace ChartSystem
                 Debug.Log("Get path : " + path);
                 try
                 {
-                    if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+                    if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
                     {
                         Debug.Log("Try to load path : " + path);
                         // Relative paths are prefixed with the Images folder; separators are
                         // normalised first so absolute paths written with either slash are kept as
                         // given. An empty name stays empty and keeps the noImage placeholder.
-                        if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images").Replace("\\", "/")))
+                        if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images").Replace("\\", "/")))
                         {
-                            path = Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + path;
+                            path = Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + path;
                         }
                         if (path != string.Empty)
                         {
@@ -58,7 +58,7 @@ namespace ChartSystem
                     }
                     else
                     {
-                        Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images");
+                        Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images");
                     }
                 }
                 catch (System.Exception exc)

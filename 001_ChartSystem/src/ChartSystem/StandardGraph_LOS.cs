@@ -44,12 +44,12 @@ namespace ChartSystem
                     image.sprite = noImage;
                     try
                     {
-                        if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+                        if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
                         {
                             Debug.Log("Try to load path : " + path);
-                            if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images").Replace("\\", "/")))
+                            if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images").Replace("\\", "/")))
                             {
-                                path = Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + path;
+                                path = Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + path;
                             }
                             if (path != string.Empty)
                             {
@@ -58,7 +58,7 @@ namespace ChartSystem
                         }
                         else
                         {
-                            Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images");
+                            Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images");
                         }
                     }
                     catch (System.Exception exc)
@@ -69,7 +69,7 @@ namespace ChartSystem
                 {
                     try
                     {
-                        if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+                        if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
                         {
                             // The four-panel mode always reads four special values and four
                             // bilanImages; a count of two or three would index past the list.
@@ -80,9 +80,9 @@ namespace ChartSystem
                                 Debug.Log("Try to load path : " + path);
                                 // Each relative path is prefixed with the Images folder, as for
                                 // the single image; already-rooted paths are kept.
-                                if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images").Replace("\\", "/")))
+                                if (path != string.Empty && !path.Replace("\\", "/").StartsWith((Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images").Replace("\\", "/")))
                                 {
-                                    path = Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + path;
+                                    path = Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + path;
                                 }
                                 // Each panel loads in its own coroutine, so panels can finish in
                                 // any order.
@@ -94,7 +94,7 @@ namespace ChartSystem
                         }
                         else
                         {
-                            Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images");
+                            Debug.LogError("Can't find folder : " + Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images");
                         }
                     }
                     catch (System.Exception exc)

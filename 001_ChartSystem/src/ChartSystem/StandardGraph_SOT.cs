@@ -56,14 +56,14 @@ namespace ChartSystem
 				i += 1;
 				try
 				{
-					if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+					if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
 					{
 						Debug.Log("Load image : " + image);
 						// An empty file name shows noImage. A missing Images folder leaves the
 						// sprite cleared by ClearGraph.
 						if (image != string.Empty)
 						{
-							StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + image, im));
+							StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + image, im));
 						}
 						else
 						{
@@ -92,11 +92,11 @@ namespace ChartSystem
 				string image = graphdatas.specialValues[0];
 				try
 				{
-					if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+					if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
 					{
 						if (image != string.Empty)
 						{
-							StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + image, imageSingle));
+							StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + image, imageSingle));
 						}
 						else
 						{
@@ -123,11 +123,11 @@ namespace ChartSystem
 					string image = graphdatas.specialValues[i];
 					try
 					{
-						if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images"))
+						if (Directory.Exists(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images"))
 						{
 							if (image != string.Empty)
 							{
-								StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "/Images/" + image, images[i]));
+								StartCoroutine(_LoadImageFileToImage(Interface.InterfaceManager.singleton.GPDataFolderPath + "\\Images\\" + image, images[i]));
 							}
 							else
 							{
