@@ -284,9 +284,11 @@ public class PDFCreator : MonoBehaviour
         {
             document.createPDF(savingPath);
         }
-        catch (System.Exception)
+        catch (System.Exception e)
         {
-
+            // A file that could not be written (e.g. still open in a viewer) is not waited for below.
+            Debug.LogException(e);
+            autoOpen = false;
         }
 
         if (autoOpen == true)

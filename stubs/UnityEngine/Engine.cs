@@ -88,6 +88,8 @@ namespace UnityEngine
                 RunInvokes();
                 StepCoroutines();
                 foreach (MonoBehaviour b in Behaviours()) if (b._live && b._started) Message(b, "LateUpdate");
+                // Enabled cameras render (clear) into their target texture each frame.
+                foreach (Camera c in _objects.SelectMany(g => g._components.OfType<Camera>()).ToList()) if (c.isActiveAndEnabled) c.Render();
                 ProcessDestroys();
                 _inEndOfFrame = true;
                 StepCoroutines();
