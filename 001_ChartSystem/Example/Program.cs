@@ -127,14 +127,14 @@ public static class Program
         return button.gameObject.AddComponent<Image>();
     }
 
-    private static GameObject Child(Transform parent, string name)
+    public static GameObject Child(Transform parent, string name)
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent);
         return go;
     }
 
-    private static T Add<T>(Transform parent, string name) where T : Component
+    public static T Add<T>(Transform parent, string name) where T : Component
     {
         return Child(parent, name).AddComponent<T>();
     }

@@ -80,9 +80,4 @@ public class Session
     {
         return Id.GetHashCode();
     }
-
-    public override string ToString()
-    {
-        return Id + " " + SelectedModuleID + " " + (EndDate.HasValue ? EndDate.Value.ToString("yyyy-MM-dd HH:mm") : string.Empty);
-    }
 }

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
+using static Program;
 
 /// <summary>
 /// Practitioner accounts on the example's scene over a data folder of each test's own: the log-in
@@ -82,13 +83,6 @@ public class AccountTests : IDisposable
     string FileOf(Practionner p) => Data + "/Practionners/" + p.UserInformations.FirstName + "." + p.UserInformations.LastName + ";" + p.Id + ".json";
     Practionner Saved(Practionner p) => (Practionner)CommunicationManager.ImportClass(FileOf(p), typeof(Practionner));
     GPManagerSettings SavedSettings => (GPManagerSettings)CommunicationManager.ImportClass(Data + "/Settings.json", typeof(GPManagerSettings));
-
-    static T Add<T>(Transform parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent);
-        return go.AddComponent<T>();
-    }
 
     static InputField Field(Transform parent, string name)
     {

@@ -8,6 +8,7 @@ using Interface;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Program;
 
 /// <summary>
 /// Patients, doctors, their sessions and the pathology and speciality lists, on the example's scene
@@ -123,8 +124,6 @@ public class PatientTests : IDisposable
         go.transform.SetParent(parent);
         return go;
     }
-
-    static T Add<T>(Transform parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
     static InputFieldDropdown Search(Transform parent, string name)
     {

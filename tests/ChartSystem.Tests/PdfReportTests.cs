@@ -42,12 +42,7 @@ public class PdfReportTests : IDisposable
         Directory.Delete(_dir, true);
     }
 
-    static Transform Child(Transform parent, string name, params Type[] components)
-    {
-        Transform t = new GameObject(name, components.Append(typeof(RectTransform)).ToArray()).transform;
-        t.SetParent(parent);
-        return t;
-    }
+    static Transform Child(Transform parent, string name, params Type[] components) => ResultsChartTests.Child(parent, name, components);
 
     GameObject Row(string name, string handler, params string[] children)
     {

@@ -39,7 +39,7 @@ public class ResultsChartTests : IDisposable
         Directory.Delete(_dir, true);
     }
 
-    static Transform Child(Transform parent, string name, params Type[] components)
+    internal static Transform Child(Transform parent, string name, params Type[] components)
     {
         Transform t = new GameObject(name, components.Append(typeof(RectTransform)).ToArray()).transform;
         t.SetParent(parent);
