@@ -69,6 +69,9 @@ public static class Program
         im.panel_account = Child(ui, "Panel_Account");
         im.panel_GPsettings = Child(ui, "Panel_GPsettings");
         im.loginPanel = BuildLoginPanel(ui);
+        ChangeLogPanel changeLog = Add<ChangeLogPanel>(ui, "ChangeLogPanel");
+        changeLog.dontShowAgain = Add<Toggle>(changeLog.transform, "DontShowAgain");
+        ButtonTo(changeLog.transform, "Close", changeLog, "OnClickClose");
     }
 
     /// <summary>
@@ -152,5 +155,6 @@ public static class Program
         Console.WriteLine("Modules (" + gp.ModuleManager.Modules.Count + "): " + string.Join(", ", gp.ModuleManager.Modules.Select(x => InterfaceManager.GetModuleName(x))));
         Console.WriteLine("Packages (" + gp.PackageManager.Packages.Count + "): " + string.Join(", ", gp.PackageManager.Packages.Select(x => x.Name)));
         Console.WriteLine("Log-in screen, remembered practitioner: " + InterfaceManager.singleton.loginPanel.username.inputField.text);
+        Console.WriteLine("Changelog shown: " + InterfaceManager.singleton.transform.Find("ChangeLogPanel").gameObject.activeSelf);
     }
 }

@@ -172,7 +172,7 @@ public class NewLauncherTemplate : MonoBehaviour
 		// Offset by 1 because list index 0 is the default entry; this method expects a protocol
 		// entry to be selected.
 		string currentTemplate = moduleElement.GetTemplatePath(currentSelectedIndex - 1);
-		string[] elements = currentTemplate.Split(new char[]{'_'});
+		string[] elements = Path.GetFileName(currentTemplate).Split(new char[]{'_'});
 
 		if (elements[1] != string.Empty)
 		{
@@ -319,7 +319,7 @@ public class NewLauncherTemplate : MonoBehaviour
 	public void Edit()
 	{
 		string currentTemplate = moduleElement.GetTemplatePath(currentSelectedIndex - 1);
-		string[] elements = currentTemplate.Split(new char[] { '_' });
+		string[] elements = Path.GetFileName(currentTemplate).Split(new char[] { '_' });
 
 		if (elements[1] != string.Empty)
 		{

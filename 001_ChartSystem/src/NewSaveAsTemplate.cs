@@ -183,9 +183,7 @@ public class NewSaveAsTemplate : MonoBehaviour
 		string userTemplateDirectory = InterfaceManager.singleton.GPDataFolderPath + "/UserTemplates";
 
 		// Field 1 of "moduleId_index_hash.json" is the protocol index; indexes are counted once
-		// across both folders, so both must exist before the first save lists them.
-		Directory.CreateDirectory(templatesDirectory);
-		Directory.CreateDirectory(userTemplateDirectory);
+		// across both folders.
 		List<string> templatesIndexes = new DirectoryInfo(templatesDirectory).GetFiles(_module.Id + "*.json").Select(x => x.Name.Split('_')[1]).ToList();
 		List<string> userTemplatesIndexesTemp = new DirectoryInfo(userTemplateDirectory).GetFiles(_module.Id + "*.json").Select(x => x.Name.Split('_')[1]).ToList();
 		List<string> userTemplatesIndexes = new List<string>();

@@ -220,7 +220,8 @@ public class SceneScript : MonoBehaviour
 
     /// <summary>
     /// Rebuilds the rows under content: one copy of prefab_session per loaded session of the
-    /// current patient whose module passes ModuleIDsFilter, newest first, named by the session Id.
+    /// current patient, newest first, named by the session Id; rows whose module does not pass
+    /// ModuleIDsFilter stay hidden.
     /// </summary>
     public void RefreshSessionsLists(GameObject content)
     {
@@ -235,8 +236,7 @@ public class SceneScript : MonoBehaviour
         List<Session> sessions;
         lock (GPManager.SessionManager.Sessions)
         {
-            sessions = GPManager.SessionManager.Sessions.FindAll(x => x.PatientID == GPManager.CurrentPatient.Id
-                && (GPManager.ModuleIDsFilter.Count == 0 || GPManager.ModuleIDsFilter.Contains(x.SelectedModuleID)));
+            sessions = GPManager.SessionManager.Sessions.FindAll(x => x.PatientID == GPManager.CurrentPatient.Id);
         }
         sessions.Sort((x, y) => (y.EndDate ?? y.BeginDate ?? DateTime.MinValue).CompareTo(x.EndDate ?? x.BeginDate ?? DateTime.MinValue));
 
@@ -255,7 +255,7 @@ public class SceneScript : MonoBehaviour
                 DateTime? date = session.EndDate ?? session.BeginDate;
                 text.text = InterfaceManager.GetModuleName(module) + (date.HasValue ? " " + InterfaceManager.DateToString(date.Value) : string.Empty);
             }
-            row.SetActive(true);
+            row.SetActive(GPManager.ModuleIDsFilter.Count == 0 || GPManager.ModuleIDsFilter.Contains(session.SelectedModuleID));
         }
     }
 

@@ -40,24 +40,21 @@ namespace ChartAndGraph
     }
 
     /// <summary>
-    /// A point of a graph category; a negative size means the category's point size.
+    /// A point of a graph category.
     /// </summary>
     [Serializable]
     public struct ChartPoint
     {
-        public double X, Y, Size;
+        public double X, Y;
     }
 
     /// <summary>
-    /// One category: its materials and sizes, its values by group (bar and radar charts) and its points (graph charts).
+    /// One category: its values by group (bar and radar charts) and its points (graph charts).
     /// </summary>
     [Serializable]
     public class ChartCategory
     {
         public string Name;
-        public Material Material, FillMaterial, PointMaterial;
-        public double LineThickness, PointSize;
-        public ChartItemEffect LineHover, PointHover;
         public Dictionary<string, double> Values = new Dictionary<string, double>();
         public List<ChartPoint> Points = new List<ChartPoint>();
     }
@@ -71,19 +68,13 @@ namespace ChartAndGraph
         public List<ChartCategory> Categories = new List<ChartCategory>();
         public List<string> Groups = new List<string>();
         public double MaxValue, MinValue;
-        /// <summary>
-        /// True between StartBatch and EndBatch.
-        /// </summary>
-        public bool InBatch;
 
         public void StartBatch()
         {
-            InBatch = true;
         }
 
         public void EndBatch()
         {
-            InBatch = false;
         }
 
         /// <summary>
@@ -146,7 +137,7 @@ namespace ChartAndGraph
         /// </summary>
         public void AddCategory(string category, Material material)
         {
-            Add(new ChartCategory { Name = category, Material = material });
+            Add(new ChartCategory { Name = category });
         }
 
         /// <summary>
@@ -154,7 +145,7 @@ namespace ChartAndGraph
         /// </summary>
         public void AddCategory(string category, Material lineMaterial, double lineThickness, MaterialTiling lineTiling, Material innerFill, bool strechFill, Material pointMaterial, double pointSize)
         {
-            Add(new ChartCategory { Name = category, Material = lineMaterial, LineThickness = lineThickness, FillMaterial = innerFill, PointMaterial = pointMaterial, PointSize = pointSize });
+            Add(new ChartCategory { Name = category });
         }
 
         /// <summary>
@@ -162,7 +153,7 @@ namespace ChartAndGraph
         /// </summary>
         public void AddCategory(string category, GameObject linePrefab, Material lineMaterial, float lineThickness, GameObject pointPrefab, Material pointMaterial, float pointSize, Material fillMaterial)
         {
-            Add(new ChartCategory { Name = category, Material = lineMaterial, LineThickness = lineThickness, PointMaterial = pointMaterial, PointSize = pointSize, FillMaterial = fillMaterial });
+            Add(new ChartCategory { Name = category });
         }
 
         /// <summary>
@@ -170,14 +161,12 @@ namespace ChartAndGraph
         /// </summary>
         public void Set2DCategoryPrefabs(string category, ChartItemEffect lineHover, ChartItemEffect pointHover)
         {
-            ChartCategory found = Find(category);
-            found.LineHover = lineHover;
-            found.PointHover = pointHover;
+            Find(category);
         }
 
         public void AddPointToCategory(string category, double x, double y, double pointSize)
         {
-            Find(category).Points.Add(new ChartPoint { X = x, Y = y, Size = pointSize });
+            Find(category).Points.Add(new ChartPoint { X = x, Y = y });
         }
 
         public void SetValue(string category, string group, double value)

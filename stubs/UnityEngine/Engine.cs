@@ -7,7 +7,7 @@
 //   Engine.RunFrame() / Engine.RunFrames(int n)  runs frames: Start, Update, Invoke, coroutines, LateUpdate,
 //       queued Destroy, WaitForEndOfFrame coroutines. Each frame lasts Engine.FrameTime seconds of game time.
 //   Engine.Click / PointerEnter / PointerExit(GameObject)  the mouse, as the EventSystem sends it.
-//   Engine.Type(GameObject, string)  types into an InputField or TMP_InputField and ends the edit.
+//   Engine.Type(GameObject, string)  types into an InputField or TMP_InputField.
 //   Engine.PressKey(KeyCode) / HoldKey(KeyCode, bool)  the keyboard (PressKey is down for the next frame).
 //   Engine.HasQuit  true once Application.Quit has run; Engine.OpenedURLs  what Application.OpenURL opened.
 //   Engine.Reset()  destroys everything and starts time again.
@@ -34,15 +34,14 @@ namespace UnityEngine
         static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<Object> _assets = new List<Object>();
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> _destroyQueue = new List<Object>();
         static readonly List<Invocation> _invokes = new List<Invocation>();
-        static readonly List<string> _sceneNames = new List<string>();
         static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
         static readonly Dictionary<string, MethodInfo> _messages = new Dictionary<string, MethodInfo>();
         static int _building;
         static bool _inFrame, _inEndOfFrame, _quitAsked;
         internal static string _pendingScene;
-        internal static Scene _activeScene = new Scene("", -1);
+        internal static Scene _activeScene = new Scene("");
 
         public static float FrameTime = 1f / 60f;
         public static bool HasQuit { get; private set; }
@@ -54,18 +53,16 @@ namespace UnityEngine
 
         public static void LoadScene(string name, Action build)
         {
-            if (!_scenes.ContainsKey(name)) _sceneNames.Add(name);
             _scenes[name] = build;
             OpenScene(name);
         }
 
         internal static bool SceneExists(string name) => _scenes.ContainsKey(name);
-        internal static string SceneName(int index) => index >= 0 && index < _sceneNames.Count ? _sceneNames[index] : null;
 
         static void OpenScene(string name)
         {
             foreach (GameObject g in _objects.Where(g => g.transform.parent is null && !g._dontDestroyOnLoad).ToList()) DestroyNow(g);
-            _activeScene = new Scene(name, _sceneNames.IndexOf(name));
+            _activeScene = new Scene(name);
             _building++;
             try { _scenes[name]?.Invoke(); }
             finally { _building--; }
@@ -119,8 +116,8 @@ namespace UnityEngine
         {
             foreach (GameObject g in _objects.Where(g => g.transform.parent is null).ToList()) DestroyNow(g);
             _objects.Clear(); _assets.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _invokes.Clear();
-            _scenes.Clear(); _sceneNames.Clear();
-            _pendingScene = null; _activeScene = new Scene("", -1);
+            _scenes.Clear();
+            _pendingScene = null; _activeScene = new Scene("");
             HasQuit = _quitAsked = false;
             OpenedURLs.Clear();
             Time.Reset();
@@ -179,11 +176,7 @@ namespace UnityEngine
 
         // ---- objects, activation and components ----
 
-        internal static void Register(GameObject g)
-        {
-            g._scene = _activeScene;
-            _objects.Add(g);
-        }
+        internal static void Register(GameObject g) => _objects.Add(g);
 
         internal static void RegisterAsset(Object o) => _assets.Add(o);
 
@@ -237,14 +230,8 @@ namespace UnityEngine
             bool before = t.gameObject.activeInHierarchy;
             t._parent?._children.Remove(t);
             t._parent = p;
-            if (!(p is null)) { p._children.Add(t); SetScene(t, p.gameObject._scene); }
+            p?._children.Add(t);
             if (before != t.gameObject.activeInHierarchy) ActivationChanged(t.gameObject, !before);
-        }
-
-        static void SetScene(Transform t, Scene s)
-        {
-            t.gameObject._scene = s;
-            foreach (Transform c in t._children) SetScene(c, s);
         }
 
         internal static Component AddComponent(GameObject g, System.Type type)
@@ -255,8 +242,7 @@ namespace UnityEngine
                 return g.transform;
             }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (System.Type needed in new[] { r.m_Type0, r.m_Type1 })
-                    if (needed != null && g.GetComponent(needed) is null) AddComponent(g, needed);
+                if (g.GetComponent(r.m_Type0) is null) AddComponent(g, r.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c._gameObject = g;
             g._components.Add(c);
@@ -280,20 +266,17 @@ namespace UnityEngine
 
         // ---- Destroy ----
 
-        internal static void QueueDestroy(Object o, float delay)
+        internal static void QueueDestroy(Object o)
         {
-            if (o is null || o._destroyed) return;
-            if (delay <= 0) o._destroyQueued = true;
-            _destroyQueue.Add(new KeyValuePair<Object, float>(o, Time.time + delay));
+            if (!(o is null) && !o._destroyed) _destroyQueue.Add(o);
         }
 
         static void ProcessDestroys()
         {
-            foreach (var d in _destroyQueue.ToList())
+            foreach (Object o in _destroyQueue.ToList())
             {
-                if (d.Value > Time.time && !d.Key._destroyQueued) continue;
-                _destroyQueue.Remove(d);
-                DestroyNow(d.Key);
+                _destroyQueue.Remove(o);
+                DestroyNow(o);
             }
         }
 
@@ -355,7 +338,7 @@ namespace UnityEngine
             root.name = src.name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from) CopyFields(from, pair.Value, from.GetType(), map, 0);
-            if (!(parent is null)) { parent._children.Add(root.transform); root.transform._parent = parent; SetScene(root.transform, parent.gameObject._scene); }
+            if (!(parent is null)) { parent._children.Add(root.transform); root.transform._parent = parent; }
             if (root.activeInHierarchy) Wake(root, true);
             return map[original];
         }
@@ -471,7 +454,6 @@ namespace UnityEngine
                 c._wait = y;
                 c._frame = Time.frameCount;
                 c._endFrame = _inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
-                if (y is WaitForSeconds w) c._resumeAt = Time.time + w.m_Seconds;
                 if (y is WaitForSecondsRealtime wr) c._resumeAt = Time.realtimeSinceStartup + wr.waitTime;
                 return;
             }
@@ -484,10 +466,8 @@ namespace UnityEngine
             if (c._wait is WaitForEndOfFrame || Time.frameCount <= c._frame) return false;
             switch (c._wait)
             {
-                case WaitForSeconds _: return Time.time >= c._resumeAt;
                 case WaitForSecondsRealtime _: return Time.realtimeSinceStartup >= c._resumeAt;
                 case Coroutine other: return other._done;
-                case AsyncOperation op: return op.isDone;
                 default: return true;
             }
         }
@@ -515,45 +495,44 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => Input.Press(key);
         public static void HoldKey(KeyCode key, bool held) => Input.Hold(key, held);
 
-        static GameObject Handle<T>(GameObject g, Action<T> send, bool bubble) where T : class
+        static void Handle<T>(GameObject g, Action<T> send, bool bubble) where T : class
         {
             for (Transform t = g.transform; !(t is null); t = t.parent)
             {
                 var handlers = t.gameObject._components.OfType<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
                 foreach (T h in handlers) send(h);
-                if (handlers.Count > 0 && bubble) return t.gameObject;
+                if (handlers.Count > 0 && bubble) return;
             }
-            return null;
         }
 
         /// <summary>A click on the object: selects its Selectable, then sends OnPointerClick up to the first handler.</summary>
         public static void Click(GameObject g)
         {
             if (!g.activeInHierarchy) return;
-            var data = new PointerEventData(EventSystem.current) { pointerPress = g };
+            var data = new PointerEventData();
             Selectable s = g.GetComponentInParent<Selectable>();
             EventSystem.current?.SetSelectedGameObject(s != null && s.IsInteractable() ? s.gameObject : null);
-            data.pointerPress = Handle<IPointerClickHandler>(g, h => h.OnPointerClick(data), true);
+            Handle<IPointerClickHandler>(g, h => h.OnPointerClick(data), true);
         }
 
         public static void PointerEnter(GameObject g)
         {
-            if (g.activeInHierarchy) Handle<IPointerEnterHandler>(g, h => h.OnPointerEnter(new PointerEventData(EventSystem.current) { pointerEnter = g }), false);
+            if (g.activeInHierarchy) Handle<IPointerEnterHandler>(g, h => h.OnPointerEnter(new PointerEventData()), false);
         }
 
         public static void PointerExit(GameObject g)
         {
-            if (g.activeInHierarchy) Handle<IPointerExitHandler>(g, h => h.OnPointerExit(new PointerEventData(EventSystem.current)), false);
+            if (g.activeInHierarchy) Handle<IPointerExitHandler>(g, h => h.OnPointerExit(new PointerEventData()), false);
         }
 
-        /// <summary>Typing into an input field: selects it, sets the text (onValueChanged) and ends the edit (onEndEdit).</summary>
+        /// <summary>Typing into an input field: selects it and sets the text (onValueChanged).</summary>
         public static void Type(GameObject g, string text)
         {
             EventSystem.current?.SetSelectedGameObject(g);
             InputField f = g.GetComponent<InputField>();
-            if (f != null && f.IsInteractable()) { f.text = text; f.onEndEdit.Invoke(f.text); }
+            if (f != null && f.IsInteractable()) f.text = text;
             TMPro.TMP_InputField t = g.GetComponent<TMPro.TMP_InputField>();
-            if (t != null && t.IsInteractable()) { t.text = text; t.onEndEdit.Invoke(t.text); }
+            if (t != null && t.IsInteractable()) t.text = text;
         }
     }
 }

@@ -9,9 +9,8 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
+    public enum UnityEventCallState { Off, RuntimeOnly }
     public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
 
     /// <summary>A listener set in the inspector: a method by name on a target, with a fixed argument or the event's own.</summary>
@@ -84,8 +83,6 @@ namespace UnityEngine.Events
 
         internal virtual int Arity => 0;
         internal void Add(Delegate d) => _calls.Add(d);
-        internal void Remove(Delegate d) => _calls.Remove(d);
-        public void RemoveAllListeners() => _calls.Clear();
 
         /// <summary>Persistent listeners run first, then the runtime ones; an exception goes to the caller.</summary>
         protected List<T> Listeners<T>(object[] args)
@@ -99,7 +96,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (UnityAction a in Listeners<UnityAction>(new object[0])) a(); }
     }
 
@@ -107,7 +103,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         internal override int Arity => 1;
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Listeners<UnityAction<T0>>(new object[] { arg0 })) a(arg0); }
     }

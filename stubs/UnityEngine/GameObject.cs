@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -11,7 +10,6 @@ namespace UnityEngine
         internal readonly List<Component> _components = new List<Component>();
         internal Transform _transform;
         internal bool _activeSelf = true;
-        internal Scene _scene;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -30,11 +28,8 @@ namespace UnityEngine
 
         public Transform transform => _transform;
         public GameObject gameObject => this;
-        public Scene scene => _scene;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && !_destroyed && (_transform.parent is null || _transform.parent.gameObject.activeInHierarchy);
-        [Obsolete("use activeSelf/activeInHierarchy")]
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
         public void SetActive(bool value) => Engine.SetActive(this, value);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -42,7 +37,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => _components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
 
         IEnumerable<GameObject> Below(bool includeInactive)
         {
@@ -63,11 +57,8 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = false;
             foreach (MonoBehaviour b in _components.OfType<MonoBehaviour>().ToList())
-                received |= Engine.SendMessage(b, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+                Engine.SendMessage(b, methodName, value);
         }
 
         /// <summary>Finds an active object by name, or by a path of names from a root.</summary>

@@ -10,8 +10,8 @@ using SixLabors.ImageSharp.PixelFormats;
 namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum RenderMode { ScreenSpaceCamera }
 
     public class Texture : Object
     {
@@ -42,7 +42,6 @@ namespace UnityEngine
             return true;
         }
 
-        public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
         public Color[] GetPixels() => Array.ConvertAll(_pixels, p => (Color)p);
         public void SetPixels(Color[] colors)
@@ -51,7 +50,6 @@ namespace UnityEngine
             _pixels = Array.ConvertAll(colors, c => (Color32)c);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         /// <summary>Copies pixels from RenderTexture.active (the screen when none is active, which is blank).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -95,8 +93,7 @@ namespace UnityEngine
     /// <summary>Reading and writing image files, through SixLabors.ImageSharp.</summary>
     public static class ImageConversion
     {
-        public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             try
             {
@@ -126,13 +123,11 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         internal Color32[] _pixels;
-        public int depth { get; set; }
         public static RenderTexture active { get; set; }
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
             _pixels = new Color32[width * height];
         }
     }
@@ -140,32 +135,24 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             if (rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
             {
                 Debug.LogError("Could not create sprite (" + rect + ") outside the texture.");
                 return null;
             }
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return new Sprite { texture = texture, name = texture.name };
         }
     }
 
-    public sealed class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
+    public sealed class Shader : Object { }
 
     public class Material : Object
     {
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+        public Material(Shader shader) { }
     }
 
     /// <summary>Rendering clears the target texture to the background colour; nothing else is drawn.</summary>
@@ -185,16 +172,11 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode;
-        public Camera worldCamera;
         public bool overrideSorting;
         public int sortingOrder;
-        public float scaleFactor = 1;
     }
 
-    public class CanvasGroup : Behaviour
-    {
-        public bool interactable = true, ignoreParentGroups;
-    }
+    public class CanvasGroup : Behaviour { }
 
     /// <summary>
     /// The old web loader. Only file:// URLs are served (read at once); any other address fails as
@@ -205,7 +187,6 @@ namespace UnityEngine
         public string url { get; }
         public byte[] bytes { get; }
         public string error { get; }
-        public bool isDone => true;
         public override bool keepWaiting => false;
 
         public WWW(string url)
@@ -216,8 +197,6 @@ namespace UnityEngine
             else if (!File.Exists(path)) error = "Cannot connect to destination host";
             else bytes = File.ReadAllBytes(path);
         }
-
-        public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
 
         public Texture2D texture
         {

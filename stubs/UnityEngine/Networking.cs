@@ -5,11 +5,9 @@ using System.IO;
 
 namespace UnityEngine.Networking
 {
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         public byte[] data { get; internal set; }
-        public string text => data == null ? "" : System.Text.Encoding.UTF8.GetString(data);
-        public void Dispose() { }
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
@@ -22,20 +20,14 @@ namespace UnityEngine.Networking
         }
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
         public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public string error { get; private set; }
-        public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => false;
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url) { this.url = url; downloadHandler = new DownloadHandler(); }
 
@@ -51,10 +43,9 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             string path = LocalPath(url);
-            if (path != null && File.Exists(path)) { downloadHandler.data = File.ReadAllBytes(path); responseCode = 200; }
-            else { isNetworkError = true; error = path == null ? "Cannot resolve destination host" : "Cannot connect to destination host"; }
-            isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            if (path != null && File.Exists(path)) downloadHandler.data = File.ReadAllBytes(path);
+            else isNetworkError = true;
+            return new UnityWebRequestAsyncOperation();
         }
 
         public void Dispose() { }

@@ -12,11 +12,9 @@ namespace UnityEngine
         readonly int _id = ++_nextId;
         string _name = "";
         internal bool _destroyed;
-        internal bool _destroyQueued;
         internal bool _dontDestroyOnLoad;
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => _id;
 
         // A destroyed object compares equal to null, as in Unity.
         static bool Alive(Object o) => !(o is null) && !o._destroyed;
@@ -30,10 +28,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
 
-        public static void Destroy(Object obj) => Engine.QueueDestroy(obj, 0);
-        public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
+        public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
         [Obsolete("use Object.Destroy instead.")]
-        public static void DestroyObject(Object obj) => Engine.QueueDestroy(obj, 0);
+        public static void DestroyObject(Object obj) => Engine.QueueDestroy(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
@@ -54,7 +51,6 @@ namespace UnityEngine
         public override string name { get => _gameObject?.name; set { if (!(_gameObject is null)) _gameObject.name = value; } }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
@@ -82,11 +78,6 @@ namespace UnityEngine
         internal bool _awoken, _live, _started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, Engine.AnyInstance, null, Type.EmptyTypes, null);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(c => c._owner == this);
 
@@ -106,5 +97,5 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum SendMessageOptions { DontRequireReceiver }
 }

@@ -5,9 +5,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; }
-        public int buildIndex { get; }
-        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-        public bool IsValid() => buildIndex >= 0;
+        internal Scene(string name) { this.name = name; }
     }
 
     public static class SceneManager
@@ -18,13 +16,6 @@ namespace UnityEngine.SceneManagement
         {
             if (Engine.SceneExists(sceneName)) Engine._pendingScene = sceneName;
             else Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-        }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            string name = Engine.SceneName(sceneBuildIndex);
-            if (name != null) Engine._pendingScene = name;
-            else Debug.LogError("Cannot load scene: Invalid scene index " + sceneBuildIndex + ".");
         }
     }
 }

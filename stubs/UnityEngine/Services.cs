@@ -6,23 +6,18 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
         static void Write(LogType type, string message, string stackTrace = "")
         {
             Console.WriteLine((type == LogType.Log ? message : type + ": " + message) + (stackTrace == "" ? "" : "\n" + stackTrace));
-            Application.Received(message, stackTrace, type);
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
     /// <summary>The host sets dataPath (and the other paths) before it loads a scene.</summary>
@@ -36,10 +31,6 @@ namespace UnityEngine
         }
         public static string streamingAssetsPath { get => _streamingAssetsPath ?? dataPath + "/StreamingAssets"; set => _streamingAssetsPath = value; }
         public static bool isPlaying => true;
-
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        internal static void Received(string message, string stackTrace, LogType type) => logMessageReceived?.Invoke(message, stackTrace, type);
 
         public static void Quit() => Engine.Quit();
 
@@ -55,29 +46,25 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeScale { get; set; } = 1;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float frame)
         {
             frameCount++;
-            unscaledDeltaTime = frame;
-            deltaTime = frame * timeScale;
+            deltaTime = frame;
             time += deltaTime;
             realtimeSinceStartup += frame;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0;
-            timeScale = 1;
+            time = deltaTime = realtimeSinceStartup = 0;
             frameCount = 0;
         }
     }
 
-    public enum KeyCode { None = 0, Tab = 9, Return = 13, RightShift = 303, LeftShift = 304, KeypadEnter = 271 }
+    public enum KeyCode { Tab = 9, Return = 13, RightShift = 303, LeftShift = 304, KeypadEnter = 271 }
 
     /// <summary>The keyboard state of the current frame; the host presses keys through Engine.PressKey and HoldKey.</summary>
     public static class Input
@@ -157,13 +144,12 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 }

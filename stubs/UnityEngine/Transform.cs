@@ -63,13 +63,11 @@ namespace UnityEngine
         [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         [SerializeField] Vector2 m_AnchoredPosition;
         [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
-        [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
         public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         /// <summary>
         /// The rectangle in local space: the parent's size times the anchor span, plus sizeDelta. A root
@@ -81,14 +79,14 @@ namespace UnityEngine
             {
                 Vector2 size;
                 Canvas canvas = GetComponent<Canvas>();
-                if (!(canvas is null) && !(_parent is RectTransform) && canvas.renderMode != RenderMode.WorldSpace)
-                    size = new Vector2(Screen.width, Screen.height) / (canvas.scaleFactor == 0 ? 1 : canvas.scaleFactor);
+                if (!(canvas is null) && !(_parent is RectTransform))
+                    size = new Vector2(Screen.width, Screen.height);
                 else
                 {
                     Vector2 p = _parent is RectTransform r ? r.rect.size : Vector2.zero;
                     size = new Vector2(p.x * (m_AnchorMax.x - m_AnchorMin.x), p.y * (m_AnchorMax.y - m_AnchorMin.y)) + m_SizeDelta;
                 }
-                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
+                return new Rect(-0.5f * size.x, -0.5f * size.y, size.x, size.y);
             }
         }
     }

@@ -13,15 +13,13 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
     }
 
-    public class MaskableGraphic : Graphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] Sprite m_Sprite;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
@@ -33,18 +31,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
-        /// <summary>Interactable, and no CanvasGroup above forbids it.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (Transform t = transform; !(t is null); t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.interactable) return false;
-                    if (g.enabled && g.ignoreParentGroups) return true;
-                }
-            return true;
-        }
+        public virtual bool IsInteractable() => m_Interactable;
 
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
     }
@@ -57,7 +44,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) m_OnClick.Invoke();
+            if (IsActive() && IsInteractable()) m_OnClick.Invoke();
         }
     }
 
@@ -68,7 +55,7 @@ namespace UnityEngine.UI
         [SerializeField] ToggleGroup m_Group;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        /// <summary>Setting it sends onValueChanged when it changes; in a group, the last toggle on stays on unless switching off is allowed.</summary>
+        /// <summary>Setting it sends onValueChanged when it changes; in a group, the last toggle on stays on.</summary>
         public bool isOn
         {
             get => m_IsOn;
@@ -77,7 +64,7 @@ namespace UnityEngine.UI
                 if (m_IsOn == value) return;
                 m_IsOn = value;
                 if (m_Group != null && m_Group.isActiveAndEnabled && IsActive()
-                    && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+                    && (m_IsOn || !m_Group.AnyTogglesOn()))
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this);
@@ -99,7 +86,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
+            if (IsActive() && IsInteractable()) isOn = !isOn;
         }
 
         protected virtual void OnEnable() => m_Group?.RegisterToggle(this);
@@ -109,8 +96,6 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         readonly List<Toggle> _toggles = new List<Toggle>();
-        [SerializeField] bool m_AllowSwitchOff;
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
         public void RegisterToggle(Toggle toggle) { if (!_toggles.Contains(toggle)) _toggles.Add(toggle); }
         public void UnregisterToggle(Toggle toggle) => _toggles.Remove(toggle);
@@ -125,14 +110,12 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine, MultiLineNewline }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
         public LineType lineType;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
 
         /// <summary>Setting the text keeps a single line on one line and sends onValueChanged when it changes.</summary>
         public string text
@@ -194,27 +177,14 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
         [SerializeField] float m_Value;
-        public ScrollEvent onValueChanged = new ScrollEvent();
 
-        public float value
-        {
-            get => m_Value;
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (v == m_Value) return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
+        public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-        public bool ignoreLayout;
+        public float preferredHeight = -1;
     }
 
     /// <summary>There is no layout pass here: the rectangles keep what the scripts set.</summary>
@@ -225,20 +195,15 @@ namespace UnityEngine.UI
 
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        public AspectMode aspectMode;
         public float aspectRatio = 1;
     }
 
-    public class BaseMeshEffect : UIBehaviour { }
-
-    public class Shadow : BaseMeshEffect
+    public class Shadow : UIBehaviour
     {
         public Color effectColor = new Color(0, 0, 0, 0.5f);
     }
 
     public class Outline : Shadow { }
 
-    public class BaseRaycaster : UIBehaviour { }
-    public class GraphicRaycaster : BaseRaycaster { }
+    public class GraphicRaycaster : UIBehaviour { }
 }

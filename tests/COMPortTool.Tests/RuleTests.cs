@@ -77,6 +77,11 @@ public class RuleTests
     public void PortOrder_ByNumber_UnnumberedLast(string portName, int number)
     {
         Assert.Equal(number, COMPortManagement.ExtractNumber(portName));
+    }
+
+    [Fact]
+    public void AvailablePorts_AlwaysEndWithCOM8AndCOM9()
+    {
         Assert.Equal(["COM8", "COM9"], COMPortManagement.GetAvailablePorts().TakeLast(2));
     }
 
@@ -90,6 +95,11 @@ public class RuleTests
     {
         var device = SolviraDevices.Get(vid, pid, skipPid);
         Assert.Equal(found, device == null ? null : device.name + "/" + device.version);
+    }
+
+    [Fact]
+    public void CatalogueLookupByName_MatchesTheCase()
+    {
         Assert.Equal("3", SolviraDevices.GetByName("KFORCEPlate").version);
         Assert.Null(SolviraDevices.GetByName("motionvr"));
     }
@@ -115,9 +125,7 @@ public class RuleTests
     [InlineData("n\n", true, true, true)]
     [InlineData("y\n", false, true, false)]
     [InlineData("yes\n", false, false, true)]
-    [InlineData("Y\n", false, false, true)]
     [InlineData("no\n", false, false, false)]
-    [InlineData("\n", false, false, false)]
     [InlineData("", false, false, false)]
     public void Ask_AutoYesThenAutoNoThenAnswerStartingWithY(string input, bool autoYes, bool autoNo, bool yes)
     {

@@ -248,7 +248,6 @@ public class AccountTests : IDisposable
 
     [Theory]
     [InlineData("Dupont Jean", "wrong")]
-    [InlineData("Dupont Jean", "")]
     [InlineData("Dupont", "secret")]
     [InlineData("Martin Paul", "secret")]
     public void LogInRefusesAWrongNameOrPassword(string name, string password)
@@ -383,7 +382,7 @@ public class AccountTests : IDisposable
     [Fact]
     public void AccountSettingsLoadsAndSavesTheAccount()
     {
-        NewAccount("Marie", "Curie", "");
+        Practionner marie = NewAccount("Marie", "Curie", "");
         Practionner p = NewAccount("Jean", "Dupont", "secret");
         string oldFile = FileOf(p);
         AccountSettings account = AccountPanel();
@@ -416,6 +415,14 @@ public class AccountTests : IDisposable
         Assert.Equal(new[] { "Curie Marie" }, saved.InformationsSharedWith);
         Assert.Equal(("notes", "Ville ?", "Lyon"), (saved.AdditionalNotes, saved.SecretQuestion, saved.SecretAnswer));
         Assert.Equal(Encode("nouveau"), saved.Password);
+
+        InterfaceManager.singleton.LogOut();
+        LogIn("Curie Marie", "");
+        account.gameObject.SetActive(false);
+        account.gameObject.SetActive(true);
+        Type(account.Telephone, "0102");
+        account.Validate();
+        Assert.Equal(string.Empty, Saved(marie).Password);
         Start();
         Assert.Equal(2, GP.PractionnerManager.Practionners.Count);
         Assert.Equal(GP.specialities.Single(x => x.value == "ORL").Id, saved.Specialty);

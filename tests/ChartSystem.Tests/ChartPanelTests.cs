@@ -254,7 +254,6 @@ public class ChartPanelTests : IDisposable
             row.transform.SetParent(_sessions);
             row.GetComponent<SessionDebug>().session = s;
         }
-        InterfaceManager.singleton.choiceGraphPanel.GetComponent<ChartPanelScript>().CurrentModuleGO = new GameObject(_module.Id);
         Engine.RunFrames(2);
     }
 
@@ -265,6 +264,7 @@ public class ChartPanelTests : IDisposable
         panel.SetActive(true);
         Transform root = panel.transform;
         _sessions = (im.graph_sessionContent = Go("Sessions", root)).transform;
+        im.graph_modulesContent = Go("Modules", root);
         _parameters = (im.graph_parametersContent = Go("Parameters", root)).transform;
         _legend = Go("Legend", root).transform;
         LegendManager legend = _legend.gameObject.AddComponent<LegendManager>();

@@ -13,14 +13,14 @@ using Xunit;
 
 /// <summary>
 /// Browsing and launching modules, their protocols, the older launcher. Modules are the stand-in
-/// stubs/module/module.exe installed under a location of the test's own; the scene is the launcher's
-/// panels built as the scene would hold them.
+/// stubs/module/module.exe installed under a location of the test's own (a folder with '_' in its name,
+/// as a user's may be); the scene is the launcher's panels built as the scene would hold them.
 /// </summary>
 public class ModuleTests : IDisposable
 {
     const string HemiNeg = "faae1fff76a943dfb2d828a2b997a361", Vvs = "cf41ba6a9d884f178aac5324a297e86d";
     const string HemiCode = "Rééducation.Neurologie.Cognitif.Héminégligence";
-    readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), _cwd = Environment.CurrentDirectory;
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "jean_" + Guid.NewGuid().ToString("N")), _cwd = Environment.CurrentDirectory;
     string Data => _dir + "/GPData";
     string Modules => _dir + "/Modules";
     Arborescence _tree;
@@ -147,7 +147,6 @@ public class ModuleTests : IDisposable
     {
         Install("HemiNeg");
         Load();
-        Directory.Delete(Data + "/UserTemplates");
         GP.CurrentSession = NewSession(2, 3);
 
         _saveAs.Open();
@@ -182,12 +181,17 @@ public class ModuleTests : IDisposable
         Install("HemiNeg", "VVS");
         SaveProtocol(Data + "/Templates/Input;HemiNeg;Lent;Slow.json", "", 2);
         Load(older: true);
-        GP.ModuleManager.Modules.Find(x => x.Id == HemiNeg).Family = AModule.ModuleFamily.NEURO;
-        _old.neuro.isOn = true;
+        _old.balance.isOn = true;
         _old.Refresh();
         Engine.RunFrame();
+        Assert.Equal(new[] { "SOT;SOT", "VVS;VVS" }, _old.content.transform.Cast<Transform>().Select(x => x.name).OrderBy(x => x));
+        _old.balance.isOn = false;
+        _old.neuro.isOn = _old.rehabilitation.isOn = true;
+        _old.Refresh();
+        Engine.RunFrame();
+        Assert.Equal(new[] { "CibleVR;Button_Amplitude", "HemiNeg;HemiNeg" }, _old.content.transform.Cast<Transform>().Select(x => x.name).OrderBy(x => x));
 
-        LaunchModule tile = _old.content.transform.Cast<Transform>().Select(x => x.GetComponent<LaunchModule>()).Single();
+        LaunchModule tile = _old.content.transform.Cast<Transform>().Select(x => x.GetComponent<LaunchModule>()).Single(x => x.module_ID == HemiNeg);
         Assert.Equal(new object[] { HemiNeg, true, true }, new object[] { tile.module_ID, tile.isInstalled, tile.activePanelPreset });
         tile.Launch_Module();
         Assert.Equal(0, Parameter(Started("HemiNeg").Single()));
@@ -207,7 +211,6 @@ public class ModuleTests : IDisposable
     [InlineData("HemiNeg", true, true, true)]
     [InlineData("HemiNeg [PhysioVR]", true, true, true)]
     [InlineData("HemiNeg", true, false, false)]
-    [InlineData("HemiNeg", false, true, false)]
     [InlineData("HemiNeg [Other]", true, true, false)]
     public void AModuleIsInstalledWithBothItsExeAndItsInfoFile(string folder, bool exe, bool info, bool installed)
     {

@@ -233,7 +233,7 @@ public class PatientTests : IDisposable
     /// </summary>
     static string[] Texts(Transform content) => content.Cast<Transform>().Where(x => x.gameObject.activeSelf).Select(x => x.GetComponentInChildren<Text>().text).ToArray();
 
-    static Transform[] Rows => IM.content_sessions.transform.Cast<Transform>().ToArray();
+    static Transform[] Rows => IM.content_sessions.transform.Cast<Transform>().Where(x => x.gameObject.activeSelf).ToArray();
 
     /// <summary>
     /// The patient form, with Martin (written by the caller) logged in.
@@ -317,7 +317,7 @@ public class PatientTests : IDisposable
         Assert.Equal("03/04/1990", panel.inputField_BirthDate.GetText());
         Assert.Equal("Bernard Jean", panel.doctorSearchBar.inputField.text);
         Assert.Equal(new[] { 1 }, panel.dropdown_mc_sharedWith.GetValues());
-        Fill(panel, "inputField_LastName", "Durant", "inputField_city", "Lyon");
+        Fill(panel, "inputField_LastName", "Durant", "inputField_city", "Lyon", "inputField_cp", "75001", "pathologieSearch", "Vertiges");
         Press(panel, "ValidateEditPatient");
 
         Assert.Equal("Paul.Durant;" + patient.Id + ".json", Files("Patients").Single());
@@ -335,6 +335,10 @@ public class PatientTests : IDisposable
         Assert.Null(GP.CurrentPatient);
         Assert.Empty(Read<Doctor>("Doctors", doctor.Id).PatientsIDAssigned);
         Assert.Single(Files("Sessions"));
+
+        GP.CurrentPatient = NewPatient("Dupont", "Marie");
+        panel.gameObject.SetActive(true);
+        Assert.Equal(new[] { "", "//", "", "" }, new[] { panel.inputField_cp.text, panel.inputField_BirthDate.GetText(), panel.pathologieSearch.inputField.text, panel.doctorSearchBar.inputField.text });
     }
 
     [Fact]
@@ -408,6 +412,11 @@ public class PatientTests : IDisposable
         Assert.True(Rows[1].GetComponent<Toggle>().isOn);
         Assert.True(IM.panel_settings.activeSelf);
         Assert.Equal("Durand Paul", IM.patientName.text);
+
+        Type(IM.patientSearchBar.inputField, "Dupont");
+        Engine.RunFrame();
+        Assert.Null(GP.CurrentSession);
+        Assert.False(IM.panel_settings.activeSelf);
     }
 
     [Fact]
@@ -530,7 +539,7 @@ public class PatientTests : IDisposable
     }
 
     [Fact]
-    public void ANewDoctorIsHandedToThePatientFormOnceAndRemovingItDetachesTheOpenPatient()
+    public void ANewDoctorIsHandedToThePatientFormOnceAndRemovingTheOpenPatientsDoctorDetachesHer()
     {
         Practitioner("Martin", "Anne");
         Patient patient = NewPatient("Durand", "Paul", NewDoctor("Bernard", "Jean"));
@@ -550,13 +559,18 @@ public class PatientTests : IDisposable
         Engine.RunFrame();
         Assert.True(form.buttonEdit.activeSelf);
 
+        GP.CurrentPatient = GP.PatientManager.Patients.Single();
+        edit.gameObject.SetActive(true);
+        Press(edit, "ResetPanel");
+        Press(edit, "RemoveCurrent");
+        Assert.Equal(patient.DoctorIDAttached, Read<Patient>("Patients", patient.Id).DoctorIDAttached);
+
         Fill(form, "doctorSearchBar", "Bernard");
         edit.gameObject.SetActive(true);
         Press(edit, "ResetPanel");
         Assert.Equal("Jean", edit.inputField_FirstName.text);
-        GP.CurrentPatient = GP.PatientManager.Patients.Single();
         Press(edit, "RemoveCurrent");
-        Assert.Equal(new[] { "Eva.Moreau;" }, Files("Doctors").Select(x => x.Substring(0, x.IndexOf(';') + 1)));
+        Assert.Empty(Files("Doctors"));
         Assert.Null(Read<Patient>("Patients", patient.Id).DoctorIDAttached);
     }
 
@@ -594,6 +608,7 @@ public class PatientTests : IDisposable
         }).ToArray();
         Press(IM, "SelectPatient", Child(IM.transform, "Durand"));
         RunUntil(() => Rows.Length == 3);
+        Engine.Click(Rows.First(x => x.name != patient.SessionsID[1]).gameObject);
 
         Engine.Click(filters[1].gameObject);
         Engine.PointerEnter(filters[1].gameObject);
@@ -601,13 +616,14 @@ public class PatientTests : IDisposable
         Assert.Equal(new[] { HemiNeg }, GP.ModuleIDsFilter);
         Assert.Equal(new[] { patient.SessionsID[1] }, Rows.Select(x => x.name));
         Assert.Equal("HemiNeg", IM.text_filters.text);
+        Engine.PointerExit(filters[1].gameObject);
+        Engine.RunFrame();
+        Assert.Equal("", IM.text_filters.text);
 
         Engine.Click(filters[1].gameObject);
-        Engine.PointerExit(filters[1].gameObject);
         Engine.RunFrames(2);
         Assert.Empty(GP.ModuleIDsFilter);
         Assert.Equal(3, Rows.Length);
-        Assert.Equal("", IM.text_filters.text);
     }
 
     [Fact]

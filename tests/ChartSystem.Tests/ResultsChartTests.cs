@@ -244,12 +244,12 @@ public class ResultsChartTests : IDisposable
         Assert.Equal(new[] { "Speed (m/s)", "Score" }, Texts(_gsm.legendContainer));
     }
 
-    /// <summary>Lines, radar and the zero-centred histogram draw the selection of two sessions.</summary>
+    /// <summary>Lines, radar and the zero-centred histogram draw the selection of two sessions, and its legend.</summary>
     [Theory]
-    [InlineData(1, false, "Speed:1=4.5,0=3.5 Score:1=15,0=12 Time:1=60,0=90 [0,0]")]
-    [InlineData(2, false, "02/01/2024 10:00:Speed=3.5,Score=12,Time=90 03/01/2024 10:00:Speed=4.5,Score=15,Time=60 [0,110]")]
-    [InlineData(0, true, "Speed:02/01/2024 10:00=3.5,03/01/2024 10:00=4.5 Score:02/01/2024 10:00=12,03/01/2024 10:00=15 Time:02/01/2024 10:00=90,03/01/2024 10:00=60 [-92,92]")]
-    public void EachViewDrawsTheSelection(int type, bool centred, string expected)
+    [InlineData(1, false, "Speed:1=4.5,0=3.5 Score:1=15,0=12 Time:1=60,0=90 [0,0]", "Speed (m/s)|Score|Time")]
+    [InlineData(2, false, "02/01/2024 10:00:Speed=3.5,Score=12,Time=90 03/01/2024 10:00:Speed=4.5,Score=15,Time=60 [0,110]", "02/01/2024 10:00|03/01/2024 10:00")]
+    [InlineData(0, true, "Speed:02/01/2024 10:00=3.5,03/01/2024 10:00=4.5 Score:02/01/2024 10:00=12,03/01/2024 10:00=15 Time:02/01/2024 10:00=90,03/01/2024 10:00=60 [-92,92]", "Speed (m/s)|Score|Time")]
+    public void EachViewDrawsTheSelection(int type, bool centred, string expected, string legend)
     {
         Build(typeof(GraphSystem_Default));
         if (centred)
@@ -262,6 +262,7 @@ public class ResultsChartTests : IDisposable
         ChartData data = _system.graph[type].Chart.DataSource;
         Assert.True(_system.graph[type].gameObject.activeSelf);
         Assert.Equal(expected, Dump(_system.graph[type].Chart) + " [" + data.MinValue + "," + data.MaxValue + "]");
+        Assert.Equal(legend, string.Join("|", Texts(_gsm.legendContainer)));
     }
 
     [Theory]
@@ -428,7 +429,7 @@ public class ResultsChartTests : IDisposable
     {
         Build(typeof(GraphSystem_HemiNeg), null, false, "Écart|Deviation|Ecart", "Temps|Duration|Duree");
         _system.autorizedGraphTypes = new GraphSystemBase.AutorizedGraphTypes { histogram = true, vvsChart = true };
-        Session[] s = { S(2, P("Ecart", "5"), P("Duree", "30")), S(3, P("Ecart", "-10"), P("Duree", "40")) };
+        Session[] s = { S(2, P("Ecart", "5", "°"), P("Duree", "30")), S(3, P("Ecart", "-10"), P("Duree", "40")) };
         Open(s);
         Pick(s);
         Assert.Equal(new[] { "Duree", "Ecart" }, Texts(_gsm.content_parametersList));

@@ -192,9 +192,10 @@ public class SettingsTests
     {
         InData(data =>
         {
+            string shipped = Application.dataPath + "/Resources/info.info";
             Application.dataPath = Path.GetFullPath("Launcher_Data");
             Directory.CreateDirectory(Application.dataPath + "/Resources");
-            File.WriteAllText(Application.dataPath + "/Resources/info.info", "1.2: fixes");
+            File.Copy(shipped, Application.dataPath + "/Resources/info.info");
 
             ChangeLogPanel changeLog = StartInformation();
             Assert.True(changeLog.gameObject.activeSelf);
@@ -202,7 +203,7 @@ public class SettingsTests
             changeLog.dontShowAgain.isOn = true;
             Engine.Click(GameObject.Find("Close"));
             Assert.False(changeLog.gameObject.activeSelf);
-            Assert.Equal("1.2: fixes", File.ReadAllText("changelog.lock"));
+            Assert.Equal(File.ReadAllText(Application.dataPath + "/Resources/info.info"), File.ReadAllText("changelog.lock"));
 
             File.WriteAllText("Prilato.lock", string.Empty);
             Assert.False(StartInformation().gameObject.activeSelf);
@@ -215,17 +216,13 @@ public class SettingsTests
 
     private static ChangeLogPanel StartInformation()
     {
-        ChangeLogPanel panel = null;
         Engine.LoadScene("Main", () =>
         {
             Program.BuildScene();
             new GameObject("Prilato").AddComponent<PrilatoPanel>();
-            panel = new GameObject("ChangeLog").AddComponent<ChangeLogPanel>();
-            panel.dontShowAgain = Child<Toggle>(panel.transform, "DontShowAgain");
-            Child<Button>(panel.transform, "Close").onClick.AddPersistentListener(panel, "OnClickClose");
         });
         Engine.RunFrames(2);
-        return panel;
+        return InterfaceManager.singleton.transform.Find("ChangeLogPanel").GetComponent<ChangeLogPanel>();
     }
 
     /// <summary>

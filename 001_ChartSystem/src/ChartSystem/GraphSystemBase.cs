@@ -159,14 +159,14 @@ namespace ChartSystem {
 
             if (graph.Length > graphIndex)
             {
-                // Row id of the legend is paired with suffixes[id]. This lines up only while the
-                // legend elements follow category order; if a view inverts the data, the suffixes
-                // no longer match.
+                // Row id of the legend is paired with suffixes[id], the unit of parameter id, only
+                // where the legend's rows are the parameters (the categories); rows of sessions get
+                // no unit.
                 for (int id = 0; id < graph[graphIndex].GetLegendElements().Length; id++)
                 {
                     string suffix = string.Empty;
                     // A null or empty suffix adds no parentheses.
-                    if (graph[graphIndex].graphdatas.suffixes != null && graph[graphIndex].graphdatas.suffixes.Length > id && graph[graphIndex].graphdatas.suffixes[id] != string.Empty)
+                    if (graph[graphIndex].graphdatas.suffixes != null && graph[graphIndex].graphdatas.suffixes.Length > id && graph[graphIndex].graphdatas.suffixes[id] != string.Empty && graph[graphIndex].GetLegendElements().SequenceEqual(graph[graphIndex].graphdatas.categories))
                         suffix = " (" + graph[graphIndex].graphdatas.suffixes[id] + ")";
 
                     GameObject tmp = Instantiate(legendTemplate, legendContainer);

@@ -120,6 +120,8 @@ namespace Interface
         {
             Nom.text = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName;
             Prenom.text = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName;
+            Password.text = string.Empty;
+            Password_Confirmation.text = string.Empty;
             Adresse.text = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.Address;
             CodePostal.text = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.ZipCode.ToString();
             if (CodePostal.text == "-1")

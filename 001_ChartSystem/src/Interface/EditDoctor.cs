@@ -174,14 +174,14 @@ namespace Interface
 		}
 
 		/// <summary>
-		/// Deletes the doctor from memory and disk, and detaches the open patient from any doctor,
-		/// whichever doctor that patient had.
+		/// Deletes the doctor from memory and disk, and detaches the open patient when this doctor
+		/// was hers.
 		/// </summary>
 		public void RemoveCurrent()
 		{
 			if(_doctor != null)
 			{
-				if(InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient != null)InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient.DoctorIDAttached = null;
+				if(InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient != null && InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient.DoctorIDAttached == _doctor.Id)InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient.DoctorIDAttached = null;
 				InterfaceManager.singleton.sceneScript.GPManager.DoctorManager.Doctors.RemoveAll(x => x.Id == _doctor.Id);
 				// The path must be built before _doctor is cleared below, and it uses the names as
 				// they are now, so it misses the file if the names were edited but never saved.

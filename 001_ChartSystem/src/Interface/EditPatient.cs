@@ -78,7 +78,7 @@ namespace Interface
 
 		public void OnEnable()
 		{
-			LoadCurrentPatient();
+			ResetPanel();
 		}
 
 		/// <summary>

@@ -169,6 +169,8 @@ namespace Interface
             bool patientIsChanging = prev_selectedPatient != sceneScript.GPManager.CurrentPatient;
             if (prev_selectedPatient != sceneScript.GPManager.CurrentPatient)
             {
+                sceneScript.GPManager.CurrentSession = null;
+                sceneScript.GPManager.CurrentSessionGO = null;
                 if (_refreshPanelsEvent == false)
                 {
                     _refreshPanelsEvent = true;
