@@ -57,7 +57,11 @@ namespace COMPortTool
 
         public void Add(string portName, string deviceID, string vid, string pid, string solviraDeviceName, PropertyDataCollection props, string version)
         {
-            results.Add(new Result(portName, deviceID, vid, pid, solviraDeviceName, props, version));
+            // ScanPort adds from several threads at once.
+            lock (results)
+            {
+                results.Add(new Result(portName, deviceID, vid, pid, solviraDeviceName, props, version));
+            }
         }
 
         /// <summary>
