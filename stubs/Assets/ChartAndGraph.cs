@@ -157,7 +157,7 @@ namespace ChartAndGraph
         }
 
         /// <summary>
-        /// The effects shown on the line and the points of a graph category.
+        /// The hover effects of a graph category's line and points; nothing is drawn, so only the category is checked.
         /// </summary>
         public void Set2DCategoryPrefabs(string category, ChartItemEffect lineHover, ChartItemEffect pointHover)
         {
