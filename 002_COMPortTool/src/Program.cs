@@ -101,9 +101,9 @@ internal class Program
 				WriteLine("Warning : MotionVR+ device exists but is not detected");
 				if (isAdmin)
 				{
-					// With -autoConfiguration this installs without asking; otherwise autoNo is
-					// false, so the user is prompted.
-					if(Ask("Would you like to install the MotionVR+ driver ?", arg_autoConfiguration, false))
+					// With -autoConfiguration this installs without asking; otherwise the user is
+					// prompted, unless the run is silent (autoNo).
+					if(Ask("Would you like to install the MotionVR+ driver ?", arg_autoConfiguration, !verbose))
 					{
 						InstallDriver(SolviraDevices.GetByName("MotionVR+"), true);
 					}
@@ -152,8 +152,8 @@ internal class Program
 		if(arg_jsonOutput || verbose)
 		{
 			// While a restart is pending the JSON is withheld here, so only the rerun prints the
-			// final result.
-			if(!s_output.restartRequired)
+			// final result; the rerun prints it even if it is left with a restart pending.
+			if(!s_output.restartRequired || restarted)
 			{
 				Console.WriteLine(s_output.ToString());
 			}
@@ -184,7 +184,7 @@ internal class Program
 		}
 		else
 		{
-			if (isAdmin && s_output.rebootRequired && !arg_jsonOutput && Ask("A reboot is required! Would you like to restart your computer now ?"))
+			if (isAdmin && s_output.rebootRequired && verbose && Ask("A reboot is required! Would you like to restart your computer now ?"))
 			{
 				// Schedules the reboot 60 seconds ahead instead of rebooting at once.
 				Process.Start("ShutDown", new List<string>() { "/r", "/t", "60" });
@@ -423,7 +423,7 @@ internal class Program
             }
             else
             {
-                if (Ask("Would you like to install the driver (" + driverFile.Name + ") ?", arg_autoConfiguration || force))
+                if (Ask("Would you like to install the driver (" + driverFile.Name + ") ?", arg_autoConfiguration || force, !verbose))
                 {
                     WriteLine("Installing driver...");
                     try

@@ -71,6 +71,13 @@ public class JobTests
         Assert.Equal("19200,n,8,2", (string)tool.Machine["HKEY_LOCAL_MACHINE"]![Ports]!["COM8:"]!);
     }
 
+    [Fact]
+    public void AutoConfiguration_PortLeftAtItsDefaults_IsAnIssue()
+    {
+        using Tool tool = new(machine => { SettingsRight(machine); machine["HKEY_LOCAL_MACHINE"]![Ports]!["COM8:"] = ""; });
+        Assert.True((bool)JsonNode.Parse(tool.Run("-jsonOutput", admin: false).Out)!["errorDetected"]!);
+    }
+
     [Theory]
     [InlineData("-autoConfiguration -renameSerialDevice -jsonOutput", "", false)]
     [InlineData("", "y\nx", true)]
@@ -102,6 +109,23 @@ public class JobTests
         Assert.Contains("No driver issue detected", output[output.IndexOf("Application restarted")..]);
         Assert.Single(output.Split("JSON output: {").Skip(1));
         Assert.Equal("FTSER2K", (string)Tool.Entity(tool.Machine, MotionVR)["Service"]!);
+    }
+
+    [Theory]
+    [InlineData("-jsonOutput", "false")]
+    [InlineData("-autoConfiguration -jsonOutput", "true")]
+    [InlineData("-autoConfiguration -silent", "")]
+    public void Drivers_QuietRunsAskNothing_AndTheRerunPrintsTheJsonThoughItInstallsAgain(string args, string restartRequired)
+    {
+        using Tool tool = new(machine =>
+        {
+            JsonObject entity = Tool.Entity(machine, MotionVR);
+            (entity["DeviceID"], entity["Manufacturer"], entity["Description"], entity["Service"]) = (@"FTDIBUS\VID_0403+PID_6015+MVR0215A\0000", "Microsoft", "USB Serial Device", "usbser");
+            machine["pnpEntities"]!.AsArray().Add(new JsonObject { ["Name"] = "CP2102 USB to UART Bridge Controller", ["DeviceID"] = @"USB\VID_10C4&PID_EA60\0001" });
+        });
+        string output = tool.Run(args).Out;
+
+        Assert.Equal(restartRequired, output == "" ? "" : JsonNode.Parse(output)!["restartRequired"]!.ToJsonString());
     }
 
     [Theory]

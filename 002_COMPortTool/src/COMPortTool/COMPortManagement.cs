@@ -118,8 +118,8 @@ namespace COMPortTool
         }
 
         /// <summary>
-        /// Only the first matching entity is used. This query has no closing parenthesis, so "COM1"
-        /// also matches "COM10" and later ports, and the first result depends on WMI order.
+        /// Only the first matching entity is used. As in ExtractAllDataFromPort, the closing
+        /// parenthesis stops COM1 from also matching COM10.
         /// </summary>
         internal static bool ExtractDataFromPort(string portName, out string vid, out string pid, out string deviceID, out PropertyDataCollection props, out string err)
         {
@@ -129,7 +129,7 @@ namespace COMPortTool
             try
             {
                 string safePortName = EscapeWql(portName);
-                using ManagementObjectSearcher searcher = new($"SELECT * FROM Win32_PnPEntity WHERE Caption like '%{safePortName}%' OR Name like '%{safePortName}%'");
+                using ManagementObjectSearcher searcher = new($"SELECT * FROM Win32_PnPEntity WHERE Caption like '%{safePortName})%' OR Name like '%{safePortName})%'");
 
                 // err is set before the search, so it already holds the right message if nothing
                 // is found or the parse fails. On success it is left as a message even though the
@@ -216,9 +216,9 @@ namespace COMPortTool
             string name = portName + ":";
 
             object value = Registry.GetValue(key, name, null);
-            // Field 3 holds the stop bits. A value with fewer than four fields throws
-            // IndexOutOfRangeException here, because it is not caught.
-            if (value != null && int.TryParse(value.ToString().Split(',')[3], out int stopBits))
+            // Field 3 holds the stop bits. A value with fewer than four fields, such as the empty
+            // one of a port left at its defaults, gives the default.
+            if (value != null && int.TryParse(value.ToString().Split(',').ElementAtOrDefault(3), out int stopBits))
             {
                 return stopBits; // 1 for STOP BIT 1 | 2 for STOP BIT 2
             }
@@ -331,8 +331,8 @@ namespace COMPortTool
 
         /// <summary>
         /// Only byte 0 of ConfigData is replaced, and the rest of the blob is written back
-        /// unchanged. The value argument is ignored, so this only ever enables RTS. The method
-        /// returns true even if the write then fails.
+        /// unchanged. The value argument is ignored, so this only ever enables RTS. A failed write
+        /// returns false.
         /// </summary>
         internal static bool SetRTSEnabled(string deviceID, bool value)
         {
@@ -346,8 +346,7 @@ namespace COMPortTool
             if (rtsEnableObj is byte[] arrayBytes)
             {
                 arrayBytes[0] = 0x19;
-                SetRegistryValue(deviceID, @"\Device Parameters", "ConfigData", arrayBytes, RegistryValueKind.Binary);
-                return true;
+                return SetRegistryValue(deviceID, @"\Device Parameters", "ConfigData", arrayBytes, RegistryValueKind.Binary);
             }
 
             return false;
