@@ -193,6 +193,66 @@ public class ChartPanelTests : IDisposable
     }
 
     /// <summary>
+    /// Two assessment sessions listing their parameters in other orders, Losses ticked before
+    /// visual acuity: each series reads its own family in its own session.
+    /// </summary>
+    [Fact]
+    public void EachSeriesReadsItsOwnFamilyAndSessionByName()
+    {
+        Open("AVD", new[] { AModule.GraphType.RADAR }, S(2, AVD, "Type=Bilan Dynamique"), S(3, string.Join(";", Enumerable.Reverse(AVD.Split(';'))).Replace("=", "=-")));
+        Engine.Click(_sessions.GetChild(0).gameObject);
+        Engine.Click(_sessions.GetChild(1).gameObject);
+        Engine.RunFrames(2);
+        Tick("Pertes");
+        Tick("Acuité visuelle");
+        Engine.RunFrames(2);
+
+        Assert.Equal("-7,-8,-9,-10,-11,-12;-1,-2,-3,-4,-5,-6;7,8,9,10,11,12;1,2,3,4,5,6", Points());
+        Assert.Equal(new[] { "03/01/2024 10:00 - Visual acuity", "03/01/2024 10:00 - Losses", "02/01/2024 10:00 - Visual acuity", "02/01/2024 10:00 - Losses" }, Legend());
+    }
+
+    /// <summary>
+    /// One session's values written with a decimal point chart the same on a machine whose
+    /// culture writes a decimal comma.
+    /// </summary>
+    [Theory]
+    [InlineData("AVD", AVD, "Type=Bilan Dynamique", "Pertes|Acuité visuelle", "7.5,8.5,9.5,10.5,11.5,12.5;1.5,2.5,3.5,4.5,5.5,6.5")]
+    [InlineData("CibleVR;Button_Amplitude", Amplitudes, "", "Amplitudes|Seuil de douleurs", "30.5,31.5,32.5,33.5,34.5,35.5;20.5,21.5,22.5,23.5,24.5,25.5")]
+    [InlineData("RotationVR", "content=0|1\\n3|Horaire|5|2|1|2|4\\n2|AntiHoraire|6|3|1|2|5", "", "Accélération maximum", "-5.5;4")]
+    [InlineData("RotationVR ERI", "content=1|2|3|4", "", "Nystagmus post rotation anti-horaire", "4.5")]
+    public void DecimalPointsReadUnderACommaCulture(string module, string outputs, string inputs, string ticks, string values)
+    {
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+        Open(module, new[] { AModule.GraphType.RADAR }, S(2, outputs.Replace(";", ".5;") + ".5", inputs));
+        Engine.Click(_sessions.GetChild(0).gameObject);
+        Engine.RunFrames(2);
+        foreach (string tick in ticks.Split('|'))
+            Tick(tick);
+        Engine.RunFrames(2);
+
+        Assert.Equal(values, Points());
+    }
+
+    /// <summary>
+    /// With autoScaleCategories each group's outline and points take the group's own scale.
+    /// </summary>
+    [Fact]
+    public void AnAutoScaledRadarScalesEachGroupToItsOwnMaximum()
+    {
+        Open("Posturo", new[] { AModule.GraphType.RADAR }, S(2, "Vitesse/Speed=12.5;Durée/Duration=30"), S(3, "Vitesse/Speed=14;Durée/Duration=40"));
+        _radar.autoScaleCategories = true;
+        Engine.Click(_sessions.GetChild(0).gameObject);
+        Engine.Click(_sessions.GetChild(1).gameObject);
+        Engine.RunFrames(2);
+        Tick("Vitesse");
+        Tick("Durée");
+        Engine.RunFrames(2);
+
+        RectTransform[] durations = _radar.content.transform.Cast<Transform>().Where(t => t.childCount > 0).Select(t => t.GetChild(1).GetComponent<RectTransform>()).ToArray();
+        Assert.Equal(new[] { Math.Round(0.5 - 0.5 * 40 / 41, 4), Math.Round(0.5 - 0.5 * 30 / 31, 4) }, durations.Select(r => Math.Round((r.anchorMin.y + r.anchorMax.y) / 2, 4)));
+    }
+
+    /// <summary>
     /// The parameters listed for two ticked sessions: those of the first that the second has too,
     /// visible and readable in the first; with OUT the outputs plus the inputs not among them, else the inputs;
     /// VVS modules keep hidden ones but only their averages and "Angle du décor" inputs.
@@ -369,6 +429,14 @@ public class ChartPanelTests : IDisposable
     private static string[] Texts(GameObject content)
     {
         return All(content.transform).Select(t => t.GetComponent<Text>()).Where(t => t != null).Select(t => t.text).ToArray();
+    }
+
+    /// <summary>
+    /// The values of the radar's points, read in the current culture: one row per group.
+    /// </summary>
+    private string Points()
+    {
+        return string.Join(";", _radar.content.transform.Cast<Transform>().Where(t => t.childCount > 0).Select(t => string.Join(",", t.Cast<Transform>().Select(x => float.Parse(x.GetChild(0).GetComponent<Text>().text).ToString(CultureInfo.InvariantCulture)))));
     }
 
     private string[] Legend()

@@ -228,13 +228,15 @@ public class ResultsChartTests : IDisposable
         Build(typeof(GraphSystem_Default));
         AModule other = new AModule { Name = "Aardvark", LogoPath = "" };
         Session[] sessions = Balance();
-        Session elsewhere = S(4, P("Speed", "1"));
+        Session elsewhere = S(4, P("Speed", "1")), interrupted = S(5, P("Speed", "2"));
         elsewhere.SelectedModuleID = other.Id;
+        interrupted.EndDate = null;
         Engine.RunFrame();
         InterfaceManager.GetGPManager().ModuleManager.Modules.Add(other);
-        Open(sessions.Append(elsewhere).ToArray());
+        Open(sessions.Append(elsewhere).Append(interrupted).ToArray());
 
         Assert.Equal(new[] { "Aardvark", "Balance" }, Texts(_gsm.content_modulesList));
+        // The interrupted session (no end date) is not listed.
         Assert.Equal(new[] { "03/01/2024 10:00", "02/01/2024 10:00" }, Texts(_gsm.content_sessionsList, "Text_Date"));
         Pick(sessions, "Speed", "Score");
 
@@ -242,6 +244,10 @@ public class ResultsChartTests : IDisposable
         Assert.True(_hist.gameObject.activeSelf);
         Assert.Equal("Speed:02/01/2024 10:00=3.5,03/01/2024 10:00=4.5 Score:02/01/2024 10:00=12,03/01/2024 10:00=15", Dump(_hist.Chart));
         Assert.Equal(new[] { "Speed (m/s)", "Score" }, Texts(_gsm.legendContainer));
+
+        // A module with no graph of its own (and no default graph) still lists its sessions.
+        Click(_gsm.content_modulesList, other.Id);
+        Assert.Equal(new[] { "04/01/2024 10:00" }, Texts(_gsm.content_sessionsList, "Text_Date"));
     }
 
     /// <summary>Lines, radar and the zero-centred histogram draw the selection of two sessions, and its legend.</summary>
@@ -277,6 +283,7 @@ public class ResultsChartTests : IDisposable
         if (save)
         {
             Pick(sessions, "Time", "Speed", "Score");
+            _gsm.dropdownGraphChoice.value = 1;
             _gsm.SaveAsPreset();
             Practionner practionner = InterfaceManager.GetGPManager().CurrentPractionner;
             string file = _dir + "/GPData/Practionners/Anne.Roy;" + practionner.Id + ".json";
@@ -286,9 +293,10 @@ public class ResultsChartTests : IDisposable
             _screen.SetActive(false);
             Open(sessions);
         }
-        Pick(sessions.Take(1));
+        Pick(save ? sessions : sessions.Take(1));
 
-        Assert.Equal(save ? new[] { "Speed", "Score" } : new[] { "Time" }, _hist.Chart.DataSource.Categories.Select(c => c.Name));
+        Assert.Equal(save ? 1 : 0, _gsm.dropdownGraphChoice.value);
+        Assert.Equal(save ? new[] { "Speed", "Score" } : new[] { "Time" }, (save ? _lines : _hist).Chart.DataSource.Categories.Select(c => c.Name));
     }
 
     [Theory]

@@ -359,7 +359,7 @@ namespace ChartSystem
 
                 string sessionText = InterfaceManager.GetModuleName(module) + ((directorParameter != null) ? "(" + InterfaceManager.GetStringFromParameter(directorParameter) + ")" : string.Empty);
                 instanceG.transform.Find("Text").GetComponent<Text>().text = sessionText;
-                // This throws when the session has no end date.
+                // Every listed session has an end date (see FillSessionListFromModule).
                 instanceG.transform.Find("Text_Date").GetComponent<Text>().text = s.EndDate.Value.ToString(InterfaceManager.GetDateAndHourFormat());
                 instanceG.name = s.Id;
 
@@ -470,8 +470,9 @@ namespace ChartSystem
                 {
                     // The graph type is reset to the module graph's base type before the dropdown
                     // is refilled. FillGraphTypeDropdown then points the dropdown at that same
-                    // base type.
-                    _SelectedGraphType = GetModuleGraphSelector(module).moduleGraph.BaseGraph;
+                    // base type. A module with no graph keeps the current type.
+                    if (GetModuleGraphSelector(module) != null)
+                        _SelectedGraphType = GetModuleGraphSelector(module).moduleGraph.BaseGraph;
                     dropdownGraphChoice.value = FillGraphTypeDropdown_Value;
                     ResetGraphActivation();
                     ClearCurrentGraphs();
@@ -668,7 +669,7 @@ namespace ChartSystem
 
         public void LoadPreset()
         {
-            if (_SelectedModule == null)
+            if (_SelectedModule == null || GetModuleGraphSelector(_SelectedModule) == null)
                 return;
             // A saved preset for this module id on the current practitioner takes priority.
             // Otherwise the module's default preset is used.
@@ -759,10 +760,10 @@ namespace ChartSystem
                     UseInitialParameters();
                 if (preset.DisplayOutputValues)
                     UseFinalParameters();
-                // Index 2 is hard-coded for the image graph. It only matches when image is the
-                // third authorized type of the module graph.
-                if (preset.GraphType == AModule.GraphType.IMAGE)
-                    dropdownGraphChoice.value = 2;
+                // The dropdown is set to the preset's graph type, at its place among the module
+                // graph's authorized types; a type the module does not allow is left alone.
+                if (GetModuleGraphSelector(_SelectedModule).GetAutorizedGraphs().Contains(preset.GraphType))
+                    dropdownGraphChoice.value = GetModuleGraphSelector(_SelectedModule).GetAutorizedGraphs().IndexOf(preset.GraphType);
                 // Properties are copied first, then each one is resolved to the name of its custom
                 // parameter group. A saved associated parameter therefore also selects the group
                 // that contains it, and a group already present is not added twice.
@@ -770,7 +771,7 @@ namespace ChartSystem
                 foreach (string propertyState in preset.ActivatedPropertyStates)
                 {
                     // This line throws when the module graph selector is null. It is only reached
-                    // from LoadPreset, which returns early without a module.
+                    // from LoadPreset, which returns early without a module or its graph.
                     GraphSystemBase.ParametersGroup moduleGraphSelector = GetModuleGraphSelector(_SelectedModule).moduleGraph.customParameters.Find(x => (x.associatedParameters.Contains(propertyState) || x.parameterName == propertyState));
                     if (moduleGraphSelector == null)
                         Debug.Log("Can't select parameter : " + propertyState + "(moduleGraphSelector == null)");
@@ -1012,9 +1013,10 @@ namespace ChartSystem
         void FillSessionListFromModule()
         {
             _ListSessionsInModule.Clear();
+            // A session with no end date (interrupted) has no results to chart and is not listed.
             foreach (Session s in _ListSessionsFound)
             {
-                if (s.SelectedModuleID == _SelectedModule.Id)
+                if (s.SelectedModuleID == _SelectedModule.Id && s.EndDate.HasValue)
                 {
                     _ListSessionsInModule.Add(s);
                 }

@@ -112,6 +112,14 @@ namespace Interface
             // One unit of headroom past the rounded-up maximum keeps the largest value inside the
             // outer ring. 7.2 gives 9.
             _maxValue = Mathf.Ceil(v) + 1f;
+            // With autoScaleCategories each group gets its own scale, worked out the same way.
+            for (int i = 0; i < m_values.GetLength(0); i++)
+            {
+                v = 0f;
+                for (int j = 0; j < m_values.GetLength(1); j++)
+                    v = Mathf.Max(v, Mathf.Abs(m_values[i, j]));
+                _maxValues.Add(Mathf.Ceil(v) + 1f);
+            }
         }
 
         void CreateBases()
@@ -231,6 +239,7 @@ namespace Interface
         {
             for (int i = 0; i < m_groups.Length; i++)
             {
+                float vMax = (autoScaleCategories) ? _maxValues[i] : _maxValue;
 
                 for (int j = 0; j < m_categories.Length; j++)
                 {
@@ -238,10 +247,11 @@ namespace Interface
                     aPoint.SetActive(true);
                     RectTransform aPointR = aPoint.GetComponent<RectTransform>();
 
-                    // Uses the same spoke angle as the labels; the point lies in -1..1, and the
-                    // scale by 0.5 below maps it into the 0..1 anchor square.
-                    float x = Mathf.Abs(m_values[i, j]) / _maxValue * Mathf.Cos(-Mathf.Deg2Rad * j * 360f / m_categories.Length + Mathf.Deg2Rad * 90f);
-                    float y = Mathf.Abs(m_values[i, j]) / _maxValue * Mathf.Sin(-Mathf.Deg2Rad * j * 360f / m_categories.Length + Mathf.Deg2Rad * 90f);
+                    // Uses the same spoke angle as the labels and the scale of the group's outline;
+                    // the point lies in -1..1, and the scale by 0.5 below maps it into the 0..1
+                    // anchor square.
+                    float x = Mathf.Abs(m_values[i, j]) / vMax * Mathf.Cos(-Mathf.Deg2Rad * j * 360f / m_categories.Length + Mathf.Deg2Rad * 90f);
+                    float y = Mathf.Abs(m_values[i, j]) / vMax * Mathf.Sin(-Mathf.Deg2Rad * j * 360f / m_categories.Length + Mathf.Deg2Rad * 90f);
                     Vector2 point = new Vector2(x, y);
                     // The anchors are centred on the point, pointSize wide.
                     aPointR.anchorMin = Vector2.one * 0.5f + point * 0.5f - Vector2.one * pointSize / 2f;

@@ -3,6 +3,7 @@ namespace Interface
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Linq;
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;
@@ -907,7 +908,7 @@ namespace Interface
 								// throws.
 								int index = _parametersLists[0].FindIndex(x => _selectedParametersName[g] == "Pertes" ? x.Name["French"] == newSelectedParametersName_Losses[r] : x.Name["French"] == newSelectedParametersName_VA[r]);
 								AParameter p = _parametersLists[0][index];
-								values[groups.Length - 1 - g, r] = float.Parse(InterfaceManager.GetStringFromParameter(p));
+								values[groups.Length - 1 - g, r] = Parse(_parametersLists, 0, index);
 								suffix[r] = p.Suffix;
 							}
 						}
@@ -945,8 +946,8 @@ namespace Interface
 							if(newSelectedParametersName_VA.Count != 0 && newSelectedParametersName_Losses.Count != 0)
 							{
 								results[r] = LocalizationManager.CurrentLanguage == "French" ? "AV/Perte " + directions_fr[r] : directions_en[r] + " VA/Loss";
-								parametersToSearch.Add("AV " + directions_fr[r]);
-								parametersToSearch.Add("Perte " + directions_fr[r]);
+								parametersToSearch.Add((_selectedParametersName[0] == "Pertes" ? "Perte " : "AV ") + directions_fr[r]);
+								parametersToSearch.Add((_selectedParametersName[0] == "Pertes" ? "AV " : "Perte ") + directions_fr[r]);
                             }
 							else if(newSelectedParametersName_VA.Count != 0)
                             {
@@ -977,10 +978,8 @@ namespace Interface
 								{
 									id_session = Mathf.FloorToInt(g / Mathf.Max(_selectedParametersName.Count, 1));
 								}
-								// parametersToSearch is filled with the VA name then the Loss name
-								// for each direction, so it is indexed by r * family count +
-								// family. This assumes the selection order is acuity first, then
-								// losses, when both are selected.
+								// parametersToSearch holds each direction's names in selection
+								// order, so it is indexed by r * family count + family.
 								string param_name = parametersToSearch[r * _selectedParametersName.Count + g % _selectedParametersName.Count];
 								values[groups.Length - 1 - g, r] = GetValue(_parametersLists, id_session, param_name);
 								AParameter p = GetParameter(_parametersLists, id_session, param_name);
@@ -1023,18 +1022,18 @@ namespace Interface
 								if (content != null)
 								{
 									string content_str = InterfaceManager.GetStringFromParameter(content);
-									content_str = content_str.Replace(" ", string.Empty);
+									content_str = content_str.Replace(" ", string.Empty).Replace(",", ".");
 									content_str = content_str.Replace("\\n", "\n");
 									// ERI content is read as four '|'-separated numbers: clockwise
 									// per-rotation, clockwise post-rotation, anti-clockwise
 									// per-rotation, anti-clockwise post-rotation. Spaces are
-									// removed first and literal "\n" escapes are turned into real
-									// newlines.
+									// removed first, a decimal comma becomes a point, and literal
+									// "\n" escapes are turned into real newlines.
 									string[] firstLine = content_str.Split('|');
-									lefteyesOnTurn.Add(float.Parse(firstLine[0]));
-									lefteyesPostTurn.Add(float.Parse(firstLine[1]));
-									righteyesOnTurn.Add(float.Parse(firstLine[2]));
-									righteyesPostTurn.Add(float.Parse(firstLine[3]));
+									lefteyesOnTurn.Add(float.Parse(firstLine[0], CultureInfo.InvariantCulture));
+									lefteyesPostTurn.Add(float.Parse(firstLine[1], CultureInfo.InvariantCulture));
+									righteyesOnTurn.Add(float.Parse(firstLine[2], CultureInfo.InvariantCulture));
+									righteyesPostTurn.Add(float.Parse(firstLine[3], CultureInfo.InvariantCulture));
 								}
 							}
 						}
@@ -1048,7 +1047,7 @@ namespace Interface
 							if (content != null)
 							{
 								string content_str = InterfaceManager.GetStringFromParameter(content);
-								content_str = content_str.Replace(" ", string.Empty);
+								content_str = content_str.Replace(" ", string.Empty).Replace(",", ".");
 								content_str = content_str.Replace("\\n", "\n");
 								// For RotationVR the first line is a header. The rest holds one
 								// row per rotation, with fields turns|direction|duration|average
@@ -1085,7 +1084,7 @@ namespace Interface
 								{
 									if (String.Join("|", line.ToArray()) != string.Empty)
 									{
-										nbTurns.Add(float.Parse(line[0]));
+										nbTurns.Add(float.Parse(line[0], CultureInfo.InvariantCulture));
 										rotationDirection.Add(line[1] == "Horaire" ? 1f : -1f);
 										// Column 2 is read as fixation time or as vection time
 										// depending on _RotationFixationType, which
@@ -1093,16 +1092,16 @@ namespace Interface
 										// content contains "F".
 										if (_RotationFixationType)
 										{
-											fixationDuration.Add(float.Parse(line[2]));
+											fixationDuration.Add(float.Parse(line[2], CultureInfo.InvariantCulture));
                                         }
 										else
                                         {
-											vectionDuration.Add(float.Parse(line[2]));
+											vectionDuration.Add(float.Parse(line[2], CultureInfo.InvariantCulture));
 										}
-										averageSpeed.Add(float.Parse(line[3]));
-										lowPhaseSpeed.Add(float.Parse(line[4]));
-										nystagmusFrequency.Add(float.Parse(line[5]));
-										acceleration.Add(float.Parse(line[6]));
+										averageSpeed.Add(float.Parse(line[3], CultureInfo.InvariantCulture));
+										lowPhaseSpeed.Add(float.Parse(line[4], CultureInfo.InvariantCulture));
+										nystagmusFrequency.Add(float.Parse(line[5], CultureInfo.InvariantCulture));
+										acceleration.Add(float.Parse(line[6], CultureInfo.InvariantCulture));
 										j++;
 									}
 								}
@@ -1360,7 +1359,7 @@ namespace Interface
 								// indexer throws.
 								int index = _parametersLists[0].FindIndex(x => groups[g] == "Amplitudes" ? x.Name["French"] == newSelectedParametersName_Amplitudes[r] : x.Name["French"] == newSelectedParametersName_Pains[r]);
 								AParameter p = _parametersLists[0][index];
-								values[g, r] = float.Parse(InterfaceManager.GetStringFromParameter(p));
+								values[g, r] = Parse(_parametersLists, 0, index);
 								suffix[r] = p.Suffix;
 							}
 						}
@@ -1523,14 +1522,12 @@ namespace Interface
         }
 
 		/// <summary>
-		/// Values are looked up by the parameter's position in _parametersName, which is built from
-		/// the union of French names across sessions; the same position is then read in the given
-		/// session's list, so this only gives the right value when every session lists its
-		/// parameters in the same order.
+		/// Values are looked up by the parameter's French name in the given session's own list, so
+		/// sessions may list their parameters in any order.
 		/// </summary>
 		float GetValue(List<List<AParameter>> list, int session, string parameter)
 		{
-			int index = _parametersName.IndexOf(parameter);
+			int index = list[session].FindIndex(x => x.Name["French"] == parameter);
 			Debug.Log("Get value " + session + " " + parameter + " -> " + index +"(" + string.Join(";",_parametersName.ToArray()));
 			if (index == -1)
 			{
@@ -1542,7 +1539,7 @@ namespace Interface
 
 		AParameter GetParameter(List<List<AParameter>> list, int session, string parameter)
 		{
-			int index = _parametersName.IndexOf(parameter);
+			int index = list[session].FindIndex(x => x.Name["French"] == parameter);
 			if (index == -1)
 			{
 				return null;
@@ -1598,9 +1595,8 @@ namespace Interface
 					int time = int.Parse(strValue);
 					return time;
 				}
-                // float.Parse uses the current culture, so the decimal separator in stored values
-                // must match the machine's culture or the value becomes -1.
-                return float.Parse(strValue);
+                // A comma or a dot is read as the decimal separator, whatever the machine's culture.
+                return float.Parse(strValue.Replace(",", "."), CultureInfo.InvariantCulture);
 			}
 			catch (System.Exception)
 			{
