@@ -27,12 +27,12 @@ public class ArborescenceSelector : MonoBehaviour
         if (sessionTypeChoice != string.Empty)
         {
             ModulePathologies.SessionType sessionType = ModulePathologies.GetSessionTypes().ToList().Find(x => x.name == sessionTypeChoice);
-            string categoryChoice = FillDropdown(dropdowns[1], GetPossibleValues(possible_hashCodes, string.Empty, sessionType.GetCategoriesNames()));
+            string categoryChoice = FillDropdown(dropdowns[1], GetPossibleValues(possible_hashCodes, sessionTypeChoice + ".", sessionType.GetCategoriesNames()));
 
             if (categoryChoice != string.Empty)
             {
                 ModulePathologies.SessionType.Category category = sessionType.GetCategories().ToList().Find(x => x.name == categoryChoice);
-                string pathologyChoice = FillDropdown(dropdowns[2], GetPossibleValues(possible_hashCodes, string.Empty, category.GetPathologiesNames()));
+                string pathologyChoice = FillDropdown(dropdowns[2], GetPossibleValues(possible_hashCodes, sessionTypeChoice + "." + categoryChoice + ".", category.GetPathologiesNames()));
             }
         }
     }

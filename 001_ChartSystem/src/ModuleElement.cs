@@ -62,12 +62,12 @@ public class ModuleElement : MonoBehaviour
         List<FileInfo> fileInfos = new List<FileInfo>();
         List<FileInfo> fileInfos2 = new List<FileInfo>();
 
-        // Walks from the full path up to its ancestors. Example, path "A.B.C": i=2 matches
-        // "A.B.C*" (the path and anything longer), i=1 matches exactly "A.B", i=0 matches the
-        // empty-path file, and i=-1 adds nothing because the split is never empty.
+        // Walks from the full path up to its ancestors. Example, path "A.B.C": i=3 matches
+        // "A.B.C*" (the path and anything longer), i=2 matches exactly "A.B", i=1 exactly "A",
+        // i=0 the empty-path file, and i=-1 adds nothing because the split is never empty.
         string[] hashCode_splits = arborescence.GetPathologieHashCode().Split('.');
 
-        for (int i = hashCode_splits.Length - 1; i >= -1; i--)
+        for (int i = hashCode_splits.Length; i >= -1; i--)
         {
             FileInfo[] possibleFileInfos = null;
             FileInfo[] possibleFileInfos2 = null;
@@ -87,7 +87,7 @@ public class ModuleElement : MonoBehaviour
             }
             else
             {
-                if (i == hashCode_splits.Length - 1)
+                if (i == hashCode_splits.Length)
                 {
                     possibleFileInfos = info.GetFiles(_templates_prefix + string.Join(".", hashCode_splits.ToArray()) + "*.json");
                     possibleFileInfos2 = info2.GetFiles(_templates_prefix + string.Join(".", hashCode_splits.ToArray()) + "*.json");

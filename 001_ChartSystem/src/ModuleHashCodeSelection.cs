@@ -176,7 +176,7 @@ public class ModuleHashCodeSelection : MonoBehaviour
     /// Clears only the deepest level that is set. Update then sees the shallower level as unset and
     /// rebuilds the grid for it.
     /// </summary>
-    private void Previous()
+    public void Previous()
     {
         if (arborescence._bodyRegion != null)
         {

@@ -491,9 +491,9 @@ public class ModulePathologies
 	}
 
 	/// <summary>
-	/// Builds one code per session usage and family flag; for example a NEURO_BALANCE module with
-	/// usage BOTH gets four codes: Assessment.Neurology, Assessment.Balance,
-	/// Rehabilitation.Neurology, Rehabilitation.Balance.
+	/// Builds one code per session usage and family flag, from the names of the tree; for example a
+	/// NEURO_BALANCE module with usage BOTH gets four codes: Bilan.Neurologie, Bilan.Equilibre,
+	/// Rééducation.Neurologie, Rééducation.Equilibre.
 	/// </summary>
 	public static bool IsModuleValid_Old(AModule module, string currentPathologyHashCode)
 	{
@@ -507,15 +507,15 @@ public class ModulePathologies
 
 		if (module.Usage == AModule.ModuleUsage.RESULTS || module.Usage == AModule.ModuleUsage.BOTH)
 		{
-			string baseHashCode = "Assessment";
+			string baseHashCode = "Bilan";
 			if (neuroFamily)
-				moduleHashCode.Add(baseHashCode + ".Neurology");
+				moduleHashCode.Add(baseHashCode + ".Neurologie");
 			if (balanceFamily)
-				moduleHashCode.Add(baseHashCode + ".Balance");
+				moduleHashCode.Add(baseHashCode + ".Equilibre");
 			if (functionalFamily)
-				moduleHashCode.Add(baseHashCode + ".Functional");
+				moduleHashCode.Add(baseHashCode + ".Fonctionnel");
 			if (motionSicknessFamily)
-				moduleHashCode.Add(baseHashCode + ".MotionSickness");
+				moduleHashCode.Add(baseHashCode + ".Mal des transports");
 			// A module with no known family falls back to the bare usage code, which
 			// prefix-matches everything under that usage.
 			if (!neuroFamily && !balanceFamily && !functionalFamily && !motionSicknessFamily)
@@ -524,15 +524,15 @@ public class ModulePathologies
 
 		if (module.Usage == AModule.ModuleUsage.REEDUCATION || module.Usage == AModule.ModuleUsage.BOTH)
 		{
-			string baseHashCode = "Rehabilitation";
+			string baseHashCode = "Rééducation";
 			if (neuroFamily)
-				moduleHashCode.Add(baseHashCode + ".Neurology");
+				moduleHashCode.Add(baseHashCode + ".Neurologie");
 			if (balanceFamily)
-				moduleHashCode.Add(baseHashCode + ".Balance");
+				moduleHashCode.Add(baseHashCode + ".Equilibre");
 			if (functionalFamily)
-				moduleHashCode.Add(baseHashCode + ".Functional");
+				moduleHashCode.Add(baseHashCode + ".Fonctionnel");
 			if (motionSicknessFamily)
-				moduleHashCode.Add(baseHashCode + ".MotionSickness");
+				moduleHashCode.Add(baseHashCode + ".Mal des transports");
 			if (!neuroFamily && !balanceFamily && !functionalFamily && !motionSicknessFamily)
 				moduleHashCode.Add(baseHashCode);
 		}

@@ -71,6 +71,7 @@ public class NewLauncherPathologiesV2 : MonoBehaviour
             Destroy(content_categories.GetChild(i).gameObject);
         }
         _toggles_categories.Clear();
+        ClearPathologySelector();
     }
     private void ClearPathologySelector()
     {
@@ -79,6 +80,7 @@ public class NewLauncherPathologiesV2 : MonoBehaviour
             Destroy(content_pathologies.GetChild(i).gameObject);
         }
         _toggles_pathologies.Clear();
+        ClearWorkSelector();
     }
     private void ClearWorkSelector()
     {
@@ -87,6 +89,7 @@ public class NewLauncherPathologiesV2 : MonoBehaviour
             Destroy(content_works.GetChild(i).gameObject);
         }
         _toggles_works.Clear();
+        ClearBodyRegionSelector();
     }
 
     private void ClearBodyRegionSelector()

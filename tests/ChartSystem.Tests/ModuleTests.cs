@@ -46,6 +46,7 @@ public class ModuleTests : IDisposable
     public void Dispose()
     {
         Engine.Reset();
+        Application.dataPath = Application.streamingAssetsPath = null;
         Directory.SetCurrentDirectory(_cwd);
         Directory.Delete(_dir, true);
     }
@@ -56,15 +57,24 @@ public class ModuleTests : IDisposable
     public void BrowseModulesThroughTheTreeTheGridAndTheNameSearch()
     {
         Install("HemiNeg", "VVS");
+        SaveProtocol(Data + "/UserTemplates/" + HemiNeg + "_0_Rééducation.Neurologie.Cognitif.json", "Lent", 2);
         Load();
         Assert.Equal(new[] { "HemiNeg", "VVS", "AVD", "CibleVR", "RotationVR", "SOT" }, Tiles());
+        // VVS without codes of its own: its family and usage place it
+        GP.ModuleManager.Modules.Find(x => x.Id == Vvs).PathologyHashCodeList.Clear();
 
+        Pick(_grid.container, "Bilan");
+        Engine.Click(_grid.button_previous.gameObject);
+        Engine.RunFrame();
+        Assert.Equal("", _tree.GetPathologieHashCode());
         Pick(_grid.container, "Rééducation");
         Assert.Equal("Rééducation", _tree.GetPathologieHashCode());
         foreach (string level in new[] { "Neurologie", "Cognitif", "Héminégligence" })
             Pick(_tree.content, level);
         Assert.Equal(HemiCode, _tree.GetPathologieHashCode());
         Assert.Equal(new[] { "HemiNeg" }, Tiles());
+        // the protocol of the level above
+        Assert.True(Tile("HemiNeg").buttonProtocoles.activeSelf);
 
         _tree.GoHomeAndSearch();
         Engine.RunFrame();
@@ -180,6 +190,11 @@ public class ModuleTests : IDisposable
     {
         Install("HemiNeg", "VVS");
         SaveProtocol(Data + "/Templates/Input;HemiNeg;Lent;Slow.json", "", 2);
+        // a player's Data folder of our own, holding a preview named after the module; the shipped assets stay
+        Application.streamingAssetsPath = Application.streamingAssetsPath;
+        Application.dataPath = _dir + "/Data";
+        Directory.CreateDirectory(_dir + "/Data/Resources");
+        File.WriteAllBytes(_dir + "/Data/Resources/" + HemiNeg + ".png", new Texture2D(4, 4).EncodeToPNG());
         Load(older: true);
         _old.balance.isOn = true;
         _old.Refresh();
@@ -193,6 +208,7 @@ public class ModuleTests : IDisposable
 
         LaunchModule tile = _old.content.transform.Cast<Transform>().Select(x => x.GetComponent<LaunchModule>()).Single(x => x.module_ID == HemiNeg);
         Assert.Equal(new object[] { HemiNeg, true, true }, new object[] { tile.module_ID, tile.isInstalled, tile.activePanelPreset });
+        Assert.NotNull(tile.image_preview.sprite);
         tile.Launch_Module();
         Assert.Equal(0, Parameter(Started("HemiNeg").Single()));
 
@@ -252,6 +268,35 @@ public class ModuleTests : IDisposable
         Assert.Equal("Rapide", Protocol(1).GetComponentInChildren<Text>().text);
         _protocols.StartModule();
         Assert.Equal(5, (int)Parameter(Started("HemiNeg").Single()));
+    }
+
+    [Fact]
+    public void TheOtherPathologySelectorsOfferTheLevelsBelowTheChoice()
+    {
+        Transform prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        NewLauncherPathologiesV2 lists = new GameObject("Lists").AddComponent<NewLauncherPathologiesV2>();
+        lists.template_element = Add<Toggle>(prefabs, "Element").gameObject;
+        Add<Text>(prefabs, "Element/Text");
+        Transform[] levels = new[] { "Categories", "Pathologies", "Works", "BodyRegions" }.Select(n => Add<ToggleGroup>(lists.transform, n).transform).ToArray();
+        lists.content_categories = levels[0]; lists.content_pathologies = levels[1]; lists.content_works = levels[2]; lists.content_bodyRegions = levels[3];
+        lists.OpenRehabilitations();
+        Pick(levels[0], "Neurologie");
+        Pick(levels[1], "Cognitif");
+        Pick(levels[2], "Héminégligence");
+        Pick(levels[0], "Mal des transports");
+        Assert.Equal(0, levels[2].childCount);
+        Pick(levels[0], "Neurologie");
+        Assert.Equal(2, levels[2].childCount);
+        lists.OpenAssessments();
+        Engine.RunFrame();
+        Assert.Equal(new[] { 4, 0, 0, 0 }, levels.Select(x => x.childCount));
+
+        ArborescenceSelector selector = new GameObject("Selector").AddComponent<ArborescenceSelector>();
+        selector.module = new AModule { PathologyHashCodeList = { "Rééducation.Neurologie.Moteur.Hémiplégie.Membre supérieur" } };
+        selector.dropdowns = new[] { Add<Dropdown>(selector.transform, "0"), Add<Dropdown>(selector.transform, "1"), Add<Dropdown>(selector.transform, "2") };
+        Engine.RunFrame();
+        Assert.Equal(new[] { "Rééducation", "Neurologie", "Moteur" }, selector.dropdowns.Select(x => x.options[x.value].text));
     }
 
     // ---- the scene and the stand-in module ----
@@ -369,6 +414,7 @@ public class ModuleTests : IDisposable
         _grid.moduleHashCodeSelection_Panel = Add<RectTransform>(ui, "Grid/Panel");
         _grid.container = Add<Transform>(ui, "Grid/Panel/Container");
         _grid.template = _tree.template;
+        (_grid.button_previous = Add<Button>(ui, "Grid/Panel/Previous")).onClick.AddPersistentListener(_grid, "Previous");
 
         _launcher = Add<NewLauncherPathologiesV3>(ui, "Modules");
         _launcher.arborescence = _tree;
@@ -432,6 +478,7 @@ public class ModuleTests : IDisposable
         Add<Text>(tile.transform, "Description");
         Add<Button>(tile.transform, "LaunchArea/Launch");
         Add<Button>(tile.transform, "LaunchArea/Presets");
+        tile.image_preview = Add<Image>(tile.transform, "Preview");
         _old.prefab_module = tile.gameObject;
 
         _oldTemplates = tile.templatePanel = Add<TemplateLauncher>(ui, "Templates");

@@ -50,8 +50,8 @@ namespace Interface
                 d = "0" + d;
             if (y.Length == 1)
                 y = "0" + y;
-            if (y.Length == 1)
-                y = "0" + y;
+            if (m.Length == 1)
+                m = "0" + m;
             return d + "/" + y + "/" + m;
         }
     }

@@ -42,7 +42,7 @@ namespace Interface
             if (image_logo != null)
                 image_logo.sprite = logo;
             if (image_preview != null)
-                image_preview.sprite = Resources.Load(module_ID) as Sprite;
+                image_preview.sprite = Resources.Load<Sprite>(module_ID);
             if (text_title != null)
                 text_title.text = title;
             if (text_description != null)
