@@ -68,7 +68,7 @@ public class CSVCreator : MonoBehaviour
                 // On failure the data is saved next to the data folder under a crash name built
                 // from the current patient and time, so the export isn't lost.
                 string patientReportName = "Report_" + InterfaceManager.GetGPManager().CurrentPatient.UserInformations.LastName + "_" + InterfaceManager.GetGPManager().CurrentPatient.UserInformations.FirstName + "_" + InterfaceManager.DateToString(System.DateTime.Now).Replace('/', '-').Replace('\\', '-').Replace(':', '-');
-                StreamWriter stream = new StreamWriter(Application.dataPath + "\\..\\crash_" + patientReportName + "_" + InterfaceManager.DateToString(System.DateTime.Now) + "_" + Time.time + ".csv", false);
+                StreamWriter stream = new StreamWriter(Application.dataPath + "\\..\\crash_" + patientReportName + "_" + InterfaceManager.DateToString(System.DateTime.Now).Replace('/', '-').Replace('\\', '-').Replace(':', '-') + "_" + Time.time + ".csv", false);
                 stream.WriteLine(csvData);
                 stream.Close();
             }
@@ -77,11 +77,12 @@ public class CSVCreator : MonoBehaviour
                 Debug.LogException(ee);
             }
             Debug.LogException(e);
+            // The file at savingPath was not written, so it is not waited for below.
+            autoOpen = false;
         }
 
         if (autoOpen)
         {
-            // If neither write succeeded this waits forever for the file.
             yield return new WaitUntil(() => File.Exists(savingPath));
             Application.OpenURL(savingPath);
         }

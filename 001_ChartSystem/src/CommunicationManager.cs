@@ -441,7 +441,7 @@ public class CommunicationManager : ScriptableObject
 
         if(!beautifyJSON)
         {
-            if(encryptedFiles && !filepath.Contains("Input.json"))
+            if(encryptedFiles && !filepath.Contains("Input.json") && !filepath.Contains("Output.json"))
             {
                 File.WriteAllText(filepath, EncryptionHelper.Encrypt(encoding, _KeySalt), System.Text.Encoding.GetEncoding(1252));
             }
@@ -453,7 +453,7 @@ public class CommunicationManager : ScriptableObject
         }
         else
         {
-            if (encryptedFiles && !filepath.Contains("Input.json"))
+            if (encryptedFiles && !filepath.Contains("Input.json") && !filepath.Contains("Output.json"))
             {
                 File.WriteAllText(filepath, EncryptionHelper.Encrypt(beautify, _KeySalt), System.Text.Encoding.GetEncoding(1252));
             }
@@ -587,6 +587,10 @@ public class CommunicationSettings
     {
         SelectedModule = other.SelectedModule != null ? other.SelectedModule.Clone() as string : string.Empty;
         SelectedPatient = other.SelectedPatient != null ? other.SelectedPatient.Clone() as string : string.Empty;
+        templateNameFR = other.templateNameFR;
+        templateNameEN = other.templateNameEN;
+        comment = other.comment;
+        commentEN = other.commentEN;
         Settings = other.Settings != null ? other.Settings.Clone() : new SettingsManager();
     }
     #endregion // Constructors

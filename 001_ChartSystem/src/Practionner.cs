@@ -88,7 +88,7 @@ public class Practionner
         this.UserInformations = other.UserInformations != null ? other.UserInformations.Clone() : new UserInformations();
         this.Password = other.Password != null ? other.Password.Clone() as String : string.Empty;
         this.RegistrationDate = other.RegistrationDate;
-        this.InformationsSharedWith = other.InformationsSharedWith != null ? other.InformationsSharedWith : new List< string >();
+        this.InformationsSharedWith = other.InformationsSharedWith != null ? other.InformationsSharedWith.Clone() as List< string > : new List< string >();
         this.Adeli = other.Adeli != null ? other.Adeli.Clone() as String : string.Empty;
         this.AdditionalNotes = other.AdditionalNotes != null ? other.AdditionalNotes.Clone() as String : string.Empty;
         this.Specialty = other.Specialty != null ? other.Specialty.Clone() as String : string.Empty;

@@ -328,6 +328,7 @@ public class AccountTests : IDisposable
     [Theory]
     [InlineData("Ville ?", "Lyon", "Paris", "nouveau")]
     [InlineData("Ville ?", "Lyon", "Lyon", "autre")]
+    [InlineData("", "", "", "nouveau")]
     public void ForgotPasswordNeedsTheAnswerAndTheConfirmation(string question, string answer, string typed, string confirmation)
     {
         Practionner p = NewAccount("Jean", "Dupont", "secret");

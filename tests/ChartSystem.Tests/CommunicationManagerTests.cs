@@ -19,11 +19,12 @@ public class CommunicationManagerTests : IDisposable
 
     /// <summary>
     /// What ExportClass writes, ImportClass reads back; the file holds the JSON itself only when
-    /// encryption is off or the file is a module's Input.json.
+    /// encryption is off or the file is a module's Input.json or Output.json.
     /// </summary>
     [Theory]
     [InlineData(true, "Patient.json", false)]
     [InlineData(true, "Input.json", true)]
+    [InlineData(true, "Output.json", true)]
     [InlineData(false, "Patient.json", true)]
     public void ExportedClassImportsBack(bool encrypted, string fileName, bool plainFile)
     {

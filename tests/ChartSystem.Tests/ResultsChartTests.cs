@@ -330,6 +330,39 @@ public class ResultsChartTests : IDisposable
     }
 
     /// <summary>
+    /// A CSV that cannot be written where the dialog says is saved as a crash copy beside the Data folder; a later
+    /// export that writes that path opens it once.
+    /// </summary>
+    [Fact]
+    public void UnwritableCsvIsSavedAsACrashCopy()
+    {
+        Build(typeof(GraphSystem_Default));
+        Session[] sessions = Balance();
+        Open(sessions);
+        Pick(sessions, "Speed", "Score");
+        Application.dataPath = _dir + "/Data";
+        TextReader stdin = Console.In;
+        try
+        {
+            for (int run = 0; run < 2; run++)
+            {
+                Console.SetIn(new StringReader(_dir + "/missing/out.csv\n"));
+                _gsm.ExportCSV();
+                Engine.RunFrames(2);
+                Directory.CreateDirectory(_dir + "/missing");
+            }
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+            Application.dataPath = null;
+        }
+
+        Assert.Contains("Speed", File.ReadAllText(Directory.GetFiles(_dir, "crash_Report_Durand_Paul_*.csv").Single()));
+        Assert.Equal(new[] { _dir + "/missing/out.csv" }, Engine.OpenedURLs);
+    }
+
+    /// <summary>
     /// The image of the chosen result, from the data folder's Images; a missing file shows brokenImage, an
     /// absent result noImage.
     /// </summary>

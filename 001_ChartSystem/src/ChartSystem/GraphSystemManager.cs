@@ -286,7 +286,9 @@ namespace ChartSystem
             // null, which RefreshModulesPanel then skips.
             foreach (string sessionID in InterfaceManager.GetGPManager().CurrentPatient.SessionsID)
             {
-                Session session = InterfaceManager.GetGPManager().SessionManager.Sessions.Find(x => x.Id == sessionID);
+                Session session;
+                lock (InterfaceManager.GetGPManager().SessionManager.Sessions)
+                    session = InterfaceManager.GetGPManager().SessionManager.Sessions.Find(x => x.Id == sessionID);
                 if (session != null)
                 {
                     AModule module = InterfaceManager.GetGPManager().ModuleManager.Modules.Find(x => x.Id == session.SelectedModuleID);
@@ -534,7 +536,9 @@ namespace ChartSystem
         public void OnTriggerSessionSelection(Toggle sessionToggle)
         {
             string sessionID = sessionToggle.gameObject.name;
-            Session session = InterfaceManager.GetGPManager().SessionManager.Sessions.Find(x => x.Id == sessionID);
+            Session session;
+            lock (InterfaceManager.GetGPManager().SessionManager.Sessions)
+                session = InterfaceManager.GetGPManager().SessionManager.Sessions.Find(x => x.Id == sessionID);
             if (_SelectedModule == null)
             {
                 Debug.Log("Error : Can't select a session : null module");

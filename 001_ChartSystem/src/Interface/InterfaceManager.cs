@@ -488,7 +488,9 @@ namespace Interface
                 for (int i = 0; i < packageFiles.Count; i++)
                 {
                     // The session id is the file name with the 5-character ".json" suffix removed,
-                    // e.g. "abc.json" becomes "abc". Already loaded sessions are skipped.
+                    // e.g. "abc.json" becomes "abc". Already loaded sessions are skipped. The list is
+                    // locked, as the main thread searches and removes in it meanwhile.
+                    lock (sceneScript.GPManager.SessionManager.Sessions)
                     if (sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == packageFiles[i].Name.Substring(0, packageFiles[i].Name.Length - 5)) == null)
                     {
                         sceneScript.GPManager.SessionManager.AddSession(CommunicationManager.ImportClass(packageFiles[i].FullName, typeof(Session), true) as Session);
@@ -602,7 +604,9 @@ namespace Interface
             if (sceneScript.GPManager.CurrentSession != null)
             {
                 LogManager.Log("Practitionner " + sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + " " + sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + " remove session " + sceneScript.GPManager.CurrentSession.Id + " for patient " + sceneScript.GPManager.CurrentPatient.UserInformations.FirstName + " " + sceneScript.GPManager.CurrentPatient.UserInformations.LastName);
-                List<Session> sessionsList = sceneScript.GPManager.SessionManager.Sessions.FindAll(x => x.PatientID == sceneScript.GPManager.CurrentPatient.Id);
+                List<Session> sessionsList;
+                lock (sceneScript.GPManager.SessionManager.Sessions)
+                    sessionsList = sceneScript.GPManager.SessionManager.Sessions.FindAll(x => x.PatientID == sceneScript.GPManager.CurrentPatient.Id);
 
                 int index = sessionsList.IndexOf(sceneScript.GPManager.CurrentSession);
                 Session nextSession = null;
@@ -624,7 +628,8 @@ namespace Interface
                     Debug.Log("Next " + nextSession.Id);
                 }
 
-                sceneScript.GPManager.SessionManager.Sessions.Remove(sceneScript.GPManager.CurrentSession);
+                lock (sceneScript.GPManager.SessionManager.Sessions)
+                    sceneScript.GPManager.SessionManager.Sessions.Remove(sceneScript.GPManager.CurrentSession);
 
                 if (sceneScript.GPManager.CurrentPatient != null)
                 {

@@ -118,7 +118,9 @@ namespace Interface
 				{
 					// Session ids are matched against the toggle's GameObject name, and a ticked
 					// toggle with no matching session throws below.
-					Session session = InterfaceManager.singleton.sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == child.gameObject.name);
+					Session session;
+					lock (InterfaceManager.singleton.sceneScript.GPManager.SessionManager.Sessions)
+						session = InterfaceManager.singleton.sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == child.gameObject.name);
 					List<AParameter> parameters = null;
 					if (_OUT.isOn)
 					{

@@ -525,7 +525,7 @@ namespace Interface
 
         public void ForgotPassword()
         {
-            if (_practitionner_lost == null || lost_answer.text != _practitionner_lost.SecretAnswer)
+            if (_practitionner_lost == null || _practitionner_lost.SecretAnswer == string.Empty || lost_answer.text != _practitionner_lost.SecretAnswer)
             {
                 _error_lostAnswer = true;
                 _transitionTimer_forgot = 1;
