@@ -103,12 +103,13 @@ public class NewLauncherTemplate : MonoBehaviour
 		if (moduleElement != null)
 		{
 			List<int> createdTemplates = new List<int>();
+			int position = 0;
 			foreach (string template_item in moduleElement.GetTemplatesList())
 			{
 				Debug.Log("Instantiate template : " + template_item);
-				// Captured before instantiation, so the listener refers to this entry's own
-				// position, which later RefreshParameters(index) relies on.
-				int index = content_list.childCount;
+				// This entry's own position in the list, after the default entry, which the listener
+				// hands to RefreshParameters(index); an entry skipped below still counts.
+				int index = ++position;
 
 				string[] module_names = template_item.Replace(".json", string.Empty).Split('_'); 
 

@@ -200,9 +200,9 @@ public class NewSaveAsTemplate : MonoBehaviour
 				userTemplatesIndexes.Add(index);
 		}
 
-		// The new index is the number of distinct indexes; with indexes 0,1,2 it is 3, but gaps in
-		// the numbering can give a value already in use.
-		int index_new = userTemplatesIndexes.Count;
+		// The new index follows the highest one in use; with indexes 0,1,2 it is 3, and with 0,2
+		// (one protocol removed) it is 3 as well.
+		int index_new = userTemplatesIndexes.Select(x => int.TryParse(x, out int index) ? index + 1 : 0).DefaultIfEmpty(0).Max();
 
 		foreach (KeyValuePair<string, Toggle> pair in _togglePairs.Where(x => x.Value.isOn))
 		{
@@ -226,11 +226,11 @@ public class NewSaveAsTemplate : MonoBehaviour
 		SettingsManager settingManager = new SettingsManager();
 		// Each input parameter is saved with its output value when one exists with the same key,
 		// otherwise with the input value.
-		foreach (KeyValuePair<string, AParameter> pair in InterfaceManager.GetGPManager().CurrentSession.InputValues.SessionParametersManager.ParameterManager.Parameters)
+		foreach (KeyValuePair<string, AParameter> pair in session.InputValues.SessionParametersManager.ParameterManager.Parameters)
 		{
-			if (InterfaceManager.GetGPManager().CurrentSession.OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(pair.Key))
+			if (session.OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(pair.Key))
 			{
-				settingManager.SessionParametersManager.AddParameter(pair.Key, InterfaceManager.GetGPManager().CurrentSession.OutputValues.SessionParametersManager.ParameterManager.Parameters[pair.Key]);
+				settingManager.SessionParametersManager.AddParameter(pair.Key, session.OutputValues.SessionParametersManager.ParameterManager.Parameters[pair.Key]);
 			}
 			else
 			{

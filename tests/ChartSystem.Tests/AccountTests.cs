@@ -429,19 +429,22 @@ public class AccountTests : IDisposable
     }
 
     [Theory]
-    [InlineData(GPManagerSettings.Strength.Strong, "faible", false)]
-    [InlineData(GPManagerSettings.Strength.Strong, "abcdef1!", true)]
-    [InlineData(GPManagerSettings.Strength.Standard, "faible", true)]
-    public void AccountSettingsChangesThePasswordUnderThePasswordStrength(GPManagerSettings.Strength strength, string password, bool changed)
+    [InlineData(GPManagerSettings.Strength.Strong, "faible", "faible", false)]
+    [InlineData(GPManagerSettings.Strength.Strong, "abcdef1!", "abcdef1!", true)]
+    [InlineData(GPManagerSettings.Strength.Standard, "faible", "faible", true)]
+    [InlineData(GPManagerSettings.Strength.Standard, "faible", "autre", false)]
+    public void AccountSettingsChangesThePasswordUnderThePasswordStrength(GPManagerSettings.Strength strength, string password, string confirmation, bool changed)
     {
         Practionner p = NewAccount("Jean", "Dupont", "secret");
         GP.GlobalSettings.passwordStrength = strength;
         AccountSettings account = AccountPanel();
         account.gameObject.SetActive(true);
         Type(account.Password, password);
-        Type(account.Password_Confirmation, password);
+        Type(account.Password_Confirmation, confirmation);
         account.Validate();
+        Engine.RunFrame();
         Assert.Equal(Encode(changed ? password : "secret"), Saved(p).Password);
+        Assert.Equal(changed ? account.colorBase : account.colorUnsaved, account.Password.GetComponent<Image>().color);
     }
 
     [Fact]
@@ -459,6 +462,11 @@ public class AccountTests : IDisposable
         Type(account.Nom, "Dupont");
         account.Validate();
         Assert.Equal("Lyon", Saved(p).UserInformations.City);
+
+        string file = FileOf(p);
+        Type(account.Nom, "Du/pont");
+        Assert.ThrowsAny<IOException>(account.Validate);
+        Assert.Equal("Lyon", ((Practionner)CommunicationManager.ImportClass(file, typeof(Practionner))).UserInformations.City);
     }
 
     // ---- 6. admin panel ----

@@ -176,6 +176,21 @@ public class ModuleTests : IDisposable
     }
 
     [Fact]
+    public void ANewProtocolTakesAnUnusedIndexAndTheValuesOfTheSessionItIsOpenedFor()
+    {
+        Install("HemiNeg");
+        SaveProtocol(Data + "/UserTemplates/" + HemiNeg + "_1_" + HemiCode + ".json", "Rapide", 5);
+        Load();
+        GP.CurrentSession = NewSession(6, 7);
+
+        _saveAs.Open(NewSession(2, 3));
+        Engine.Click(_saveAs.content_tree.GetChild(1).gameObject);
+        _saveAs.Validate();
+        Assert.Equal("Rapide", Import(Data + "/UserTemplates/" + HemiNeg + "_1_" + HemiCode + ".json").templateNameFR);
+        Assert.Equal(3L, Import(Data + "/UserTemplates/" + HemiNeg + "_2_" + HemiCode + ".json").Settings.SessionParametersManager.ParameterManager.Parameters["Vitesse"].Content);
+    }
+
+    [Fact]
     public void OlderLauncherListsFiltersAndLaunchesWithATemplate()
     {
         Install("HemiNeg", "VVS");
@@ -237,16 +252,21 @@ public class ModuleTests : IDisposable
         Assert.Equal(4L, converted.Settings.SessionParametersManager.ParameterManager.Parameters["Vitesse"].Content);
     }
 
-    [Fact]
-    public void AfterARemovalTheRemainingProtocolsLaunchTheirOwnFile()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AfterARemovalTheRemainingProtocolsLaunchTheirOwnFile(bool outsideTheLauncher)
     {
         Install("HemiNeg");
         SaveProtocol(Data + "/UserTemplates/" + HemiNeg + "_0_" + HemiCode + ".json", "Lent", 2);
         SaveProtocol(Data + "/UserTemplates/" + HemiNeg + "_1_" + HemiCode + ".json", "Rapide", 5);
         Load();
+        if (outsideTheLauncher)
+            File.Delete(Data + "/UserTemplates/" + HemiNeg + "_0_" + HemiCode + ".json");
         Tile("HemiNeg").OpenTemplatePanel();
         Engine.Click(Protocol(1));
-        _protocols.RemoveSelectedTempate();
+        if (!outsideTheLauncher)
+            _protocols.RemoveSelectedTempate();
 
         Engine.Click(Protocol(1));
         Assert.Equal("Rapide", Protocol(1).GetComponentInChildren<Text>().text);

@@ -300,7 +300,7 @@ public class PatientTests : IDisposable
         Practionner me = Practitioner("Martin", "Anne");
         Practitioner("Petit", "Luc");
         Practionner colleague = Practitioner("Roux", "Zoe");
-        Doctor doctor = NewDoctor("Bernard", "Jean");
+        Doctor doctor = NewDoctor("Bernard", "Jean"), other = NewDoctor("Moreau", "Eva");
         Patient patient = NewPatient("Durand", "Paul", doctor, VVS);
         patient.BirthDate = new DateTime(1990, 4, 3);
         Write("Patients", patient.UserInformations, patient.Id, patient);
@@ -329,16 +329,25 @@ public class PatientTests : IDisposable
         Assert.Equal(new[] { patient.Id }, Read<Doctor>("Doctors", doctor.Id).PatientsIDAssigned);
 
         panel.gameObject.SetActive(true);
+        Fill(panel, "doctorSearchBar", "Moreau");
+        Press(panel, "ValidateEditPatient");
+        Assert.Empty(Read<Doctor>("Doctors", doctor.Id).PatientsIDAssigned);
+        Assert.Equal(new[] { patient.Id }, Read<Doctor>("Doctors", other.Id).PatientsIDAssigned);
+
+        panel.gameObject.SetActive(true);
         Press(panel, "RemoveCurrent");
         Assert.Empty(Files("Patients"));
         Assert.Empty(GP.PatientManager.Patients);
         Assert.Null(GP.CurrentPatient);
-        Assert.Empty(Read<Doctor>("Doctors", doctor.Id).PatientsIDAssigned);
+        Assert.Empty(Read<Doctor>("Doctors", other.Id).PatientsIDAssigned);
         Assert.Single(Files("Sessions"));
 
         GP.CurrentPatient = NewPatient("Dupont", "Marie");
         panel.gameObject.SetActive(true);
         Assert.Equal(new[] { "", "//", "", "" }, new[] { panel.inputField_cp.text, panel.inputField_BirthDate.GetText(), panel.pathologieSearch.inputField.text, panel.doctorSearchBar.inputField.text });
+        Fill(panel, "inputField_LastName", "Du/pont");
+        Assert.ThrowsAny<IOException>(() => Press(panel, "ValidateEditPatient"));
+        Assert.Equal("Marie.Dupont;" + GP.CurrentPatient.Id + ".json", Files("Patients").Single());
     }
 
     [Fact]

@@ -269,8 +269,20 @@ namespace Interface
             {
                 return;
             }
-            // The file is named after the names: the one under the old names goes, as in EditPractitionnerPopup.
-            System.IO.File.Delete(InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json");
+            // A new password that is not confirmed, or too weak under the strong policy, is refused as
+            // an empty name is: nothing is saved and the unsaved marks stay.
+            if (Password.text != Password_Confirmation.text
+                || (InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong && Password.text != string.Empty && !StrongPassword(Password.text)))
+            {
+                return;
+            }
+            // The file is named after the names: the one under the old names is renamed to the new ones, then written below.
+            string fileName = InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json";
+            string newFileName = InterfaceManager.singleton.GPDataFolderPath + "/Practionners/" + Prenom.text + "." + Nom.text + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json";
+            if (fileName != newFileName && System.IO.File.Exists(fileName))
+            {
+                System.IO.File.Move(fileName, newFileName);
+            }
             InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName = Nom.text;
             InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName = Prenom.text;
             if ((InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong && StrongPassword(Password.text))

@@ -139,8 +139,8 @@ namespace Interface
 		}
 		
 		/// <summary>
-		/// The old file name is captured before the names change, so that file can be deleted once
-		/// the record is saved under its new name.
+		/// The old file name is captured before the names change, so that file can be renamed to the
+		/// new name and the record saved in it.
 		/// </summary>
 		public void ValidateEditPatient()
 		{
@@ -181,6 +181,7 @@ namespace Interface
 			Doctor doctor = InterfaceManager.singleton.sceneScript.GPManager.DoctorManager.Doctors.Find(x => (x.UserInformations.FirstName +" "+ x.UserInformations.LastName).StartsWith(doctorSearchBar.inputField.text, true, null) || (x.UserInformations.LastName +" "+ x.UserInformations.FirstName).StartsWith(doctorSearchBar.inputField.text, true, null));
 			if(doctorSearchBar.inputField.text == string.Empty)
 				doctor = null;
+			Doctor previousDoctor = InterfaceManager.singleton.sceneScript.GPManager.DoctorManager.Doctors.Find(x => x.Id == patient.DoctorIDAttached);
 			if(doctor != null)
 			{
 				patient.DoctorIDAttached = doctor.Id;
@@ -218,15 +219,21 @@ namespace Interface
 			}
 			if(doctor != null && !doctor.PatientsIDAssigned.Contains(patient.Id))
 			{
-				// The id is added once. A previous doctor's list is not touched.
+				// The id is added once. A previous doctor drops it below.
 				doctor.PatientsIDAssigned.Add(patient.Id != null ? patient.Id.Clone() as string : string.Empty);
+			}
+			if(previousDoctor != null && previousDoctor != doctor)
+			{
+				previousDoctor.PatientsIDAssigned.RemoveAll(x => x == patient.Id);
+				CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Doctors/"+ previousDoctor.UserInformations.FirstName + "." + previousDoctor.UserInformations.LastName + ";" + previousDoctor.Id + ".json", previousDoctor, true);
 			}
 			CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Practionners/"+ InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName + "." + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + ";" + InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.Id + ".json", InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner, true);
 			InterfaceManager.singleton.sceneScript.GPManager.CurrentPatient = patient;
 			if(doctor != null)CommunicationManager.ExportClass(InterfaceManager.singleton.GPDataFolderPath + "/Doctors/"+ doctor.UserInformations.FirstName + "." + doctor.UserInformations.LastName + ";" + doctor.Id + ".json", doctor, true);
-			// The old file is deleted before the new one is written below, so a failure in between
-			// leaves no patient file on disk.
-			System.IO.File.Delete(InterfaceManager.singleton.GPDataFolderPath + "/Patients/"+ fileName + ".json");
+			// The old file is renamed to the new name before the record is written to it below, so a
+			// failure in between leaves the patient file on disk.
+			if(fileName != patient.UserInformations.FirstName + "." + patient.UserInformations.LastName + ";" + patient.Id && System.IO.File.Exists(InterfaceManager.singleton.GPDataFolderPath + "/Patients/"+ fileName + ".json"))
+				System.IO.File.Move(InterfaceManager.singleton.GPDataFolderPath + "/Patients/"+ fileName + ".json", InterfaceManager.singleton.GPDataFolderPath + "/Patients/"+ patient.UserInformations.FirstName + "." + patient.UserInformations.LastName + ";" + patient.Id + ".json");
 			Debug.Log("Date = " + patient.BirthDate);
 			Debug.Log("Adress = " + patient.UserInformations.Address);
 			APathologie pathologieFound = InterfaceManager.singleton.sceneScript.GPManager.pathologies.Find(x => x.value == pathologieSearch.inputField.text);
