@@ -172,19 +172,7 @@ public class AModule
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^
-               Name.GetHashCode() ^
-               LogoPath_EN.GetHashCode() ^
-               LogoPath_FR.GetHashCode() ^
-               Description.GetHashCode() ^
-               SettingsManager.GetHashCode() ^
-               SerialNumber.GetHashCode() ^
-               MedicalDevice.GetHashCode() ^
-               Indication.GetHashCode() ^
-               Family.GetHashCode() ^
-               Usage.GetHashCode() ^
-               GraphTypes.GetHashCode() ^
-               DefaultPreset.GetHashCode();
+        return Id.GetHashCode();
     }
 
     /// <summary>

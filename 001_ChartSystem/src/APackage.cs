@@ -108,29 +108,22 @@ public class APackage
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^
-               Name.GetHashCode() ^
-               LogoPath.GetHashCode() ^
-               Documentation.GetHashCode() ^
-               ModuleIds.GetHashCode() ^
-               SerialNumber.GetHashCode() ^
-               MedicalDevice.GetHashCode() ^
-               Indication.GetHashCode();
+        return Id.GetHashCode();
     }
 
     /// <summary>
-    /// Same rule as AModule: only "French" picks LogoPath_FR. An empty localized path falls back to
-    /// LogoPath.
+    /// Same rule as AModule: only "French" picks LogoPath_FR. A null or empty localized path falls
+    /// back to LogoPath.
     /// </summary>
     public string GetLogoPath()
     {
         if (LocalizationManager.CurrentLanguage == "French")
         {
-            return LogoPath_FR == string.Empty ? LogoPath : LogoPath_FR;
+            return string.IsNullOrEmpty(LogoPath_FR) ? LogoPath : LogoPath_FR;
         }
         else
         {
-            return LogoPath_EN == string.Empty ? LogoPath : LogoPath_EN;
+            return string.IsNullOrEmpty(LogoPath_EN) ? LogoPath : LogoPath_EN;
         }
     }
 }

@@ -125,13 +125,6 @@ public class AParameter
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^
-               Name.GetHashCode() ^
-               Content.GetHashCode() ^
-               Visibility.GetHashCode() ^
-               ParamType.GetHashCode() ^
-               Suffix.GetHashCode() ^
-               Prefix.GetHashCode() ^
-               IsDirector.GetHashCode();
+        return Id.GetHashCode();
     }
 }

@@ -77,9 +77,7 @@ public class AStep
 
     public override int GetHashCode()
     {
-        // The hash also mixes in ParameterManager's own hash. Two equal steps whose parameters
-        // differ may therefore hash differently.
-        return Id.GetHashCode() ^ ParameterManager.GetHashCode();
+        return Id.GetHashCode();
     }
 
 }

@@ -83,8 +83,6 @@ public class ASubmodule
 
     public override int GetHashCode()
     {
-        // The hash mixes in Name and ParameterManager, but Equals compares only Id. Equal
-        // submodules whose name or parameters differ can hash differently.
-        return Id.GetHashCode() ^ Name.GetHashCode() ^ ParameterManager.GetHashCode();
+        return Id.GetHashCode();
     }
 }

@@ -519,7 +519,7 @@ public class CommunicationManager : ScriptableObject
     /// <returns>A clone of this instance.</returns>
     public CommunicationManager Clone()
     {
-        return new CommunicationManager(this);
+        return CreateInstance(this);
     }
     #endregion // Cloners
 }

@@ -474,20 +474,13 @@ public class PDFCreator : MonoBehaviour
         if (File.Exists(path))
         {
             Texture2D texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
-            using (WWW www = new WWW("file:///" + path))
+            // Read at once, as AddImage does: a WWW download is not done before its size is read.
+            if (!texture.LoadImage(File.ReadAllBytes(path)))
             {
-                try
-                {
-                    www.LoadImageIntoTexture(texture);
-                }
-                catch (Exception)
-                {
-                    // Zero means the file exists but could not be decoded.
-                    return Vector2.zero;
-                }
-                return new Vector2(texture.width, texture.height);
-
+                // Zero means the file exists but could not be decoded.
+                return Vector2.zero;
             }
+            return new Vector2(texture.width, texture.height);
         }
 
         // (-1,-1) means the file does not exist.

@@ -101,16 +101,7 @@ public class Patient
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^
-               UserInformations.GetHashCode() ^
-               BirthDate.GetHashCode() ^
-               DoctorIDAttached.GetHashCode() ^ 
-               SessionsID.GetHashCode() ^ 
-               Pathology.GetHashCode() ^ 
-               Gender.GetHashCode() ^ 
-               RegistrationDate.GetHashCode() ^ 
-               PractionnerIDAttached.GetHashCode() ^ 
-               SocSecurityNumber.GetHashCode();
+        return Id.GetHashCode();
     }
 
     public string Id;

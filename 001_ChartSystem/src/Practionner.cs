@@ -147,20 +147,7 @@ public class Practionner
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^ 
-               UserInformations.GetHashCode() ^ 
-               Password.GetHashCode() ^ 
-               RegistrationDate.GetHashCode() ^ 
-               InformationsSharedWith.GetHashCode() ^
-               Adeli.GetHashCode() ^ 
-               AdditionalNotes.GetHashCode() ^ 
-               Specialty.GetHashCode() ^ 
-               PackagesAvailable.GetHashCode() ^ 
-               SharedPatients.GetHashCode() ^ 
-               SecretQuestion.GetHashCode() ^ 
-               SecretAnswer.GetHashCode() ^ 
-               AllPatients.GetHashCode() ^ 
-               UserPresets.GetHashCode();
+        return Id.GetHashCode();
     }
 
     public string Id;

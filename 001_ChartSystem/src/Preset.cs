@@ -90,12 +90,7 @@ public class Preset
 
     public override int GetHashCode()
     {
-        return Id.GetHashCode() ^
-               ModuleId.GetHashCode() ^
-               GraphType.GetHashCode() ^
-               DisplayInputValues.GetHashCode() ^
-               DisplayOutputValues.GetHashCode() ^
-               ActivatedPropertyStates.GetHashCode();
+        return Id.GetHashCode();
     }
 
     public string Id;

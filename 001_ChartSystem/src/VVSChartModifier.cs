@@ -62,8 +62,8 @@ public class VVSChartModifier : MonoBehaviour
 
     public void AddAverageValue(int value)
     {
-        // The marker is instantiated with no parent and placed only by its Z rotation.
-        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_AverageValueGOTemplate));
+        // The marker is instantiated on the dial beside its template and placed by its Z rotation.
+        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_AverageValueGOTemplate, _AverageValueGOTemplate.transform.parent));
         kvp.Value.SetActive(true);
 
         // Rotation de la ligne pour qu'elle passe où il faut
@@ -73,9 +73,9 @@ public class VVSChartModifier : MonoBehaviour
         kvp.Value.transform.Rotate(0, 0, ((IsAvgHorizontal ? 90 : 180) - value));
 
         // Rotation du label pour qu'il ne soit pas à l'envers 
-        kvp.Value.transform.Find("Label").gameObject.transform.rotation = new Quaternion();
-        // The label's rotation is set in world space, so it does not take the marker's angle. It
-        // is then turned by the same amount negated: 60 becomes -60.
+        kvp.Value.transform.Find("Label").gameObject.transform.localRotation = new Quaternion();
+        // The label's own rotation is reset, then turned by the marker's angle negated (60 becomes
+        // -60), so it stays upright whatever the marker's angle.
         kvp.Value.transform.Find("Label").gameObject.transform.Rotate(0, 0, -((IsAvgHorizontal ? 90 : 180) - value));
         kvp.Value.transform.Find("Label").gameObject.GetComponent<TMPro.TextMeshProUGUI>().text = value.ToString();
 
@@ -87,7 +87,7 @@ public class VVSChartModifier : MonoBehaviour
     }
     public void AddAverageWithoutMinMaxValue(int value)
     {
-        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_AverageWithoutMinMaxValueGOTemplate));
+        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_AverageWithoutMinMaxValueGOTemplate, _AverageWithoutMinMaxValueGOTemplate.transform.parent));
         kvp.Value.SetActive(true);
 
         // Rotation de la ligne pour qu'elle passe où il faut
@@ -95,7 +95,7 @@ public class VVSChartModifier : MonoBehaviour
         kvp.Value.transform.Rotate(0, 0, ((IsAvgWithoutMinMaxHorizontal ? 90 : 180) - value));
 
         // Rotation du label pour qu'il ne soit pas à l'envers 
-        kvp.Value.transform.Find("Label").gameObject.transform.rotation = new Quaternion();
+        kvp.Value.transform.Find("Label").gameObject.transform.localRotation = new Quaternion();
         kvp.Value.transform.Find("Label").gameObject.transform.Rotate(0, 0, -((IsAvgWithoutMinMaxHorizontal ? 90 : 180) - value));
         kvp.Value.transform.Find("Label").gameObject.GetComponent<TMPro.TextMeshProUGUI>().text = value.ToString();
 
@@ -105,7 +105,7 @@ public class VVSChartModifier : MonoBehaviour
     }
     public void AddHeadAngleValue(int value)
     {
-        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_HeadAngleValueGOTemplate));
+        KeyValuePair<int, GameObject> kvp = new KeyValuePair<int, GameObject>(value, Instantiate(_HeadAngleValueGOTemplate, _HeadAngleValueGOTemplate.transform.parent));
         kvp.Value.SetActive(true);
 
         // Rotation de la ligne pour qu'elle passe où il faut
@@ -113,7 +113,7 @@ public class VVSChartModifier : MonoBehaviour
         kvp.Value.transform.Rotate(0, 0, ((IsHeadAngleHorizontal ? 90 : 180) - value));
 
         // Rotation du label pour qu'il ne soit pas à l'envers 
-        kvp.Value.transform.Find("Label").gameObject.transform.rotation = new Quaternion();
+        kvp.Value.transform.Find("Label").gameObject.transform.localRotation = new Quaternion();
         kvp.Value.transform.Find("Label").gameObject.transform.Rotate(0, 0, -((IsHeadAngleHorizontal ? 90 : 180) - value));
         kvp.Value.transform.Find("Label").gameObject.GetComponent<TMPro.TextMeshProUGUI>().text = value.ToString();
 
@@ -148,9 +148,9 @@ public class VVSChartModifier : MonoBehaviour
 
         // The clones must be made before the scene originals are destroyed. Only the inactive
         // clones remain, and each Add activates its own copy.
-        _AverageValueGOTemplate = Instantiate(gameObject.transform.Find("Values/Average").gameObject);
-        _AverageWithoutMinMaxValueGOTemplate = Instantiate(gameObject.transform.Find("Values/AverageWithoutMinMax").gameObject);
-        _HeadAngleValueGOTemplate = Instantiate(gameObject.transform.Find("Values/HeadAngle").gameObject);
+        _AverageValueGOTemplate = Instantiate(gameObject.transform.Find("Values/Average").gameObject, gameObject.transform.Find("Values"));
+        _AverageWithoutMinMaxValueGOTemplate = Instantiate(gameObject.transform.Find("Values/AverageWithoutMinMax").gameObject, gameObject.transform.Find("Values"));
+        _HeadAngleValueGOTemplate = Instantiate(gameObject.transform.Find("Values/HeadAngle").gameObject, gameObject.transform.Find("Values"));
 
         _AverageValueGOTemplate.SetActive(false);
         _AverageWithoutMinMaxValueGOTemplate.SetActive(false);

@@ -179,23 +179,28 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour { }
 
     /// <summary>
-    /// The old web loader. Only file:// URLs are served (read at once); any other address fails as
-    /// unreachable, since the scripts only load local files.
+    /// The old web loader. Only file:// URLs are served; any other address fails as unreachable, since
+    /// the scripts only load local files. As in Unity, the download is done only after the frame that
+    /// started it: until then bytes and error are null and a texture is left as it is.
     /// </summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
+        readonly int _frame = Time.frameCount;
+        readonly byte[] _bytes;
+        readonly string _error;
         public string url { get; }
-        public byte[] bytes { get; }
-        public string error { get; }
-        public override bool keepWaiting => false;
+        public bool isDone => Time.frameCount > _frame;
+        public byte[] bytes => isDone ? _bytes : null;
+        public string error => isDone ? _error : null;
+        public override bool keepWaiting => !isDone;
 
         public WWW(string url)
         {
             this.url = url;
             string path = Networking.UnityWebRequest.LocalPath(url);
-            if (path == null) error = "Cannot resolve destination host";
-            else if (!File.Exists(path)) error = "Cannot connect to destination host";
-            else bytes = File.ReadAllBytes(path);
+            if (path == null) _error = "Cannot resolve destination host";
+            else if (!File.Exists(path)) _error = "Cannot connect to destination host";
+            else _bytes = File.ReadAllBytes(path);
         }
 
         public Texture2D texture
@@ -210,6 +215,11 @@ namespace UnityEngine
 
         public void LoadImageIntoTexture(Texture2D texture)
         {
+            if (!isDone)
+            {
+                Debug.LogError("You are trying to load data from a www stream which has not completed the download yet.");
+                return;
+            }
             if (bytes == null || !texture.LoadImage(bytes))
                 throw new InvalidOperationException("Data at " + url + " could not be decoded as an image.");
         }

@@ -46,6 +46,7 @@ namespace UnityEngine
         }
 
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value.Normalized(); }
         public Quaternion rotation
         {
             get => _parent is null ? m_LocalRotation : _parent.rotation * m_LocalRotation;

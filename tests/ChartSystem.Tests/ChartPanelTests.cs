@@ -153,7 +153,7 @@ public class ChartPanelTests : IDisposable
     /// <summary>
     /// The module families' paths of CreateGraph, one ticked session each: the parameter
     /// toggles listed, the values charted ([series, category]), the legend and, on a radar, the
-    /// spoke labels.
+    /// spoke labels; on a VVS dial, the value's label at its hand.
     /// </summary>
     [Theory]
     [InlineData("VVS Statique", AModule.GraphType.RADAR, "Mesure 1=2;Mesure 2=-3;Mesure de tête 1=5;Mesure de tête 2=6;Moyenne/Average=1", "Angle du décor/Scene angle=10",
@@ -189,7 +189,15 @@ public class ChartPanelTests : IDisposable
             Assert.Equal(spokes, string.Join("|", drawn.Select(t => t.GetComponent<Text>()).Where(t => t != null).Select(t => t.text)));
         }
         else
+        {
             Assert.Equal(values, string.Join(",", _lp.GetValues().Cast<float>()));
+            // The value's label sits on its hand, at the angle the hand is turned to.
+            Transform[] drawn = _vvs.content.transform.Cast<Transform>().ToArray();
+            RectTransform label = (RectTransform)drawn.Last(t => t.GetComponent<Text>() != null);
+            double hand = drawn.Last(t => t.GetComponent<Image>() != null).localEulerAngles.z * Mathf.Deg2Rad;
+            Vector2 at = (label.anchorMin + label.anchorMax) / 2 - Vector2.one * 0.5f;
+            Assert.Equal(Math.Atan2(Math.Sin(hand), Math.Cos(hand)), Math.Atan2(at.y, at.x), 3);
+        }
     }
 
     /// <summary>

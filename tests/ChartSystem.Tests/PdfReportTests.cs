@@ -201,6 +201,8 @@ public class PdfReportTests : IDisposable
             Assert.Equal((2339, 1654), ((int)page.Width, (int)page.Height));
             // The practitioner's logo when there is one, the vendor logo, and the chart capture at the page foot.
             Assert.Equal(logo ? 3 : 2, page.GetImages().Count());
+            // The logo keeps its proportions: 40x20 is drawn 400x200.
+            Assert.Equal(logo, page.GetImages().Any(i => i.WidthInSamples == 400 && i.HeightInSamples == 200));
         }
     }
 }

@@ -139,8 +139,7 @@ namespace ChartSystem
                     }
                 } else
                 {
-                    texture = new Texture2D(url.texture.width, url.texture.height);
-                    url.LoadImageIntoTexture(texture);
+                    texture = url.texture;
                 }
                 if (texture != null)
                 {

@@ -180,8 +180,8 @@ namespace Interface
                     theText.SetActive(true);
                     RectTransform theTextRT = theText.GetComponent<RectTransform>();
 
-                    // Adding 90 puts 0 degrees at the top, turning clockwise like the hands.
-                    float degAngle = -m_values[j, i] + 90f;
+                    // The label takes its hand's angle, turning clockwise like the hands.
+                    float degAngle = -m_values[j, i];
                     
                     // The pair's position in 0..1 spreads labels radially, so labels at similar
                     // angles do not overlap. With 2 groups and 3 categories, pair index 4 gives
