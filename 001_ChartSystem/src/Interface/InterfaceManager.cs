@@ -488,10 +488,12 @@ namespace Interface
                 for (int i = 0; i < packageFiles.Count; i++)
                 {
                     // The session id is the file name with the 5-character ".json" suffix removed,
-                    // e.g. "abc.json" becomes "abc". Already loaded sessions are skipped. The list is
-                    // locked, as the main thread searches and removes in it meanwhile.
+                    // e.g. "abc.json" becomes "abc". Already loaded sessions are skipped. The search is
+                    // locked, as the main thread searches and removes in the list meanwhile.
+                    Session loaded;
                     lock (sceneScript.GPManager.SessionManager.Sessions)
-                    if (sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == packageFiles[i].Name.Substring(0, packageFiles[i].Name.Length - 5)) == null)
+                        loaded = sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == packageFiles[i].Name.Substring(0, packageFiles[i].Name.Length - 5));
+                    if (loaded == null)
                     {
                         sceneScript.GPManager.SessionManager.AddSession(CommunicationManager.ImportClass(packageFiles[i].FullName, typeof(Session), true) as Session);
                         sceneScript._threadForceRefreshSessionList = true;
