@@ -766,8 +766,9 @@ namespace ChartSystem
                     UseFinalParameters();
                 // The dropdown is set to the preset's graph type, at its place among the module
                 // graph's authorized types; a type the module does not allow is left alone.
-                if (GetModuleGraphSelector(_SelectedModule).GetAutorizedGraphs().Contains(preset.GraphType))
-                    dropdownGraphChoice.value = GetModuleGraphSelector(_SelectedModule).GetAutorizedGraphs().IndexOf(preset.GraphType);
+                int graphTypeIndex = GetModuleGraphSelector(_SelectedModule).GetAutorizedGraphs().IndexOf(preset.GraphType);
+                if (graphTypeIndex != -1)
+                    dropdownGraphChoice.value = graphTypeIndex;
                 // Properties are copied first, then each one is resolved to the name of its custom
                 // parameter group. A saved associated parameter therefore also selects the group
                 // that contains it, and a group already present is not added twice.
