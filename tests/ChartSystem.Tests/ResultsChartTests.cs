@@ -248,6 +248,9 @@ public class ResultsChartTests : IDisposable
         // A module with no graph of its own (and no default graph) still lists its sessions.
         Click(_gsm.content_modulesList, other.Id);
         Assert.Equal(new[] { "04/01/2024 10:00" }, Texts(_gsm.content_sessionsList, "Text_Date"));
+        // Leaving it for another module lists that module's sessions.
+        Click(_gsm.content_modulesList, _module.Id);
+        Assert.Equal(new[] { "03/01/2024 10:00", "02/01/2024 10:00" }, Texts(_gsm.content_sessionsList, "Text_Date"));
     }
 
     /// <summary>Lines, radar and the zero-centred histogram draw the selection of two sessions, and its legend.</summary>

@@ -496,8 +496,8 @@ namespace ChartSystem
             else
             {
                 // The legend is cleared through the module that owned it, before _SelectedModule
-                // may be set to null below.
-                if (_SelectedModule != null)
+                // may be set to null below. A module with no graph has no legend to clear.
+                if (GetModuleGraphSelector(_SelectedModule) != null)
                     GetModuleGraphSelector(_SelectedModule).ClearLegendPanel(_legendObject);
                 ClearCurrentGraphs();
                 ClearSessionListInModule();
