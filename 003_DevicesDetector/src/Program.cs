@@ -115,7 +115,7 @@ namespace DevicesDetector
             Console.WriteLine("-v\tVerbose");
         }
 
-        private List<KForceResearchThread?> _kKorceThreadsStarted = new List<KForceResearchThread?>();
+        private List<KForceResearchThread?> _kForceThreadsStarted = new List<KForceResearchThread?>();
         /// <summary>
         /// Probes one serial port for a plate. It stops streaming, asks for the plate's name, then
         /// asks for the firmware version, and reports the side and major version through a
@@ -568,8 +568,8 @@ namespace DevicesDetector
                 foreach (var port in selectedPorts)
                 {
                     // Each port gets at most one probe thread across all passes of the loop,
-                    // because started probes are kept in _kKorceThreadsStarted.
-                    if (this._kKorceThreadsStarted.Find(x => x != null && x.GetPortName() == port) == null)
+                    // because started probes are kept in _kForceThreadsStarted.
+                    if (this._kForceThreadsStarted.Find(x => x != null && x.GetPortName() == port) == null)
                     {
                         var kforceSearched = new KForceResearchThread(port,
                         (foundMajorFirmwareVersion) =>
@@ -585,7 +585,7 @@ namespace DevicesDetector
                             localMajorFirmwareVersion = Math.Max(localMajorFirmwareVersion, foundMajorFirmwareVersion); // Return the higher version
                         });
 
-                        this._kKorceThreadsStarted.Add(kforceSearched);
+                        this._kForceThreadsStarted.Add(kforceSearched);
 
                         kforceSearched.Start();
                         // Starts the probes 100 ms apart rather than all at once.
