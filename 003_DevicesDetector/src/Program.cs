@@ -123,10 +123,6 @@ namespace DevicesDetector
         /// </summary>
         public class KForceResearchThread
         {
-            /// <summary>
-            /// Searching must stay 0, because the read loop in Thread compares the result against
-            /// 0.
-            /// </summary>
             public enum MatchCode { Invalid = -1, Searching, LeftPlatformFound, RightPlatformFound }
 
 
@@ -213,11 +209,11 @@ namespace DevicesDetector
                     this._receivedName = "";
                     sw.Start();
 
-                    // Loops while NameMatch returns Searching, whose value is 0. It ends on
+                    // Loops while NameMatch returns Searching. It ends on
                     // Invalid, LeftPlatformFound or RightPlatformFound, or by an exception after 5
                     // seconds. Bytes are read one at a time, so the match is checked again after
                     // every character.
-                    while ((matchCode = this.NameMatch()) == 0)
+                    while ((matchCode = this.NameMatch()) == MatchCode.Searching)
                     {
                         if (_serialPort != null && _serialPort.IsOpen)
                         {
