@@ -548,7 +548,7 @@ namespace DevicesDetector
                 {
                     // A port is skipped when its name ends with "COM" plus a listed index. This
                     // keeps the plate probe off ports 8 and 9, which the motion searches open.
-                    if (blackListedPortIndexes.ToList().Any(blackListedPortIndex => selectedPorts[i]?.EndsWith("COM" + blackListedPortIndex) == true))
+                    if (blackListedPortIndexes.Any(blackListedPortIndex => selectedPorts[i]?.EndsWith("COM" + blackListedPortIndex) == true))
                     {
                         selectedPorts.RemoveAt(i);
                     }
