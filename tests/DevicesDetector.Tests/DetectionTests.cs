@@ -1,6 +1,6 @@
 namespace DevicesDetector.Tests;
 
-/// <summary>Job 2: detection prints the devices JSON; -d and -v add the debug trace.</summary>
+/// <summary>Detection prints the devices JSON; -d and -v add the debug trace.</summary>
 public class DetectionTests
 {
     [Theory]

@@ -1,6 +1,6 @@
 namespace DevicesDetector.Tests;
 
-/// <summary>Job 1: -help prints the options and searches nothing.</summary>
+/// <summary>-help prints the options and searches nothing.</summary>
 public class HelpTests
 {
     [Fact]
