@@ -101,9 +101,9 @@ public class APackage
             return false;
         }
 
-        var APackage = obj as APackage;
+        var aPackage = obj as APackage;
 
-        return Id == APackage.Id;
+        return Id == aPackage.Id;
     }
 
     public override int GetHashCode()

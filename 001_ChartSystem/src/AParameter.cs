@@ -118,9 +118,9 @@ public class AParameter
             return false;
         }
 
-        var AParameter = obj as AParameter;
+        var aParameter = obj as AParameter;
 
-        return Id == AParameter.Id;
+        return Id == aParameter.Id;
     }
 
     public override int GetHashCode()
