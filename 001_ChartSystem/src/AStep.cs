@@ -68,8 +68,7 @@ public class AStep
     public override bool Equals(object obj)
     {
         if (obj == null) return false;
-        Type type = base.GetType();
-        if (type != obj.GetType()) return false;
+        if (GetType() != obj.GetType()) return false;
 
         AStep other = (obj as AStep);
         return (this.Id == other.Id);

@@ -74,8 +74,7 @@ public class ASubmodule
     public override bool Equals(object obj)
     {
         if (obj == null) return false;
-        Type type = base.GetType();
-        if (type != obj.GetType()) return false;
+        if (GetType() != obj.GetType()) return false;
 
         ASubmodule other = (obj as ASubmodule);
         return (this.Id == other.Id);

@@ -41,9 +41,7 @@ static class Extensions
     /// <returns>True if the object is the default object of its type, false else.</returns>
     public static bool IsDefault<T>(this T value) where T : struct
     {
-        bool isDefault = value.Equals(default(T));
-
-        return isDefault;
+        return value.Equals(default(T));
     }
 
     /// <summary>

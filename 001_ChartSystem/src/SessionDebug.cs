@@ -25,8 +25,7 @@ public class SessionDebug : MonoBehaviour, IPointerClickHandler
         // switching session.
         if (Interface.InterfaceManager.singleton.choiceGraphPanel.activeSelf)
         {
-            Interface.LoadParams calling = FindObjectOfType<Interface.LoadParams>();
-            calling.LoadScrollView(false);
+            FindObjectOfType<Interface.LoadParams>().LoadScrollView(false);
         }
         else if (item != null && session != null && module != null)
             Interface.InterfaceManager.singleton.sceneScript.OnSessionChange(item, session, module);
