@@ -436,20 +436,20 @@ public class CommunicationManager : ScriptableObject
     
     public static string ExportClass(string filepath, object obj, bool beautifyJSON = false)
     {
-        string encoding = JsonConvert.SerializeObject(obj),
-               beautify = JToken.Parse(encoding).ToString(Formatting.Indented);
+        string json = JsonConvert.SerializeObject(obj),
+               beautify = JToken.Parse(json).ToString(Formatting.Indented);
 
         if(!beautifyJSON)
         {
             if(encryptedFiles && !filepath.Contains("Input.json") && !filepath.Contains("Output.json"))
             {
-                File.WriteAllText(filepath, EncryptionHelper.Encrypt(encoding, _KeySalt), System.Text.Encoding.GetEncoding(1252));
+                File.WriteAllText(filepath, EncryptionHelper.Encrypt(json, _KeySalt), System.Text.Encoding.GetEncoding(1252));
             }
             else
             {
-                File.WriteAllText(filepath, encoding, System.Text.Encoding.GetEncoding(1252));
+                File.WriteAllText(filepath, json, System.Text.Encoding.GetEncoding(1252));
             }
-            return encoding;
+            return json;
         }
         else
         {
