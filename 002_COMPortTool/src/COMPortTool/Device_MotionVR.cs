@@ -123,15 +123,15 @@ namespace COMPortTool
         /// This adds to the list it is given. Pass a fresh list each call, or the CRC and trailer
         /// bytes will pile up.
         /// </summary>
-        private static string[] GetCompleteControlHexString(List<string> controHexString)
+        private static string[] GetCompleteControlHexString(List<string> controlHexString)
         {
-            string crc = Get_CRC_16_CCITT_XMODEM(string.Join(" ", controHexString));
-            controHexString.Add(crc.Substring(0, 2));
-            controHexString.Add(crc.Substring(2, 2));
-            controHexString.Add("55");
-            controHexString.Add("00");
+            string crc = Get_CRC_16_CCITT_XMODEM(string.Join(" ", controlHexString));
+            controlHexString.Add(crc.Substring(0, 2));
+            controlHexString.Add(crc.Substring(2, 2));
+            controlHexString.Add("55");
+            controlHexString.Add("00");
 
-            return controHexString.ToArray();
+            return controlHexString.ToArray();
         }
 
         /// <summary>
