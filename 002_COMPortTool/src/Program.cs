@@ -86,7 +86,7 @@ internal class Program
 		{
 			// Ports are scanned in parallel, so ScanPort calls into s_scanResult.Add from several
 			// threads at once.
-			tasks.Add(Task.Run(() => ScanPort(portName.ToString())));
+			tasks.Add(Task.Run(() => ScanPort(portName)));
 		}
 		Task.WaitAll(tasks.ToArray());
 
