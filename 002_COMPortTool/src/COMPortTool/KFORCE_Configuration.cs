@@ -138,11 +138,9 @@ namespace COMPortTool
         {
             List<string> list = new();
 
-            string input = ascii;
-            foreach (char c in input)
+            foreach (char c in ascii)
             {
-                int tmp = c;
-                list.Add(String.Format("{0:X2}", Convert.ToInt32(tmp)));
+                list.Add(String.Format("{0:X2}", Convert.ToInt32(c)));
             }
 
             return string.Join(" ", list);
