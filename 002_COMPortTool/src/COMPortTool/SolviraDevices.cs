@@ -64,11 +64,11 @@ namespace COMPortTool
                 // when ids or names repeat.
                 s_solviraDevices.array = new SolviraDevices.SolviraDevicesList.SolviraDevice[]
                 {
-                    new("KFORCEPlate", 3.ToString(), "1915", "521A",
+                    new("KFORCEPlate", "3", "1915", "521A",
                         possiblePorts: [],
                         invalidPorts: [ "COM8", "COM9" ],
                         driverInfos: [] ),
-                    new("KFORCEPlate", 2.ToString(), "04D8", "EE2A",
+                    new("KFORCEPlate", "2", "04D8", "EE2A",
                         possiblePorts: [],
                         invalidPorts: [ "COM8", "COM9" ],
                         driverInfos: [] ),
