@@ -582,9 +582,9 @@ namespace ChartSystem {
         /// Returns the stored list itself, not a copy, so callers that modify it change the
         /// configuration. Parameters without an entry get a new empty list.
         /// </summary>
-        public virtual List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
+        public virtual List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
-            ParametersGroup incompatibleGross = uncompatibleParameters.Find(x => x.parameterName == newParamter);
+            ParametersGroup incompatibleGross = uncompatibleParameters.Find(x => x.parameterName == newParameter);
             if (incompatibleGross == null)
                 return new List<string>();
             return incompatibleGross.associatedParameters;

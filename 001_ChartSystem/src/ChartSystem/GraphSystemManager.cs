@@ -47,9 +47,9 @@ namespace ChartSystem
             /// This throws when moduleGraph is null. Its callers reach it only after a module
             /// selector has been found.
             /// </summary>
-            public List<string> UncompatibleParameters(string newParamter, List<Session> selectedSessionsList = null)
+            public List<string> UncompatibleParameters(string newParameter, List<Session> selectedSessionsList = null)
             {
-                return moduleGraph.GetUncompatibleParameters(newParamter, selectedSessionsList);
+                return moduleGraph.GetUncompatibleParameters(newParameter, selectedSessionsList);
             }
 
             /// <summary>

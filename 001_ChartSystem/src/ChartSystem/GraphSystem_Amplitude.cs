@@ -40,13 +40,13 @@ namespace ChartSystem
         //***********************************************
         // Détermine les uncompatibleParametrs en fonction des paramètres*
         //***********************************************
-        public override List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
+        public override List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
             // Incompatibilities only apply when several sessions are compared. With a null list,
             // no session or one session, a new empty list comes back.
             if (sessions != null && sessions.Count > 1)
             {
-                ParametersGroup group = uncompatibleParameters.Find(x => x.parameterName == newParamter);
+                ParametersGroup group = uncompatibleParameters.Find(x => x.parameterName == newParameter);
                 if (group == null)
                 {
                     return new List<string>();

@@ -14,13 +14,13 @@ namespace ChartSystem
         //***********************************************
         // Détermine les uncompatibleParametrs en fonction des paramètres*
         //***********************************************
-        public override List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
+        public override List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
             // Incompatibilities apply only to several sessions. A null list, no session or one
             // session returns a new empty list.
             if (sessions != null && sessions.Count > 1)
             {
-                ParametersGroup group = uncompatibleParameters.Find(x => x.parameterName == newParamter);
+                ParametersGroup group = uncompatibleParameters.Find(x => x.parameterName == newParameter);
                 if (group == null)
                 {
                     return new List<string>();

@@ -295,15 +295,15 @@ namespace ChartSystem
             }
         }
 
-        public override List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
+        public override List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
             // Every LOS selector excludes all the others, so only one can be active.
             List<string> uncompatibleParameters = new List<string>() { "Ellipses", "Graphics", "Composite graphics", "Statokinesigram", "Result",
         "Reaction time", "Average velocity", "End-point excursion", "Maximum excursion", "Directional control", "Composite - Reaction time", "Composite - Average velocity", "Composite - End-point excursion", "Composite - Maximum excursion", "Composite - Directional control" };
-            if (uncompatibleParameters.Contains(newParamter))
+            if (uncompatibleParameters.Contains(newParameter))
             {
                 // The selector itself is not incompatible with itself.
-                uncompatibleParameters.Remove(newParamter);
+                uncompatibleParameters.Remove(newParameter);
             }
             return uncompatibleParameters;
         }
