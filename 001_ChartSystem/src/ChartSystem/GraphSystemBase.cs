@@ -584,10 +584,10 @@ namespace ChartSystem {
         /// </summary>
         public virtual List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
-            ParametersGroup incompatibleGross = uncompatibleParameters.Find(x => x.parameterName == newParameter);
-            if (incompatibleGross == null)
+            ParametersGroup incompatibleGroup = uncompatibleParameters.Find(x => x.parameterName == newParameter);
+            if (incompatibleGroup == null)
                 return new List<string>();
-            return incompatibleGross.associatedParameters;
+            return incompatibleGroup.associatedParameters;
         }
 
         // Screens management
