@@ -655,11 +655,11 @@ namespace ChartSystem {
 
 
         /// <summary>
-        /// Flattens (x, y) as row-major on y. x must be less than lenght_x, or indices collide.
+        /// Flattens (x, y) as row-major on y. x must be less than length_x, or indices collide.
         /// </summary>
-        protected int GetIndexFrom2D(int x, int y, int lenght_x)
+        protected int GetIndexFrom2D(int x, int y, int length_x)
         {
-            return y * lenght_x + x;
+            return y * length_x + x;
         }
 
         internal void ExportCSV()

@@ -208,11 +208,11 @@ namespace ChartSystem
         {
         }
         /// <summary>
-        /// Row-major index: x = 1, y = 2, lenght_x = 3 gives 7.
+        /// Row-major index: x = 1, y = 2, length_x = 3 gives 7.
         /// </summary>
-        protected int GetIndexFrom2D(int x, int y, int lenght_x)
+        protected int GetIndexFrom2D(int x, int y, int length_x)
         {
-            return (y * lenght_x) + x;
+            return (y * length_x) + x;
         }
         public UnityEngine.UI.AspectRatioFitter aspectRatioFitter;
     }
