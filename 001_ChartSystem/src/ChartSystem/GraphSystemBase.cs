@@ -74,11 +74,11 @@ namespace ChartSystem {
         public virtual void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             string[] categories = null;
-            string[] suffixs = null;
+            string[] suffixes = null;
             string[] groups = null;
             float[] values = null;
             categories = new string[realsParameters.Count];
-            suffixs = new string[realsParameters.Count];
+            suffixes = new string[realsParameters.Count];
             for (int id = 0; id < realsParameters.Count; id++)
             {
                 categories[id] = LocalizeParameter(realsParameters[id], localizedStrings);
@@ -87,9 +87,9 @@ namespace ChartSystem {
                 // outputs the output suffix wins. When the key is in neither, the suffix stays
                 // null.
                 if (sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(realsParameters[id]))
-                    suffixs[id] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
+                    suffixes[id] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
                 if (sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(realsParameters[id]))
-                    suffixs[id] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
+                    suffixes[id] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
             }
 
             groups = new string[sessions.Count];
@@ -132,7 +132,7 @@ namespace ChartSystem {
                     groups = groups,
                     values = values,
                     sessions = sessions.ToArray(),
-                    suffixes = suffixs
+                    suffixes = suffixes
                 };
             }
 
@@ -219,16 +219,16 @@ namespace ChartSystem {
         public virtual void CreateGraph(List<Session> sessions, List<string> parameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             string[] categories = new string[parameters.Count];
-            string[] suffixs = new string[parameters.Count];
+            string[] suffixes = new string[parameters.Count];
             // Base categories names are initialized with simple strings
             for (int i = 0; i < parameters.Count; i++)
             {
                 categories[i] = LocalizeParameter(parameters[i], localizedStrings);
 
                 if (sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(parameters[i]))
-                    suffixs[i] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
+                    suffixes[i] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
                 if (sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(parameters[i]))
-                    suffixs[i] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
+                    suffixes[i] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
 
 
                 Debug.Log("New real base category : " + categories[i]);
@@ -255,7 +255,7 @@ namespace ChartSystem {
                     groups = groups,
                     values = values,
                     sessions = sessions.ToArray(),
-                    suffixes = suffixs
+                    suffixes = suffixes
                 };
             }
 
