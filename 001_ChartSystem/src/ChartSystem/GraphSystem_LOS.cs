@@ -18,13 +18,13 @@ namespace ChartSystem
         {
         }
 
-        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
+        public override void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             bool isImageMode = graphType == AModule.GraphType.IMAGE;
 
 
             Debug.LogWarning("CreateGraph " + graphType.ToString());
-            Debug.LogWarning("Selected custom parameters : " + string.Join(", ", customParameters));
+            Debug.LogWarning("Selected custom parameters : " + string.Join(", ", selectedCustomParameters));
             Debug.LogWarning("Selected real parameters : " + string.Join(", ", realsParameters));
             Debug.LogWarning("Selected localizedStrings : " + string.Join(", ", localizedStrings.Select(x => x.key)));
 
@@ -34,7 +34,7 @@ namespace ChartSystem
                 if (sessions.Count <= 0) return;
 
                 // Image mode shows at most one category: the first selected custom parameter.
-                string[] categories = new string[customParameters.Count == 0 ? 0 : 1];
+                string[] categories = new string[selectedCustomParameters.Count == 0 ? 0 : 1];
                 // Six fixed sequence groups, numbered from 0.
                 string[] groups = new string[6];
                 string[] values = new string[categories.Length];
@@ -42,7 +42,7 @@ namespace ChartSystem
 
                 for (int i = 0; i < categories.Length; i++)
                 {
-                    categories[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                    categories[i] = LocalizeParameter(selectedCustomParameters[i], localizedStrings);
                 }
                 for (int i = 0; i < groups.Length; i++)
                 {
@@ -54,9 +54,9 @@ namespace ChartSystem
                 string[] contents = new string[0];
 
 
-                if (customParameters.Count > 0)
+                if (selectedCustomParameters.Count > 0)
                 {
-                    switch (customParameters[0])
+                    switch (selectedCustomParameters[0])
                     {
                         case "Ellipses":
                             // Selector keys are matched to the French parameter names used in the
@@ -81,7 +81,7 @@ namespace ChartSystem
 
                         default:
                             // Unknown selectors are looked up directly by their own name.
-                            specialValue[0] = GetContent(sessions[0], customParameters[0]);
+                            specialValue[0] = GetContent(sessions[0], selectedCustomParameters[0]);
                             break;
                     }
                 }
@@ -128,14 +128,14 @@ namespace ChartSystem
             else
             {
                 // With no selection, the base builds an empty chart.
-                if (customParameters.Count == 0) { base.CreateGraph(sessions, new List<string> { }, graphType, localizedStrings); return; }
+                if (selectedCustomParameters.Count == 0) { base.CreateGraph(sessions, new List<string> { }, graphType, localizedStrings); return; }
                 // The order of the directions sets the category order: eight clockwise from the
                 // front, or four for the composite measures.
                 List<string> placement8 = new List<string>() { "Avant", "Avant Droite", "Droite", "Arrière Droite", "Arrière", "Arrière Gauche", "Gauche", "Avant Gauche" };
                 List<string> placement4 = new List<string>() { "Avant", "Droite", "Arrière", "Gauche", };
 
 
-                switch (customParameters[0])
+                switch (selectedCustomParameters[0])
                 {
 
                     case "Reaction time":

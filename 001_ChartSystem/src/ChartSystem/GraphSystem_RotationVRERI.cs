@@ -14,7 +14,7 @@ namespace ChartSystem
     {
         public GraphSystem_RotationVRERI() : base() { }
 
-        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
+        public override void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             Debug.Log("CreateGraph(Rotation_ERI)");
 
@@ -36,7 +36,7 @@ namespace ChartSystem
 
 
             ///On initialise un tableau de categories
-            string[] categories = new string[customParameters.Count];
+            string[] categories = new string[selectedCustomParameters.Count];
             // One group per session, labelled with its end date; EndDate must have a value or
             // .Value throws.
             string[] groups = new string[sessions.Count];
@@ -47,7 +47,7 @@ namespace ChartSystem
 
             //On place les catégories dans le tableau, correspondant aux paramètres sélectionnés
             for (int i = 0; i < categories.Length; i++)
-                categories[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                categories[i] = LocalizeParameter(selectedCustomParameters[i], localizedStrings);
 
             //On place les groupes dans le tableau, correspondant aux sessions choisies
             for (int i = 0; i < groups.Length; i++)

@@ -10,7 +10,7 @@ namespace ChartSystem {
     /// plots one group per rotation, and uses the selected parameters as categories.
     /// </summary>
     public class GraphSystem_RotationVR_Reeducation : GraphSystemBase {
-        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings) {
+        public override void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings) {
             // Session and AParameter not null
             if (sessions.Count > 0) {
                 // Only the first session is parsed. If no parameter has the French name "content",
@@ -22,7 +22,7 @@ namespace ChartSystem {
                 float maxNbRotationsForAngle = bilan.SessionRotationsCount.Count > 0 ? Mathf.Max(bilan.SessionRotationsCount.ToArray()) : 0;
 
                 // Create categories array
-                string[] categoriesName = new string[customParameters.Count];
+                string[] categoriesName = new string[selectedCustomParameters.Count];
 
                 // Create groups angle array
                 string[] groupsName = new string[(int)maxNbRotationsForAngle];
@@ -37,7 +37,7 @@ namespace ChartSystem {
                 // literal French and English names. Labels in any other language match no case and
                 // plot 0.
                 for (int i = 0; i < categoriesName.Length; ++i) {
-                    categoriesName[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                    categoriesName[i] = LocalizeParameter(selectedCustomParameters[i], localizedStrings);
                 }
 
                 // Session as names parameter

@@ -21,7 +21,7 @@ namespace ChartSystem
 
         public GraphSystem_SOT() : base() { }
 
-        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
+        public override void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             if (graphType == AModule.GraphType.IMAGE)
             {
@@ -29,37 +29,37 @@ namespace ChartSystem
                     return;
 
                 // At most one category, taken from the first selected parameter.
-                string[] categories = new string[customParameters.Count == 0 ? 0 : 1];
+                string[] categories = new string[selectedCustomParameters.Count == 0 ? 0 : 1];
                 string[] groups = null;
                 string[] specialValues = null;
                 string[] specialValuesToLoad = new string[categories.Length];
 
                 for (int i = 0; i < categories.Length; i++)
-                    categories[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                    categories[i] = LocalizeParameter(selectedCustomParameters[i], localizedStrings);
 
-                if (customParameters.Count > 0)
+                if (selectedCustomParameters.Count > 0)
                 {
-                    Debug.Log("Load image for " + customParameters[0]);
+                    Debug.Log("Load image for " + selectedCustomParameters[0]);
                     // These parameters each map to one stored image, shown as one group named
                     // after the parameter.
-                    if (customParameters[0] == "Résultats" || customParameters[0] == "Scores" || customParameters[0] == "Stratégie" || customParameters[0] == "CoG" ||
-                        customParameters[0] == "Courbes_Oscillation")
+                    if (selectedCustomParameters[0] == "Résultats" || selectedCustomParameters[0] == "Scores" || selectedCustomParameters[0] == "Stratégie" || selectedCustomParameters[0] == "CoG" ||
+                        selectedCustomParameters[0] == "Courbes_Oscillation")
                     {
                         groups = new string[1];
-                        groups[0] = customParameters[0];
+                        groups[0] = selectedCustomParameters[0];
                         Debug.Log("--> Single Image");
                         specialValues = new string[1];
-                        specialValues[0] = GetContent(sessions[0], -1, customParameters[0]);
+                        specialValues[0] = GetContent(sessions[0], -1, selectedCustomParameters[0]);
                     }
-                    else if (customParameters[0] == "Bilan" && sessions[0].SelectedModuleID == "ab845b414eac48ffad340b1b1b7abf20")
+                    else if (selectedCustomParameters[0] == "Bilan" && sessions[0].SelectedModuleID == "ab845b414eac48ffad340b1b1b7abf20")
                     {
                         groups = new string[2];
                         groups[0] = "Scores";
                         groups[1] = "Sequences";
                         Debug.Log("--> 2 Images");
                         specialValues = new string[2];
-                        specialValues[0] = GetContent(sessions[0], 0, customParameters[0]);
-                        specialValues[1] = GetContent(sessions[0], 1, customParameters[0]);
+                        specialValues[0] = GetContent(sessions[0], 0, selectedCustomParameters[0]);
+                        specialValues[1] = GetContent(sessions[0], 1, selectedCustomParameters[0]);
                     }
                     else
                     {
@@ -73,7 +73,7 @@ namespace ChartSystem
                         Debug.Log("--> 6 Images");
                         specialValues = new string[6];
                         for (int i = 0; i < 6; i++)
-                            specialValues[i] = GetContent(sessions[0], i, customParameters[0]);
+                            specialValues[i] = GetContent(sessions[0], i, selectedCustomParameters[0]);
                     }
                 }
 
@@ -118,7 +118,7 @@ namespace ChartSystem
                     parameters.Add(new stringLocalized() { key = param.parameterName, localized = loc });
                 }
 
-                base.CreateGraph(sessions, customParameters, graphType, localizedStrings);
+                base.CreateGraph(sessions, selectedCustomParameters, graphType, localizedStrings);
             }
         }
 

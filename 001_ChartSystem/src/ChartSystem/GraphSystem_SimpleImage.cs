@@ -16,7 +16,7 @@ namespace ChartSystem
     {
         public GraphSystem_SimpleImage() : base() { }
 
-        public override void CreateGraph(List<Session> sessions, List<string> customParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
+        public override void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             if (graphType == AModule.GraphType.IMAGE)
             {
@@ -24,29 +24,29 @@ namespace ChartSystem
                     return;
 
                 // At most one category: only the first selected parameter matters for images.
-                string[] categories = new string[customParameters.Count == 0 ? 0 : 1];
+                string[] categories = new string[selectedCustomParameters.Count == 0 ? 0 : 1];
                 // Always six sequence groups labelled "Sequence 0" to "Sequence 5", and the values
                 // stay all zero.
                 string[] groups = new string[6];
                 string[] specialValues = new string[categories.Length];
 
                 for (int i = 0; i < categories.Length; i++)
-                    categories[i] = LocalizeParameter(customParameters[i], localizedStrings);
+                    categories[i] = LocalizeParameter(selectedCustomParameters[i], localizedStrings);
 
                 for (int i = 0; i < groups.Length; i++)
                     groups[i] = "Sequence " + i;
 
                 string[] bilanValues = new string[0];
-                if (customParameters.Count > 0)
+                if (selectedCustomParameters.Count > 0)
                 {
                     // "Bilan" reads the first four real parameter names, so realsParameters needs
                     // at least four entries.
-                    if (customParameters[0] == "Bilan")
+                    if (selectedCustomParameters[0] == "Bilan")
                     {
                         bilanValues = new string[4];
                         for (int i = 0; i < 4; i++)
                             bilanValues[i] = GetContent(sessions[0], realsParameters[i]);
-                        Debug.Log("<b>" + customParameters[0] + "</b>");
+                        Debug.Log("<b>" + selectedCustomParameters[0] + "</b>");
                     }
                     // Also runs for "Bilan", but bilanValues takes precedence below whenever it is
                     // filled.
@@ -86,7 +86,7 @@ namespace ChartSystem
                     CreateImageGraph(sessions);
             }
             else
-                base.CreateGraph(sessions, customParameters, graphType, localizedStrings);
+                base.CreateGraph(sessions, selectedCustomParameters, graphType, localizedStrings);
 
 
         }
