@@ -777,15 +777,15 @@ namespace ChartSystem
                 {
                     // This line throws when the module graph selector is null. It is only reached
                     // from LoadPreset, which returns early without a module or its graph.
-                    GraphSystemBase.ParametersGroup moduleGraphSelector = GetModuleGraphSelector(_SelectedModule).moduleGraph.customParameters.Find(x => (x.associatedParameters.Contains(propertyState) || x.parameterName == propertyState));
-                    if (moduleGraphSelector == null)
-                        Debug.Log("Can't select parameter : " + propertyState + "(moduleGraphSelector == null)");
-                    else if (_SelectedParametersList.Contains(moduleGraphSelector.parameterName))
+                    GraphSystemBase.ParametersGroup parameterGroup = GetModuleGraphSelector(_SelectedModule).moduleGraph.customParameters.Find(x => (x.associatedParameters.Contains(propertyState) || x.parameterName == propertyState));
+                    if (parameterGroup == null)
+                        Debug.Log("Can't select parameter : " + propertyState + "(parameterGroup == null)");
+                    else if (_SelectedParametersList.Contains(parameterGroup.parameterName))
                         Debug.Log("Can't select parameter : " + propertyState + "(Already added in SelectedParametersList)");
                     else
                     {
-                        _SelectedParametersList.Add(moduleGraphSelector.parameterName);
-                        Debug.Log("Add parameter : " + moduleGraphSelector.parameterName);
+                        _SelectedParametersList.Add(parameterGroup.parameterName);
+                        Debug.Log("Add parameter : " + parameterGroup.parameterName);
                     }
                 }
             }
