@@ -22,7 +22,7 @@ namespace ChartSystem
         {
             // Copies the chart settings from a Default system on the same object; if there is
             // none, this component keeps its own serialized values.
-            GraphSystem_Default GSD = (GraphSystem_Default)GetComponent<GraphSystem_Default>();
+            GraphSystem_Default GSD = GetComponent<GraphSystem_Default>();
             if (GSD != null)
             {
                 // The graph array is shared by reference, so both components draw into the same
@@ -61,7 +61,7 @@ namespace ChartSystem
                     {
                         suffix = " (" + this.graph[graphIndex].graphdatas.suffixes[i] + ")";
                     }
-                    GameObject item = Instantiate(legendTemplate, legendContainer) as GameObject;
+                    GameObject item = Instantiate(legendTemplate, legendContainer);
                     legendObjects.Add(item);
                     // Both branches set the same text; speed direction is carried in the group
                     // labels, not here.

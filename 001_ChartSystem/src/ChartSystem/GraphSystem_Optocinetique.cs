@@ -25,7 +25,7 @@ namespace ChartSystem
         /// </summary>
         void Start()
         {
-            GraphSystem_Default GSD = (GraphSystem_Default)GetComponent<GraphSystem_Default>();
+            GraphSystem_Default GSD = GetComponent<GraphSystem_Default>();
             if (GSD != null)
             {
                 this.graph = GSD.graph;
@@ -59,7 +59,7 @@ namespace ChartSystem
                     {
                         suffix = " (" + this.graph[graphIndex].graphdatas.suffixes[i] + ")";
                     }
-                    GameObject item = Instantiate(legendTemplate, legendContainer) as GameObject;
+                    GameObject item = Instantiate(legendTemplate, legendContainer);
                     legendObjects.Add(item);
                     // Both branches write the same text; direction is shown in the session labels.
                     if(elements[i] == "Vitesse Rotatoire" || elements[i] == "Operating speed")
