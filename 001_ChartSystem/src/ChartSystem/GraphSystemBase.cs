@@ -556,8 +556,7 @@ namespace ChartSystem {
                 if (value.StartsWith("Time:", true, null))
                 {
                     value = value.Substring("Time:".Length);
-                    int d = int.Parse(value);
-                    return d;
+                    return int.Parse(value);
                 }
                 else
                 {

@@ -267,7 +267,6 @@ namespace ChartSystem
             // the key lookup no longer finds them.
             List<stringLocalized> localizedStrings = new List<stringLocalized>();
 
-            List<string> namesArray;
             List<string> names = new List<string>();
             names.Add("Elévation latérale gauche");
             names.Add("Elévation antérieure gauche");
@@ -293,10 +292,9 @@ namespace ChartSystem
             names.Add("Abduction droite (douleur)");
             names.Add("Rotation externe droite (douleur)");
             names.Add("Rotation interne droite (douleur)");
-            namesArray = names;
 
             // Lie les clés avec leurs traductions
-            foreach (string name in namesArray)
+            foreach (string name in names)
             {
                 stringLocalized stringLocalized = new stringLocalized();
                 stringLocalized.key = name;

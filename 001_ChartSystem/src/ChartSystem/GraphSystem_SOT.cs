@@ -238,8 +238,7 @@ namespace ChartSystem
             }
             else
             {
-                List<stringLocalized> commonParameters = base.GetCommonsParameters(selectedSessions);
-                return commonParameters;
+                return base.GetCommonsParameters(selectedSessions);
             }
         }
 
