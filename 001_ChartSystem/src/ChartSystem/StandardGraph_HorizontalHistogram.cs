@@ -66,12 +66,12 @@ namespace ChartSystem
                 {
                     // Values are stored flat; GetIndexFrom2D maps (category, group) to an index
                     // using the category count as row length.
-                    double randomVal = graphdatas.values[GetIndexFrom2D(i, j, graphdatas.categories.Length)];
+                    double value = graphdatas.values[GetIndexFrom2D(i, j, graphdatas.categories.Length)];
                     // Bounds always include zero and a margin of one, e.g. values 3.2 and -0.5
                     // give max 5 and min -2.
-                    _maxValue = System.Math.Ceiling(System.Math.Max(randomVal + 1, _maxValue));
-                    _minValue = System.Math.Floor(System.Math.Min(randomVal - 1, _minValue));
-                    Chart.DataSource.SetValue(graphdatas.categories[i], Chart.DataSource.GetGroupName(j), randomVal);
+                    _maxValue = System.Math.Ceiling(System.Math.Max(value + 1, _maxValue));
+                    _minValue = System.Math.Floor(System.Math.Min(value - 1, _minValue));
+                    Chart.DataSource.SetValue(graphdatas.categories[i], Chart.DataSource.GetGroupName(j), value);
                 }
             }
             // The larger magnitude is mirrored to both sides so zero stays centred, then rounded

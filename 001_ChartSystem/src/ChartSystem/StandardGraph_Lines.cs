@@ -83,11 +83,11 @@ namespace ChartSystem
                     // Points are read in reverse group order, and each one is plotted at its
                     // reversed index as x.
                     int j_ = graphdatas.groups.Length - 1 - j;
-                    double randomVal = graphdatas.values[GetIndexFrom2D(i, j_, graphdatas.categories.Length)];
-                    _maxValue = System.Math.Ceiling(System.Math.Max(randomVal + 1, _maxValue));
-                    _minValue = System.Math.Floor(System.Math.Min(randomVal - 1, _minValue));
-                    Chart.DataSource.AddPointToCategory(graphdatas.categories[i], j_, randomVal, -1);
-                    Debug.Log("New value (" + graphdatas.categories[i] + ") (" + graphdatas.groups[j_] + ") : " + randomVal);
+                    double value = graphdatas.values[GetIndexFrom2D(i, j_, graphdatas.categories.Length)];
+                    _maxValue = System.Math.Ceiling(System.Math.Max(value + 1, _maxValue));
+                    _minValue = System.Math.Floor(System.Math.Min(value - 1, _minValue));
+                    Chart.DataSource.AddPointToCategory(graphdatas.categories[i], j_, value, -1);
+                    Debug.Log("New value (" + graphdatas.categories[i] + ") (" + graphdatas.groups[j_] + ") : " + value);
                 }
             }
             horizontal.titles = graphdatas.groups.ToList();

@@ -85,9 +85,9 @@ namespace ChartSystem
                 {
                     // Radar values are plotted as magnitudes. Axis p shows category (p + L/2) % L, so
                     // category j is written to axis (j + L - L/2) % L, its own axis for odd L too.
-                    double randomVal = Mathf.Abs(graphdatas.values[GetIndexFrom2D(j % actual_group.Length, i, actual_group.Length)]);
-                    _maxValue = System.Math.Ceiling(System.Math.Max(randomVal + 1, _maxValue));
-                    Chart.DataSource.SetValue(Chart.DataSource.GetCategoryName(i), Chart.DataSource.GetGroupName((j + actual_group.Length - actual_group.Length / 2) % actual_group.Length), randomVal);
+                    double value = Mathf.Abs(graphdatas.values[GetIndexFrom2D(j % actual_group.Length, i, actual_group.Length)]);
+                    _maxValue = System.Math.Ceiling(System.Math.Max(value + 1, _maxValue));
+                    Chart.DataSource.SetValue(Chart.DataSource.GetCategoryName(i), Chart.DataSource.GetGroupName((j + actual_group.Length - actual_group.Length / 2) % actual_group.Length), value);
                 }
             }
             // Twenty percent headroom over the largest value plus one, e.g. a maximum of 9 gives
