@@ -74,11 +74,11 @@ namespace ChartSystem {
         public virtual void CreateGraph(List<Session> sessions, List<string> selectedCustomParameters, List<string> realsParameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             string[] categories = null;
-            string[] suffixs = null;
+            string[] suffixes = null;
             string[] groups = null;
             float[] values = null;
             categories = new string[realsParameters.Count];
-            suffixs = new string[realsParameters.Count];
+            suffixes = new string[realsParameters.Count];
             for (int id = 0; id < realsParameters.Count; id++)
             {
                 categories[id] = LocalizeParameter(realsParameters[id], localizedStrings);
@@ -87,9 +87,9 @@ namespace ChartSystem {
                 // outputs the output suffix wins. When the key is in neither, the suffix stays
                 // null.
                 if (sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(realsParameters[id]))
-                    suffixs[id] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
+                    suffixes[id] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
                 if (sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(realsParameters[id]))
-                    suffixs[id] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
+                    suffixes[id] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[realsParameters[id]].Suffix;
             }
 
             groups = new string[sessions.Count];
@@ -132,7 +132,7 @@ namespace ChartSystem {
                     groups = groups,
                     values = values,
                     sessions = sessions.ToArray(),
-                    suffixes = suffixs
+                    suffixes = suffixes
                 };
             }
 
@@ -219,16 +219,16 @@ namespace ChartSystem {
         public virtual void CreateGraph(List<Session> sessions, List<string> parameters, AModule.GraphType graphType, List<stringLocalized> localizedStrings)
         {
             string[] categories = new string[parameters.Count];
-            string[] suffixs = new string[parameters.Count];
+            string[] suffixes = new string[parameters.Count];
             // Base categories names are initialized with simple strings
             for (int i = 0; i < parameters.Count; i++)
             {
                 categories[i] = LocalizeParameter(parameters[i], localizedStrings);
 
                 if (sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(parameters[i]))
-                    suffixs[i] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
+                    suffixes[i] = sessions[0].InputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
                 if (sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters.ContainsKey(parameters[i]))
-                    suffixs[i] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
+                    suffixes[i] = sessions[0].OutputValues.SessionParametersManager.ParameterManager.Parameters[parameters[i]].Suffix;
 
 
                 Debug.Log("New real base category : " + categories[i]);
@@ -255,7 +255,7 @@ namespace ChartSystem {
                     groups = groups,
                     values = values,
                     sessions = sessions.ToArray(),
-                    suffixes = suffixs
+                    suffixes = suffixes
                 };
             }
 
@@ -556,8 +556,7 @@ namespace ChartSystem {
                 if (value.StartsWith("Time:", true, null))
                 {
                     value = value.Substring("Time:".Length);
-                    int d = int.Parse(value);
-                    return d;
+                    return int.Parse(value);
                 }
                 else
                 {
@@ -582,12 +581,12 @@ namespace ChartSystem {
         /// Returns the stored list itself, not a copy, so callers that modify it change the
         /// configuration. Parameters without an entry get a new empty list.
         /// </summary>
-        public virtual List<string> GetUncompatibleParameters(string newParamter, List<Session> sessions = null)
+        public virtual List<string> GetUncompatibleParameters(string newParameter, List<Session> sessions = null)
         {
-            ParametersGroup incompatibleGross = uncompatibleParameters.Find(x => x.parameterName == newParamter);
-            if (incompatibleGross == null)
+            ParametersGroup incompatibleGroup = uncompatibleParameters.Find(x => x.parameterName == newParameter);
+            if (incompatibleGroup == null)
                 return new List<string>();
-            return incompatibleGross.associatedParameters;
+            return incompatibleGroup.associatedParameters;
         }
 
         // Screens management
@@ -655,11 +654,11 @@ namespace ChartSystem {
 
 
         /// <summary>
-        /// Flattens (x, y) as row-major on y. x must be less than lenght_x, or indices collide.
+        /// Flattens (x, y) as row-major on y. x must be less than length_x, or indices collide.
         /// </summary>
-        protected int GetIndexFrom2D(int x, int y, int lenght_x)
+        protected int GetIndexFrom2D(int x, int y, int length_x)
         {
-            return y * lenght_x + x;
+            return y * length_x + x;
         }
 
         internal void ExportCSV()
