@@ -12,9 +12,6 @@ namespace Interface
 	using UnityEngine.UI;
 	using I2.Loc;
 
-
-	using System.Linq;
-
 	public class LoadParams : MonoBehaviour
 	{
 		public GameObject prefab_parameter;
