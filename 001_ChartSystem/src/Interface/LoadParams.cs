@@ -376,7 +376,7 @@ namespace Interface
 			// changed. This keeps a manual empty selection from being refilled on every rebuild.
 			if(_selectedParametersName.Count == 0 && prev_nbSessionSelected != nbSessionSelected && !skipPreset)
             {
-				StartCoroutine(WaitAnLoadCustomPreset());
+				StartCoroutine(WaitAndLoadCustomPreset());
 				prev_nbSessionSelected = nbSessionSelected;
 			}
 
@@ -388,7 +388,7 @@ namespace Interface
 		/// The preset waits for the end of frame, so the toggles created this frame exist before
 		/// they are switched on by name.
 		/// </summary>
-		IEnumerator WaitAnLoadCustomPreset()
+		IEnumerator WaitAndLoadCustomPreset()
         {
 			yield return new WaitForEndOfFrame();
 			LoadCustomPreset();
