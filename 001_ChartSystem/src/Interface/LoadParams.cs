@@ -1591,8 +1591,7 @@ namespace Interface
 				if (strValue.StartsWith("Time:", true, null))
                 {
 					strValue = strValue.Substring("Time:".Length);
-					int time = int.Parse(strValue);
-					return time;
+					return int.Parse(strValue);
 				}
                 // A comma or a dot is read as the decimal separator, whatever the machine's culture.
                 return float.Parse(strValue.Replace(",", "."), CultureInfo.InvariantCulture);
