@@ -863,18 +863,18 @@ namespace Interface
 						// When both Losses and VA are selected, both lists hold 6 entries, so
 						// there are 6 directions. When only one is selected, that one's count is
 						// used. With nothing selected the length is 0 and the chart is empty.
-						int pains_amplitudes_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_VA.Count != 0)
+						int va_losses_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
+						if (va_losses_length == 0 && newSelectedParametersName_VA.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_VA.Count;
+							va_losses_length = newSelectedParametersName_VA.Count;
 						}
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_Losses.Count != 0)
+						if (va_losses_length == 0 && newSelectedParametersName_Losses.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_Losses.Count;
+							va_losses_length = newSelectedParametersName_Losses.Count;
 						}
 
 						string[] groups = new string[_selectedParametersName.Count];
-						string[] results = new string[pains_amplitudes_length];
+						string[] results = new string[va_losses_length];
 						float[,] values = new float[groups.Length, results.Length];
 						string[] suffix = new string[results.Length];
 
@@ -918,17 +918,17 @@ namespace Interface
 					else
 					{
 					
-						int pains_amplitudes_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_VA.Count != 0)
+						int va_losses_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
+						if (va_losses_length == 0 && newSelectedParametersName_VA.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_VA.Count;
+							va_losses_length = newSelectedParametersName_VA.Count;
 						}
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_Losses.Count != 0)
+						if (va_losses_length == 0 && newSelectedParametersName_Losses.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_Losses.Count;
+							va_losses_length = newSelectedParametersName_Losses.Count;
 						}
 
-						string[] results = new string[pains_amplitudes_length];
+						string[] results = new string[va_losses_length];
 						// There is one group per session and selected family. Example: 3 sessions
 						// with both families selected gives 6 groups, and group g belongs to
 						// session g/2 and family g%2.
