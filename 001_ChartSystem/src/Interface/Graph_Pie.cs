@@ -115,8 +115,7 @@ namespace Interface
             for (int j = 0; j < m_categories.Length; j++)
             {
                 _maxValues.Add(0f);
-                int i = 0;
-                _maxValues[j] = Mathf.Max(_maxValues[j], Mathf.Abs(m_values[i, j]));
+                _maxValues[j] = Mathf.Max(_maxValues[j], Mathf.Abs(m_values[0, j]));
                 v = Mathf.Max(v, _maxValues[j]);
             }
             // The maximum is rounded up to a whole number, e.g. 7.2 becomes 8.
