@@ -102,12 +102,10 @@ namespace Interface
             //get maximum values
             _maxValues.Clear();
             float v = 0f;
-            float lx;
             // The scale is the largest magnitude over every group and category.
             foreach (float x in m_values)
             {
-                lx = x;
-                v = Mathf.Max(v, Mathf.Abs(lx));
+                v = Mathf.Max(v, Mathf.Abs(x));
             }
             // One unit of headroom past the rounded-up maximum keeps the largest value inside the
             // outer ring. 7.2 gives 9.
