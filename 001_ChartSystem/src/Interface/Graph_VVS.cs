@@ -186,7 +186,7 @@ namespace Interface
                     // The pair's position in 0..1 spreads labels radially, so labels at similar
                     // angles do not overlap. With 2 groups and 3 categories, pair index 4 gives
                     // 4/6, a factor of 0.2 + 0.8 × 0.667 ≈ 0.73.
-                    float degHeight = ((float)i + (float)j * (float)m_categories.Length) / ((float)m_groups.Length*(float)m_categories.Length);
+                    float degHeight = (i + j * m_categories.Length) / (float)(m_groups.Length * m_categories.Length);
                     Vector2 textPos = Vector2.one * 0.5f + new Vector2(Mathf.Cos(degAngle * Mathf.Deg2Rad), Mathf.Sin(degAngle * Mathf.Deg2Rad)) * _toText.magnitude * (0.2f + 0.8f * degHeight);
                     Vector2 textPosMax = textPos + _toMax;
                     Vector2 textPosMin = textPos + _toMin;
