@@ -319,18 +319,18 @@ public class PDFCreator : MonoBehaviour
         return document.addPage((int)resolution.y, (int)resolution.x);
     }
 
-    private string[] AutoSplitLongString(string text, int maxLenght, predefinedFont font, int size)
+    private string[] AutoSplitLongString(string text, int maxLength, predefinedFont font, int size)
     {
         string[] split = text.Split(new char[] { '\n' });
         List<string> listSplit = new List<string>();
         foreach (string toSplit in split)
         {
             string rest = toSplit;
-            while (GetTextSize(rest, font, size) > maxLenght)
+            while (GetTextSize(rest, font, size) > maxLength)
             {
                 string finalString = rest;
 
-                while (GetTextSize(finalString + "-", font, size) > maxLenght)
+                while (GetTextSize(finalString + "-", font, size) > maxLength)
                 {
                     finalString = finalString.Substring(0, finalString.Length - 1);
                 }
@@ -487,9 +487,9 @@ public class PDFCreator : MonoBehaviour
         return new Vector2(-1, -1);
     }
 
-    private void AddToList(List<string> list, string text, int maxLenght, int size = 24, predefinedFont font = predefinedFont.TIMES)
+    private void AddToList(List<string> list, string text, int maxLength, int size = 24, predefinedFont font = predefinedFont.TIMES)
     {
-        string[] split = AutoSplitLongString(text, maxLenght, font, size);
+        string[] split = AutoSplitLongString(text, maxLength, font, size);
         foreach (string s in split)
         {
             list.Add(s);
