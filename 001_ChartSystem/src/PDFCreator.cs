@@ -513,11 +513,11 @@ public class PDFCreator : MonoBehaviour
         GameObject copy = Instantiate(currentGraphContainer.gameObject, GraphContainer);
         copy.GetComponent<AspectRatioFitter>().enabled = false;
 
-        RectTransform recttrandform = copy.GetComponent<RectTransform>();
-        recttrandform.anchorMin = Vector2.zero;
-        recttrandform.anchorMax = Vector2.one;
-        recttrandform.sizeDelta = Vector2.zero;
-        recttrandform.anchoredPosition = Vector2.zero;
+        RectTransform rectTransform = copy.GetComponent<RectTransform>();
+        rectTransform.anchorMin = Vector2.zero;
+        rectTransform.anchorMax = Vector2.one;
+        rectTransform.sizeDelta = Vector2.zero;
+        rectTransform.anchoredPosition = Vector2.zero;
 
         // Only legend entries currently shown are copied.
         foreach (Transform child in currentLengendContainer)
