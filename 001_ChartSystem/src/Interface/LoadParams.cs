@@ -621,7 +621,7 @@ namespace Interface
 			Practionner p = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner;
 			AModule aModule = InterfaceManager.singleton.sceneScript.GPManager.ModuleManager.Modules.Find(x => x.Id == _module);
 			// Throws if _module matches no module or the dropdown index is beyond GraphTypes. The
-			// selection list is passed as is, not as a copy.
+			// preset keeps its own copy of the selection list.
 			Preset customPreset = new Preset(_module, aModule.GraphTypes[graphDropdown.value], _IN.isOn, _OUT.isOn, _selectedParametersName);
 			if (p.UserPresets.ContainsKey(_module))
 			{
