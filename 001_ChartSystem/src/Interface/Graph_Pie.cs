@@ -284,7 +284,7 @@ namespace Interface
                 RectTransform theLblRT = theLBL.GetComponent<RectTransform>();
 
                 // The label sits at the middle of its slice's arc: start plus half its span. For
-                // spans 90 and 270 the angles are 225 and 360.
+                // spans 90 and 270 the angles are 225 and 405.
                 float angle = current + 360f * (Mathf.Abs(m_values[j, 0]) / max) / 2f;
                 // The value and the name use the same direction but different radii, taken from
                 // how far each prefab sits from the centre.
