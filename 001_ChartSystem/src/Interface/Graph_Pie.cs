@@ -115,8 +115,7 @@ namespace Interface
             for (int j = 0; j < m_categories.Length; j++)
             {
                 _maxValues.Add(0f);
-                int i = 0;
-                _maxValues[j] = Mathf.Max(_maxValues[j], Mathf.Abs(m_values[i, j]));
+                _maxValues[j] = Mathf.Max(_maxValues[j], Mathf.Abs(m_values[0, j]));
                 v = Mathf.Max(v, _maxValues[j]);
             }
             // The maximum is rounded up to a whole number, e.g. 7.2 becomes 8.
@@ -285,7 +284,7 @@ namespace Interface
                 RectTransform theLblRT = theLBL.GetComponent<RectTransform>();
 
                 // The label sits at the middle of its slice's arc: start plus half its span. For
-                // spans 90 and 270 the angles are 225 and 360.
+                // spans 90 and 270 the angles are 225 and 405.
                 float angle = current + 360f * (Mathf.Abs(m_values[j, 0]) / max) / 2f;
                 // The value and the name use the same direction but different radii, taken from
                 // how far each prefab sits from the centre.

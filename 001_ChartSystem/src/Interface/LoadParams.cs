@@ -12,9 +12,6 @@ namespace Interface
 	using UnityEngine.UI;
 	using I2.Loc;
 
-
-	using System.Linq;
-
 	public class LoadParams : MonoBehaviour
 	{
 		public GameObject prefab_parameter;
@@ -379,7 +376,7 @@ namespace Interface
 			// changed. This keeps a manual empty selection from being refilled on every rebuild.
 			if(_selectedParametersName.Count == 0 && prev_nbSessionSelected != nbSessionSelected && !skipPreset)
             {
-				StartCoroutine(WaitAnLoadCustomPreset());
+				StartCoroutine(WaitAndLoadCustomPreset());
 				prev_nbSessionSelected = nbSessionSelected;
 			}
 
@@ -391,7 +388,7 @@ namespace Interface
 		/// The preset waits for the end of frame, so the toggles created this frame exist before
 		/// they are switched on by name.
 		/// </summary>
-		IEnumerator WaitAnLoadCustomPreset()
+		IEnumerator WaitAndLoadCustomPreset()
         {
 			yield return new WaitForEndOfFrame();
 			LoadCustomPreset();
@@ -624,7 +621,7 @@ namespace Interface
 			Practionner p = InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner;
 			AModule aModule = InterfaceManager.singleton.sceneScript.GPManager.ModuleManager.Modules.Find(x => x.Id == _module);
 			// Throws if _module matches no module or the dropdown index is beyond GraphTypes. The
-			// selection list is passed as is, not as a copy.
+			// preset keeps its own copy of the selection list.
 			Preset customPreset = new Preset(_module, aModule.GraphTypes[graphDropdown.value], _IN.isOn, _OUT.isOn, _selectedParametersName);
 			if (p.UserPresets.ContainsKey(_module))
 			{
@@ -866,18 +863,18 @@ namespace Interface
 						// When both Losses and VA are selected, both lists hold 6 entries, so
 						// there are 6 directions. When only one is selected, that one's count is
 						// used. With nothing selected the length is 0 and the chart is empty.
-						int pains_amplitudes_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_VA.Count != 0)
+						int va_losses_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
+						if (va_losses_length == 0 && newSelectedParametersName_VA.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_VA.Count;
+							va_losses_length = newSelectedParametersName_VA.Count;
 						}
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_Losses.Count != 0)
+						if (va_losses_length == 0 && newSelectedParametersName_Losses.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_Losses.Count;
+							va_losses_length = newSelectedParametersName_Losses.Count;
 						}
 
 						string[] groups = new string[_selectedParametersName.Count];
-						string[] results = new string[pains_amplitudes_length];
+						string[] results = new string[va_losses_length];
 						float[,] values = new float[groups.Length, results.Length];
 						string[] suffix = new string[results.Length];
 
@@ -921,17 +918,17 @@ namespace Interface
 					else
 					{
 					
-						int pains_amplitudes_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_VA.Count != 0)
+						int va_losses_length = Mathf.Min(newSelectedParametersName_VA.Count, newSelectedParametersName_Losses.Count);
+						if (va_losses_length == 0 && newSelectedParametersName_VA.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_VA.Count;
+							va_losses_length = newSelectedParametersName_VA.Count;
 						}
-						if (pains_amplitudes_length == 0 && newSelectedParametersName_Losses.Count != 0)
+						if (va_losses_length == 0 && newSelectedParametersName_Losses.Count != 0)
 						{
-							pains_amplitudes_length = newSelectedParametersName_Losses.Count;
+							va_losses_length = newSelectedParametersName_Losses.Count;
 						}
 
-						string[] results = new string[pains_amplitudes_length];
+						string[] results = new string[va_losses_length];
 						// There is one group per session and selected family. Example: 3 sessions
 						// with both families selected gives 6 groups, and group g belongs to
 						// session g/2 and family g%2.
@@ -1594,8 +1591,7 @@ namespace Interface
 				if (strValue.StartsWith("Time:", true, null))
                 {
 					strValue = strValue.Substring("Time:".Length);
-					int time = int.Parse(strValue);
-					return time;
+					return int.Parse(strValue);
 				}
                 // A comma or a dot is read as the decimal separator, whatever the machine's culture.
                 return float.Parse(strValue.Replace(",", "."), CultureInfo.InvariantCulture);
