@@ -128,7 +128,6 @@ namespace UnityEngine
             return tex.LoadImage(File.ReadAllBytes(file)) ? tex : null;
         }
 
-        public static Object Load(string path) => LoadTexture(path);
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type)
         {
