@@ -167,7 +167,7 @@ public class AccountTests : IDisposable
     static PractitionnerAdminListElement Row(AdminPanel admin, Practionner p) =>
         admin.content.Cast<Transform>().Select(x => x.GetComponent<PractitionnerAdminListElement>()).Single(x => x.practitionnerID == p.Id);
 
-    // ---- 1. new account ----
+    // ---- new account ----
 
     [Fact]
     public void NewAccountFromTheLogInScreenMakesTheFirstOneAdminAndWritesItsFile()
@@ -227,7 +227,7 @@ public class AccountTests : IDisposable
         Assert.Empty(GP.PractionnerManager.Practionners);
     }
 
-    // ---- 2. log in ----
+    // ---- log in ----
 
     [Fact]
     public void LogInRemembersThePractitionerForTheNextStart()
@@ -299,7 +299,7 @@ public class AccountTests : IDisposable
         Assert.Same(p, GP.CurrentPractionner);
     }
 
-    // ---- 3. forgotten password ----
+    // ---- forgotten password ----
 
     [Fact]
     public void ForgotPasswordAsksTheSecretQuestionAndSavesTheNewPassword()
@@ -345,7 +345,7 @@ public class AccountTests : IDisposable
         Assert.Equal(Encode("secret"), Saved(p).Password);
     }
 
-    // ---- 4. log out ----
+    // ---- log out ----
 
     [Fact]
     public void LogOutClearsThePractitionerAndThePatient()
@@ -378,7 +378,7 @@ public class AccountTests : IDisposable
         Assert.Equal(loggedOut, GP.CurrentPractionner == null);
     }
 
-    // ---- 5. account settings ----
+    // ---- account settings ----
 
     [Fact]
     public void AccountSettingsLoadsAndSavesTheAccount()
@@ -470,7 +470,7 @@ public class AccountTests : IDisposable
         Assert.Equal("Lyon", ((Practionner)CommunicationManager.ImportClass(file, typeof(Practionner))).UserInformations.City);
     }
 
-    // ---- 6. admin panel ----
+    // ---- admin panel ----
 
     [Fact]
     public void AdminPanelListsCreatesAccountsAndItsPolicyIsReadBackAtTheNextStart()
@@ -611,7 +611,7 @@ public class AccountTests : IDisposable
         Assert.False(Row(admin, marie).UnlockButton.gameObject.activeSelf);
     }
 
-    // ---- 7. log-in screen start ----
+    // ---- log-in screen start ----
 
     static string UpdaterLog => AppDomain.CurrentDomain.BaseDirectory + "/Updater/Updater.log";
     int UpdaterStarts => File.Exists(UpdaterLog) ? File.ReadAllLines(UpdaterLog).Count(x => x.EndsWith("started in " + _dir)) : 0;

@@ -51,7 +51,7 @@ public class ChartPanelTests : IDisposable
     }
 
     /// <summary>
-    /// Job 1: ticking two sessions lists the parameters they share (outputs, then inputs not in the
+    /// Ticking two sessions lists the parameters they share (outputs, then inputs not in the
     /// outputs; hidden and unreadable ones left out), and ticking parameters draws one radar
     /// spoke per parameter and one polygon per session, with the sessions' dates as legend.
     /// </summary>
@@ -78,7 +78,7 @@ public class ChartPanelTests : IDisposable
     }
 
     /// <summary>
-    /// Job 2: the type dropdown switches the shown graph, which draws the data at hand; a preset
+    /// The type dropdown switches the shown graph, which draws the data at hand; a preset
     /// of another type forces the graph and the dropdown.
     /// </summary>
     [Fact]
@@ -108,7 +108,7 @@ public class ChartPanelTests : IDisposable
     }
 
     /// <summary>
-    /// Job 3: the selection saved as the practitioner's preset for the module is written to the
+    /// The selection saved as the practitioner's preset for the module is written to the
     /// practitioner's file; after Reset it comes back on loading, and without one the module's
     /// default preset applies.
     /// </summary>
