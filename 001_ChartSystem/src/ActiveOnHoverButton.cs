@@ -53,9 +53,9 @@ public class ActiveOnHoverButton : MonoBehaviour, IPointerEnterHandler, IPointer
         }
     }
 
-    public void SpecialButton(bool a)
+    public void SpecialButton(bool keepOpen)
     {
-        this._keepOpen = a;
+        this._keepOpen = keepOpen;
         if (!this._keepOpen)
         {
             this.OnExit.Invoke();
