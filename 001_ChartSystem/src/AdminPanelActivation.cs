@@ -13,8 +13,8 @@ public class AdminPanelActivation : MonoBehaviour
     }
     private void Update()
     {
-        bool b = Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner != null && Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.rule == Practionner.Rule.Admin;
-        bool t = Interface.InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.rule == Practionner.Rule.Admin) == null;
-        target.SetActive(b || t);
+        bool currentIsAdmin = Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner != null && Interface.InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.rule == Practionner.Rule.Admin;
+        bool noAdminExists = Interface.InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.rule == Practionner.Rule.Admin) == null;
+        target.SetActive(currentIsAdmin || noAdminExists);
     }
 }
