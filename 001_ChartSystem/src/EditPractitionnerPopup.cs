@@ -14,7 +14,7 @@ public class EditPractitionnerPopup : MonoBehaviour
     private Practionner practionner;
     private System.Action action;
 
-    public void NewAccount(System.Action p)
+    public void NewAccount(System.Action callback)
     {
         EditPassword.gameObject.SetActive(false);
         inputFieldPassword.gameObject.SetActive(true);
@@ -24,11 +24,11 @@ public class EditPractitionnerPopup : MonoBehaviour
         inputFieldPassword.text = string.Empty;
         inputFieldConfirmation.text= string.Empty;
         practionner = null;
-        action = p;
+        action = callback;
         gameObject.SetActive(true);
     }
 
-    public void Edit(Practionner practionner, System.Action p)
+    public void Edit(Practionner practionner, System.Action callback)
     {
         EditPassword.gameObject.SetActive(true);
         inputFieldPassword.gameObject.SetActive(false);
@@ -38,7 +38,7 @@ public class EditPractitionnerPopup : MonoBehaviour
         inputFieldPassword.text = string.Empty;
         inputFieldConfirmation.text = string.Empty;
         this.practionner = practionner;
-        action = p;
+        action = callback;
         gameObject.SetActive(true);
     }
 
