@@ -53,8 +53,8 @@ public class EditPractitionnerPopup : MonoBehaviour
         bool matchedPassword = inputFieldPassword.text == inputFieldConfirmation.text
             && ((Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong 
                  && StrongPassword(inputFieldPassword.text))
-            || Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard);        return info && (inputFieldPassword.gameObject.activeInHierarchy == false || matchedPassword);
-
+            || Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard);
+        return info && (inputFieldPassword.gameObject.activeInHierarchy == false || matchedPassword);
     }
 
     private bool StrongPassword(string password)
