@@ -89,11 +89,11 @@ public class ModuleElement : MonoBehaviour
             {
                 if (i == hashCode_splits.Length)
                 {
-                    possibleFileInfos = info.GetFiles(_templates_prefix + string.Join(".", hashCode_splits.ToArray()) + "*.json");
-                    possibleFileInfos2 = info2.GetFiles(_templates_prefix + string.Join(".", hashCode_splits.ToArray()) + "*.json");
+                    possibleFileInfos = info.GetFiles(_templates_prefix + string.Join(".", hashCode_splits) + "*.json");
+                    possibleFileInfos2 = info2.GetFiles(_templates_prefix + string.Join(".", hashCode_splits) + "*.json");
 
                     if (_templates_prefix.StartsWith("76c"))
-                    Debug.Log("Search for template with prefixes : " + _templates_prefix + string.Join(".", hashCode_splits.ToArray()) + "*.json" + " Found in default : " + possibleFileInfos.Length + " Found in users : " + possibleFileInfos2.Length);
+                    Debug.Log("Search for template with prefixes : " + _templates_prefix + string.Join(".", hashCode_splits) + "*.json" + " Found in default : " + possibleFileInfos.Length + " Found in users : " + possibleFileInfos2.Length);
                 }
                 else
                 {
