@@ -87,9 +87,7 @@ public class ModuleHashCodeSelection : MonoBehaviour
         {
             GameObject newButton = Instantiate(template, container);
             newButton.transform.Find("Text").GetComponent<Text>().text = element.GetName();
-            int finalState = searchingState;
-            int finalIndex = k;
-            newButton.GetComponent<Button>().onClick.AddListener(GetAction(finalState, finalIndex));
+            newButton.GetComponent<Button>().onClick.AddListener(GetAction(searchingState, k));
             ++k;
         }
 
