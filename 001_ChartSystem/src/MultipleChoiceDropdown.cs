@@ -119,25 +119,25 @@ public class MultipleChoiceDropdown : MonoBehaviour, IPointerClickHandler
 
             for (int i = 0; i < Options.Count; i++)
             {
-                GameObject _i = Instantiate(item);
-                _i.SetActive(true);
-                _i.GetComponent<Toggle>().isOn = Options[i].Selected;
-                _i.transform.SetParent(panel.GetComponent<RectTransform>().transform);
+                GameObject row = Instantiate(item);
+                row.SetActive(true);
+                row.GetComponent<Toggle>().isOn = Options[i].Selected;
+                row.transform.SetParent(panel.GetComponent<RectTransform>().transform);
                 // Height 32; width 0 is relative to the row's anchors.
-                _i.GetComponent<RectTransform>().sizeDelta = Vector2.up * 32;
-                _i.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
+                row.GetComponent<RectTransform>().sizeDelta = Vector2.up * 32;
+                row.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
-                for (int j = 0; j < _i.transform.childCount; j++)
+                for (int j = 0; j < row.transform.childCount; j++)
                 {
-                    if (_i.transform.GetChild(j).name == "Item Label")
+                    if (row.transform.GetChild(j).name == "Item Label")
                     {
-                        _i.transform.GetChild(j).GetComponent<Text>().text = Options[i].Data.text;
+                        row.transform.GetChild(j).GetComponent<Text>().text = Options[i].Data.text;
                     }
                 }
 
                 // CloseDropdown reads the option index back from the second space-separated token
                 // of this name, e.g. "Item 3 : Knee" gives 3.
-                _i.name = "Item " + i + " : " + Options[i].Data.text;
+                row.name = "Item " + i + " : " + Options[i].Data.text;
             }
         }
     }
