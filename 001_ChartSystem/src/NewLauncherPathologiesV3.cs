@@ -64,7 +64,6 @@ public class NewLauncherPathologiesV3 : MonoBehaviour
 		
 		modulesCount = InterfaceManager.GetGPManager().ModuleManager.Modules.Count;
 
-        string hashcode = arborescence.GetPathologieHashCode();
         List<AModule> modules = InterfaceManager.GetGPManager().ModuleManager.Modules;
         // Sorts the manager's own list in place by display name, so other users of
         // ModuleManager.Modules see the sorted order too.
