@@ -111,7 +111,7 @@ public class NewLauncherTemplate : MonoBehaviour
 				// hands to RefreshParameters(index); an entry skipped below still counts.
 				int index = ++position;
 
-				string[] module_names = template_item.Replace(".json", string.Empty).Split('_'); 
+				string[] template_splits = template_item.Replace(".json", string.Empty).Split('_'); 
 
 				// Null and missing files are checked only after the Split above, so a null entry
 				// would throw before reaching this check.
@@ -140,22 +140,22 @@ public class NewLauncherTemplate : MonoBehaviour
 				{
 					// The second-to-last '_' field of the file name is read as an int key; entries
 					// sharing it are hidden so only the first one stays visible.
-					int protocolDate = int.Parse(module_names[module_names.Length - 2]);
-					if (createdTemplates.Contains(protocolDate))
+					int protocolIndex = int.Parse(template_splits[template_splits.Length - 2]);
+					if (createdTemplates.Contains(protocolIndex))
 					{
 						current_button.SetActive(false);
 					}
 					else
 					{
-						createdTemplates.Add(protocolDate);
+						createdTemplates.Add(protocolIndex);
 					}
 				}
 				catch (System.Exception e)
 				{
-					if (module_names.Length > 1)
-						Debug.Log("Can't parse " + module_names[module_names.Length - 2] + " to int!");
+					if (template_splits.Length > 1)
+						Debug.Log("Can't parse " + template_splits[template_splits.Length - 2] + " to int!");
 					else
-						Debug.Log("Not enought element in " + template_item.Replace(".json", string.Empty) + " (" + module_names.Length + ")");
+						Debug.Log("Not enought element in " + template_item.Replace(".json", string.Empty) + " (" + template_splits.Length + ")");
 					Debug.LogException(e);
 				}
 			}
