@@ -14,7 +14,7 @@ public class EditPractitionnerPopup : MonoBehaviour
     private Practionner practionner;
     private System.Action action;
 
-    public void NewAccount(System.Action p)
+    public void NewAccount(System.Action callback)
     {
         EditPassword.gameObject.SetActive(false);
         inputFieldPassword.gameObject.SetActive(true);
@@ -24,11 +24,11 @@ public class EditPractitionnerPopup : MonoBehaviour
         inputFieldPassword.text = string.Empty;
         inputFieldConfirmation.text= string.Empty;
         practionner = null;
-        action = p;
+        action = callback;
         gameObject.SetActive(true);
     }
 
-    public void Edit(Practionner practionner, System.Action p)
+    public void Edit(Practionner practionner, System.Action callback)
     {
         EditPassword.gameObject.SetActive(true);
         inputFieldPassword.gameObject.SetActive(false);
@@ -38,7 +38,7 @@ public class EditPractitionnerPopup : MonoBehaviour
         inputFieldPassword.text = string.Empty;
         inputFieldConfirmation.text = string.Empty;
         this.practionner = practionner;
-        action = p;
+        action = callback;
         gameObject.SetActive(true);
     }
 
@@ -53,8 +53,8 @@ public class EditPractitionnerPopup : MonoBehaviour
         bool matchedPassword = inputFieldPassword.text == inputFieldConfirmation.text
             && ((Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Strong 
                  && StrongPassword(inputFieldPassword.text))
-            || Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard);        return info && (inputFieldPassword.gameObject.activeInHierarchy == false || matchedPassword);
-
+            || Interface.InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.passwordStrength == GPManagerSettings.Strength.Standard);
+        return info && (inputFieldPassword.gameObject.activeInHierarchy == false || matchedPassword);
     }
 
     private bool StrongPassword(string password)
