@@ -276,9 +276,7 @@ namespace Interface
                 ModuleFilter mf = t.gameObject.GetComponent<ModuleFilter>();
                 if (mf.hovered)
                 {
-                    string toWrite = GetModuleName(mf.module);
-                    text_filters.text = toWrite;
-                    string temp = GetModuleName(mf.module);
+                    text_filters.text = GetModuleName(mf.module);
                     break;
                 }
             }
