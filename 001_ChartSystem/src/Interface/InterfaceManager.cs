@@ -471,29 +471,29 @@ namespace Interface
             {
                 List<string> sessionsID = singleton.sceneScript.GPManager.CurrentPatient.SessionsID;
                 Debug.Log("Session : " + sessionsID.Count);
-                List<FileInfo> packageFiles = new List<FileInfo>();
+                List<FileInfo> sessionFiles = new List<FileInfo>();
                 foreach (string s in sessionsID)
                 {
                     if (File.Exists(GPDataFolderPath + "/Sessions/" + s + ".json"))
                     {
-                        packageFiles.Add(new FileInfo(GPDataFolderPath + "/Sessions/" + s + ".json"));
+                        sessionFiles.Add(new FileInfo(GPDataFolderPath + "/Sessions/" + s + ".json"));
                     }
                 }
                 // Newest files come first, based on file creation time rather than any date stored
                 // in the session.
-                packageFiles.Sort((x, y) => y.CreationTimeUtc.CompareTo(x.CreationTimeUtc));
+                sessionFiles.Sort((x, y) => y.CreationTimeUtc.CompareTo(x.CreationTimeUtc));
 
-                for (int i = 0; i < packageFiles.Count; i++)
+                for (int i = 0; i < sessionFiles.Count; i++)
                 {
                     // The session id is the file name with the 5-character ".json" suffix removed,
                     // e.g. "abc.json" becomes "abc". Already loaded sessions are skipped. The search is
                     // locked, as the main thread searches and removes in the list meanwhile.
                     Session loaded;
                     lock (sceneScript.GPManager.SessionManager.Sessions)
-                        loaded = sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == packageFiles[i].Name.Substring(0, packageFiles[i].Name.Length - 5));
+                        loaded = sceneScript.GPManager.SessionManager.Sessions.Find(x => x.Id == sessionFiles[i].Name.Substring(0, sessionFiles[i].Name.Length - 5));
                     if (loaded == null)
                     {
-                        sceneScript.GPManager.SessionManager.AddSession(CommunicationManager.ImportClass(packageFiles[i].FullName, typeof(Session), true) as Session);
+                        sceneScript.GPManager.SessionManager.AddSession(CommunicationManager.ImportClass(sessionFiles[i].FullName, typeof(Session), true) as Session);
                         sceneScript._threadForceRefreshSessionList = true;
                         _refreshPanelsEvent = true;
                     }
