@@ -573,8 +573,7 @@ namespace Interface
             try
             {
                 TypeConverter obj = TypeDescriptor.GetConverter(typeof(T));
-                T value = (T)obj.ConvertFrom(str);
-                return value;
+                return (T)obj.ConvertFrom(str);
             }
             catch (Exception)
             {
