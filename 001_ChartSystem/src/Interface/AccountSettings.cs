@@ -170,7 +170,7 @@ namespace Interface
             _previousInformations.Add(Mail.text);
             _previousInformations.Add(ADELI.text);
             _previousInformations.Add(specialite.inputField.text);
-            _previousInformations.Add(DictionnaryToString(partage.Results));
+            _previousInformations.Add(DictionaryToString(partage.Results));
             _previousInformations.Add(notes.text);
             _previousInformations.Add(questionSecrete.text);
             _previousInformations.Add(reponseSecrete.text);
@@ -203,7 +203,7 @@ namespace Interface
             ++i;
             _images[i].color = _previousInformations[i] != specialite.inputField.text ? colorUnsaved : colorBase;
             ++i;
-            _images[i].color = _previousInformations[i] != DictionnaryToString(partage.Results) ? colorUnsaved : colorBase;
+            _images[i].color = _previousInformations[i] != DictionaryToString(partage.Results) ? colorUnsaved : colorBase;
             ++i;
             _images[i].color = _previousInformations[i] != notes.text ? colorUnsaved : colorBase;
             ++i;
@@ -223,7 +223,7 @@ namespace Interface
             }
         }
 
-        private string DictionnaryToString<TKey, TValue>(IDictionary<TKey, TValue> dictionary)
+        private string DictionaryToString<TKey, TValue>(IDictionary<TKey, TValue> dictionary)
         {
             return "{" + string.Join(",", dictionary.Select(kv => kv.Key + "=" + kv.Value).ToArray()) + "}";
         }
