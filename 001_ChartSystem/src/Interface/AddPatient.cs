@@ -187,15 +187,15 @@ namespace Interface
 
             // A pathology typed that doesn't exist yet is created and added to the global list, so
             // it appears in the suggestions next frame.
-            APathologie APathologie = InterfaceManager.singleton.sceneScript.GPManager.pathologies.Find(x => x.value == pathologieSearch.inputField.text);
+            APathologie pathologieFound = InterfaceManager.singleton.sceneScript.GPManager.pathologies.Find(x => x.value == pathologieSearch.inputField.text);
             if (pathologieSearch.inputField.text != string.Empty)
             {
-                if (APathologie == null)
+                if (pathologieFound == null)
                 {
-                    APathologie = new APathologie(pathologieSearch.inputField.text);
-                    InterfaceManager.singleton.sceneScript.GPManager.pathologies.Add(APathologie);
+                    pathologieFound = new APathologie(pathologieSearch.inputField.text);
+                    InterfaceManager.singleton.sceneScript.GPManager.pathologies.Add(pathologieFound);
                 }
-                p.Pathology = APathologie.Id;
+                p.Pathology = pathologieFound.Id;
             }
 
             if (doctor != null)
