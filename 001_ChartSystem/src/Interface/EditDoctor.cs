@@ -84,8 +84,8 @@ namespace Interface
 				}
 				inputField_mail.text = _doctor.UserInformations.Mail;
 				inputField_phone.text = _doctor.UserInformations.PhoneNumber;
-				ASpeciality specailityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.Id == _doctor.Specialty);
-				if(specailityFound != null)inputField_specialiy.inputField.text = specailityFound.value;
+				ASpeciality specialityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.Id == _doctor.Specialty);
+				if(specialityFound != null)inputField_specialiy.inputField.text = specialityFound.value;
 				else inputField_specialiy.inputField.text = string.Empty;
 				inputField_ADELI.text = _doctor.Adeli;
 
@@ -121,8 +121,8 @@ namespace Interface
 				}
 				inputField_mail.text = _doctor.UserInformations.Mail;
 				inputField_phone.text = _doctor.UserInformations.PhoneNumber;
-				ASpeciality specailityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.Id == _doctor.Specialty);
-				if(specailityFound != null)inputField_specialiy.inputField.text = specailityFound.value;
+				ASpeciality specialityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.Id == _doctor.Specialty);
+				if(specialityFound != null)inputField_specialiy.inputField.text = specialityFound.value;
 				else inputField_specialiy.inputField.text = string.Empty;
 				inputField_ADELI.text = _doctor.Adeli;
 			}
@@ -155,17 +155,17 @@ namespace Interface
 			_doctor.UserInformations.PhoneNumber = inputField_phone.text;
 			_doctor.Adeli = inputField_ADELI.text;
 			InterfaceManager.singleton.sceneScript.GPManager.CurrentDoctor = _doctor;
-			ASpeciality specailityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.value == inputField_specialiy.inputField.text);
+			ASpeciality specialityFound = InterfaceManager.singleton.sceneScript.GPManager.specialities.Find(x => x.value == inputField_specialiy.inputField.text);
 			// An unknown speciality name is added to the shared list as a new entry. An empty
 			// field keeps the doctor's current speciality.
 			if(inputField_specialiy.inputField.text != string.Empty)
 			{
-				if(specailityFound == null)
+				if(specialityFound == null)
 				{
-					specailityFound = new ASpeciality(inputField_specialiy.inputField.text);
-					InterfaceManager.singleton.sceneScript.GPManager.specialities.Add(specailityFound);
+					specialityFound = new ASpeciality(inputField_specialiy.inputField.text);
+					InterfaceManager.singleton.sceneScript.GPManager.specialities.Add(specialityFound);
 				}
-				_doctor.Specialty = specailityFound.Id;
+				_doctor.Specialty = specialityFound.Id;
 			}
 			// The file name is built from the edited names, so the file under the old name goes first.
 			System.IO.File.Delete(fileName);
