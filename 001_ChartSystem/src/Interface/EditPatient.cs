@@ -207,14 +207,14 @@ namespace Interface
 			{
                 // Maps a selected index back to a practitioner by display name, so two
                 // practitioners with the same name resolve to the first one.
-                Practionner doc = InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.UserInformations.LastName + " " + x.UserInformations.FirstName == dropdown_mc_sharedWith.options[toadd]);
-				if(!InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients.ContainsKey(doc.Id))
+                Practionner practionner = InterfaceManager.singleton.sceneScript.GPManager.PractionnerManager.Practionners.Find(x => x.UserInformations.LastName + " " + x.UserInformations.FirstName == dropdown_mc_sharedWith.options[toadd]);
+				if(!InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients.ContainsKey(practionner.Id))
 				{
-					InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients[doc.Id] = new System.Collections.Generic.List<string>(){patient.Id};
+					InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients[practionner.Id] = new System.Collections.Generic.List<string>(){patient.Id};
 				}
 				else
 				{
-					InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients[doc.Id].Add(patient.Id);
+					InterfaceManager.singleton.sceneScript.GPManager.CurrentPractionner.SharedPatients[practionner.Id].Add(patient.Id);
 				}
 			}
 			if(doctor != null && !doctor.PatientsIDAssigned.Contains(patient.Id))
