@@ -220,7 +220,7 @@ namespace Interface
 			if(doctor != null && !doctor.PatientsIDAssigned.Contains(patient.Id))
 			{
 				// The id is added once. A previous doctor drops it below.
-				doctor.PatientsIDAssigned.Add(patient.Id != null ? patient.Id.Clone() as string : string.Empty);
+				doctor.PatientsIDAssigned.Add(patient.Id ?? string.Empty);
 			}
 			if(previousDoctor != null && previousDoctor != doctor)
 			{
