@@ -105,18 +105,18 @@ namespace Interface
             var packages = InterfaceManager.singleton.sceneScript.GPManager.PackageManager.Packages.FindAll(x => x.ModuleIds.Contains(module.Id));
             // Every search location is tried for every package containing the module. Each match
             // starts a process, so one module can be started more than once.
-            for (int locationPath = 0; locationPath < InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths.Count; locationPath++)
+            for (int locationIndex = 0; locationIndex < InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths.Count; locationIndex++)
             {
                 foreach (var p in packages)
                 {
-                    string path = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationPath] + "/" + p.Name + "/" + p.Name + ".exe";
-                    string path1 = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationPath] + "/" + p.Name + " [PhysioVR]/" + p.Name + ".exe";
-                    string path2 = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationPath] + "/" + p.Name + "/" + p.Name + "_DATA/Resources/info.info";
-                    string path3 = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationPath] + "/" + p.Name + " [PhysioVR]/" + p.Name + "_DATA/Resources/info.info";
+                    string modulePathClassic = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationIndex] + "/" + p.Name + "/" + p.Name + ".exe";
+                    string modulePathMorph = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationIndex] + "/" + p.Name + " [PhysioVR]/" + p.Name + ".exe";
+                    string moduleInfoPathClassic = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationIndex] + "/" + p.Name + "/" + p.Name + "_DATA/Resources/info.info";
+                    string moduleInfoPathMorph = InterfaceManager.singleton.sceneScript.GPManager.GlobalSettings.ModulesLocationPaths[locationIndex] + "/" + p.Name + " [PhysioVR]/" + p.Name + "_DATA/Resources/info.info";
                     // A package counts as installed when its exe and its info file both sit under
                     // the same folder name, either plain or with the bracketed suffix. && binds
                     // tighter than ||.
-                    bool packageInstalled = File.Exists(path) && File.Exists(path2) || File.Exists(path1) && File.Exists(path3);
+                    bool packageInstalled = File.Exists(modulePathClassic) && File.Exists(moduleInfoPathClassic) || File.Exists(modulePathMorph) && File.Exists(moduleInfoPathMorph);
                     if (packageInstalled)
                     {
                         InterfaceManager.singleton.sceneScript.StartProcessFromModuleSelected(p, module, null);
