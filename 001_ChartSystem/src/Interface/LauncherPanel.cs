@@ -94,8 +94,7 @@ namespace Interface
                         go_module.GetComponent<LaunchModule>().module_ID = module.Id;
                         go_module.name = module.Name;
                         go_module.SetActive(true);
-                        string moduleName = module.Name;
-                        moduleName = InterfaceManager.GetModuleName(moduleName);
+                        string moduleName = InterfaceManager.GetModuleName(module.Name);
                         go_module.GetComponent<LaunchModule>().logo = InterfaceManager.singleton.GetSpriteFromModule(module);
                         go_module.GetComponent<LaunchModule>().title = moduleName;
                         go_module.GetComponent<LaunchModule>().description = module.Description;
