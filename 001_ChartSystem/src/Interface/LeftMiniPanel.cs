@@ -60,14 +60,14 @@ namespace Interface
                 // The open list's height, read from sizeDelta.y, is added only before the button
                 // at contentIndex. For example, with a 200 high list that button sits 245 below
                 // the one before, while the others sit 45 apart.
-                float xContent = (isContentActive) ? content.GetComponent<RectTransform>().sizeDelta.y : 0f;
+                float contentHeight = (isContentActive) ? content.GetComponent<RectTransform>().sizeDelta.y : 0f;
 
                 for (int b = 0; b < buttons.Length; b++)
                 {
                     if (b == 0)
                         buttons[b].GetComponent<RectTransform>().anchoredPosition = _firstAnchoredPosition;
                     else if (b == contentIndex)
-                        buttons[b].GetComponent<RectTransform>().anchoredPosition = buttons[b - 1].GetComponent<RectTransform>().anchoredPosition - Vector2.up * (45f + Mathf.Abs(xContent));
+                        buttons[b].GetComponent<RectTransform>().anchoredPosition = buttons[b - 1].GetComponent<RectTransform>().anchoredPosition - Vector2.up * (45f + Mathf.Abs(contentHeight));
                     else
                         buttons[b].GetComponent<RectTransform>().anchoredPosition = buttons[b - 1].GetComponent<RectTransform>().anchoredPosition - Vector2.up * 45f;
                 }
