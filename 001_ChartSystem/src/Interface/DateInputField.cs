@@ -43,16 +43,16 @@ namespace Interface
         public string GetText()
         {
             string d = inputs[0].text;
-            string y = inputs[1].text;
-            string m = inputs[2].text;
+            string m = inputs[1].text;
+            string y = inputs[2].text;
             // One-digit parts are zero-padded, e.g. "3" becomes "03".
             if (d.Length == 1)
                 d = "0" + d;
-            if (y.Length == 1)
-                y = "0" + y;
             if (m.Length == 1)
                 m = "0" + m;
-            return d + "/" + y + "/" + m;
+            if (y.Length == 1)
+                y = "0" + y;
+            return d + "/" + m + "/" + y;
         }
     }
 }
