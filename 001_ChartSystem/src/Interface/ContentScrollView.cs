@@ -16,7 +16,7 @@ namespace Interface
         {
             // Base height is captured once, so later edits to the content height are overwritten
             // by Update.
-            height = content.GetComponent<RectTransform>().sizeDelta.y;
+            height = content.sizeDelta.y;
         }
 
         void Update()
@@ -26,7 +26,7 @@ namespace Interface
             {
                 totalHeight += panel.GetSize().y;
             }
-            content.GetComponent<RectTransform>().sizeDelta = Vector2.up * totalHeight;
+            content.sizeDelta = Vector2.up * totalHeight;
         }
     }
 }

@@ -257,7 +257,7 @@ namespace Interface
 
             if (practitionerName != null && sceneScript.GPManager.CurrentPractionner != null)
             {
-                practitionerName.GetComponent<Text>().text = sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + " " + sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName;
+                practitionerName.text = sceneScript.GPManager.CurrentPractionner.UserInformations.LastName + " " + sceneScript.GPManager.CurrentPractionner.UserInformations.FirstName;
             }
 
             // The dropdown is the source of truth for the date format; its value is pushed into
